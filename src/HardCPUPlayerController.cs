@@ -324,11 +324,11 @@ public class HardCPUPlayerController : CPUPlayerController {
 					
 				}
 			}
-			Dictionary<Nation, int> placements = new Dictionary<Nation, int> ();
+			Dictionary<Nation, int> placements1 = new Dictionary<Nation, int> ();
 			// One troop per call. Returning true asks for another reinforcement pass.
-			placements.Add (mostVulnerableNation, Mathf.Min (player.Reinforcements, 1));
+			placements1.Add (mostVulnerableNation, Mathf.Min (player.Reinforcements, 1));
 
-			PlaceTroopAction action = ActionFactory.Instance.CreatePlaceTroopAction (player, placements);
+			PlaceTroopAction action = ActionFactory.Instance.CreatePlaceTroopAction (player, placements1);
 			player.AddActionToQueue (action);
 			if (gameViewController.OnlineGame) {
 				gameViewController.SendAction (action);

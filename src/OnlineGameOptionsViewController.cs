@@ -104,7 +104,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
             {
                 int state = int.Parse(slot["SlotState"].ToString());
 
-                if (state == SlotState.READY)
+                if (state == (int)SlotState.READY)
                 {
                     Online.Send(new Hashtable{{ "Command", "JoinRoom" }, 
                         { "RoomId", roomId}, 
@@ -292,7 +292,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
                 ArrayList slots = matchState["Slots"] as ArrayList;
                 Hashtable firstSlot = slots[0]  as Hashtable;
                 int state = int.Parse(firstSlot["SlotState"].ToString());
-                if (state == SlotState.READY)
+                if (state == (int)SlotState.READY)
                 {
                     Online.Send(new Hashtable{{"Command", "JoinRoom"}, 
                         {"RoomId", "nomansland"}});

@@ -57,7 +57,7 @@ public class ReinforceAndDeleteCards : PlayerAction
 				//Lucky One with Balloons!
 				am.setAchievement(9,actionOrigin);
 			}
-			else if(cards[0].CardType == CardType.CANON)
+			else if(cards[0].CardType == CardType.CANNON)
 			{
 				//Close Up Artillery
 				am.setAchievement(8,actionOrigin);

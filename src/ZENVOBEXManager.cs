@@ -594,7 +594,7 @@ public class ZENVOBEXManager : IJDSManager
 		}
 		public void OnSuccess(object response)
 		{
-			Game game = (Game)response;
+			com.shephertz.app42.paas.sdk.csharp.game.Game game = (com.shephertz.app42.paas.sdk.csharp.game.Game)response;
 			for (int i = 0; i < game.GetScoreList().Count; i++)
 			{
 				rank.text = (marker ? "#" : string.Empty) + (game.GetScoreList()[i].GetRank()).ToString();
@@ -677,7 +677,7 @@ public class ZENVOBEXManager : IJDSManager
 		public void OnSuccess(object response)
 		{
 			int finalScore = 0;
-			Game game = (Game)response;
+			com.shephertz.app42.paas.sdk.csharp.game.Game game = (com.shephertz.app42.paas.sdk.csharp.game.Game)response;
 			for (int i = 0; i < game.GetScoreList().Count; i++)
 			{
 				finalScore += (int)game.GetScoreList()[i].GetValue();
@@ -703,7 +703,7 @@ public class ZENVOBEXManager : IJDSManager
 		}
 		public void OnSuccess(object response)
 		{
-			Game game = (Game)response;
+			com.shephertz.app42.paas.sdk.csharp.game.Game game = (com.shephertz.app42.paas.sdk.csharp.game.Game)response;
 			for (int i = 0; i < game.GetScoreList().Count; i++)
 			{
 				ScoreBoardService scoreService = null;

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static GameHost.SceneKit;
+
+namespace GameHost
+{
+	/// <summary>
+	/// The host's own small board: six continents of two or three nations, linked across continents,
+	/// card types spread over the nations. Input for the Map scene, not game data.
+	/// </summary>
+	public static class Board
+	{
+		private static readonly string[][] continents =
+		{
+			new[] { "AMENORTE", "3", "Alaska", "Canada", "Mexico" },
+			new[] { "AMESUR", "2", "Brazil", "Argentina" },
+			new[] { "EUROPA", "3", "Spain", "France", "Russia" },
+			new[] { "AFRICA", "2", "Egypt", "Congo" },
+			new[] { "ASIA", "3", "China", "India", "Japan" },
+			new[] { "OCEANIA", "2", "Borneo", "Australia" },
+		};
+
+		private static readonly string[] links =
+		{
+			"Alaska-Canada", "Canada-Mexico", "Alaska-Japan", "Mexico-Brazil", "Brazil-Argentina", "Brazil-Congo",
+			"Egypt-Congo", "Egypt-Spain", "Spain-France", "France-Russia", "Russia-China", "China-India",
+			"China-Japan", "Egypt-India", "India-Borneo", "Borneo-Australia", "Canada-France",
+		};
+
+		private static readonly CardType[] cardTypes = { CardType.BALOON, CardType.CANNON, CardType.SHIP };
+
+		/// <summary>Nations in board order (their ids).</summary>
+		public static IEnumerable<string> NationNames
+		{
+			get
+			{
+				foreach (string[] continent in continents)
+				{
+					for (int i = 2; i < continent.Length; i++)
+					{
+						yield return continent[i];
+					}
+				}
+			}
+		}
+
+		public static Map Build(GameObject parent)
+		{
+			Map map = Make<Map>("Map", parent);
+			Dictionary<string, Nation> nations = new Dictionary<string, Nation>();
+			List<Continent> built = new List<Continent>();
+			foreach (string[] row in continents)
+			{
+				Continent continent = new Continent();
+				continent.contName = (contName)System.Enum.Parse(typeof(contName), row[0]);
+				continent.value = int.Parse(row[1]);
+				continent.nations = new List<Nation>();
+				for (int i = 2; i < row.Length; i++)
+				{
+					Nation nation = Nation(row[i], nations.Count, map.gameObject);
+					continent.nations.Add(nation);
+					nations[row[i]] = nation;
+				}
+				built.Add(continent);
+			}
+			foreach (string link in links)
+			{
+				string[] ends = link.Split('-');
+				nations[ends[0]].connections.Add(nations[ends[1]]);
+				nations[ends[1]].connections.Add(nations[ends[0]]);
+			}
+			map.continents = built.ToArray();
+			map.islands = new[] { nations["Japan"], nations["Borneo"], nations["Australia"] };
+			map.initialReinforcementCount = 3;
+			map.minRoundReinforcementCount = 3;
+			return map;
+		}
+
+		private static Nation Nation(string name, int id, GameObject parent)
+		{
+			GameObject go = Obj(name, parent);
+			go.AddComponent<SpriteRenderer>();
+			Make<SpriteRenderer>("Tank", go);
+			Make<TextMesh>("Troops", go);
+			Nation nation = go.AddComponent<Nation>();
+			nation.nationId = id;
+			nation.localizationKey = name;
+			nation.cardType = cardTypes[id % cardTypes.Length];
+			nation.connections = new List<Nation>();
+			return nation;
+		}
+	}
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameHost
+{
+	/// <summary>
+	/// The user's input: one command a line.
+	///   press BUTTON                clicks a button of the scene (when it is on)
+	///   press OBJECT METHOD [ARG]   calls a public method of a component on OBJECT, as a UI button's click does
+	///   tap OBJECT                  mouse down and up on OBJECT
+	///   key KEYCODE                 presses a key for one frame
+	///   type OBJECT TEXT            types TEXT into an input field (or sets a slider's value, a toggle's state)
+	///   wait SECONDS                runs frames for that long
+	///   screen                      prints the active texts, input fields and buttons
+	///   quit                        sends OnApplicationQuit and ends
+	/// </summary>
+	public class Shell
+	{
+		public const float Step = 0.05f;
+
+		private readonly TextWriter output;
+
+		public bool Finished { get; private set; }
+
+		private Shell(TextWriter output)
+		{
+			this.output = output;
+		}
+
+		public static Shell Start(string scene, TextWriter output)
+		{
+			Engine.Reset();
+			Engine.SceneBuilder = Scenes.Build;
+			Engine.LoadScene(scene);
+			Engine.Frame(Step);
+			return new Shell(output);
+		}
+
+		public void Execute(string line)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+			{
+				return;
+			}
+			try
+			{
+				Run(words[0].ToLowerInvariant(), words.Skip(1).ToArray());
+			}
+			catch (Exception e)
+			{
+				output.WriteLine("! " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e));
+			}
+		}
+
+		private void Run(string command, string[] args)
+		{
+			switch (command)
+			{
+				case "press":
+					Press(Find(args[0]), args.Length > 1 ? args[1] : null, args.Length > 2 ? string.Join(" ", args.Skip(2)) : null);
+					Engine.Frame(Step);
+					break;
+				case "tap":
+					GameObject tapped = Find(args[0]);
+					Engine.SendMessageTo(tapped, "OnMouseDown");
+					Engine.Frame(Step);
+					Engine.SendMessageTo(tapped, "OnMouseUp");
+					Engine.Frame(Step);
+					break;
+				case "key":
+					Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0], true));
+					Engine.Frame(Step);
+					break;
+				case "type":
+					Type(Find(args[0]), string.Join(" ", args.Skip(1)));
+					Engine.Frame(Step);
+					break;
+				case "wait":
+					Engine.Run(float.Parse(args[0], CultureInfo.InvariantCulture), Step);
+					break;
+				case "screen":
+					output.Write(Screen());
+					break;
+				case "quit":
+					foreach (GameObject go in Engine.Objects.ToList())
+					{
+						Engine.SendMessageTo(go, "OnApplicationQuit");
+					}
+					Finished = true;
+					break;
+				default:
+					output.WriteLine("? unknown command " + command);
+					break;
+			}
+			if (Engine.QuitRequested)
+			{
+				Finished = true;
+			}
+		}
+
+		public static GameObject Find(string name)
+		{
+			GameObject found = Engine.Objects.LastOrDefault(go => go.name == name && go.activeInHierarchy);
+			if (found == null)
+			{
+				throw new ArgumentException("no active object " + name);
+			}
+			return found;
+		}
+
+		private void Press(GameObject target, string method, string arg)
+		{
+			Selectable selectable = target.GetComponent<Selectable>();
+			if (selectable != null && !selectable.interactable)
+			{
+				output.WriteLine(target.name + " is off");
+				return;
+			}
+			if (method == null)
+			{
+				if (!SceneKit.Click(target.GetComponent<Button>()))
+				{
+					throw new ArgumentException(target.name + " is not a wired button");
+				}
+				return;
+			}
+			foreach (MonoBehaviour component in target.GetComponents<MonoBehaviour>())
+			{
+				MethodInfo info = component.GetType().GetMethods().FirstOrDefault(m => m.Name == method && m.GetParameters().Length == (arg == null ? 0 : 1));
+				if (info != null)
+				{
+					object[] values = arg == null ? new object[0] : new object[] { Convert(arg, info.GetParameters()[0].ParameterType) };
+					info.Invoke(component, values);
+					return;
+				}
+			}
+			throw new ArgumentException("no method " + method + " on " + target.name);
+		}
+
+		private static object Convert(string arg, System.Type type)
+		{
+			if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+			{
+				return Find(arg);
+			}
+			return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+		}
+
+		private static void Type(GameObject target, string text)
+		{
+			InputField input = target.GetComponent<InputField>();
+			Slider slider = target.GetComponent<Slider>();
+			Toggle toggle = target.GetComponent<Toggle>();
+			if (input != null)
+			{
+				input.text = text;
+			}
+			else if (slider != null)
+			{
+				slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+			}
+			else if (toggle != null)
+			{
+				toggle.isOn = bool.Parse(text);
+			}
+			else
+			{
+				throw new ArgumentException(target.name + " takes no input");
+			}
+		}
+
+		/// <summary>
+		/// The text of every active Text, TextMesh and InputField, and the active buttons, by object name.
+		/// </summary>
+		public static string Screen()
+		{
+			StringWriter screen = new StringWriter();
+			screen.WriteLine("--- " + Engine.LoadedScene + " ---");
+			foreach (GameObject go in Engine.Objects.Where(o => o.activeInHierarchy).ToList())
+			{
+				Text text = go.GetComponent<Text>();
+				TextMesh mesh = go.GetComponent<TextMesh>();
+				InputField input = go.GetComponent<InputField>();
+				Button button = go.GetComponent<Button>();
+				if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+				{
+					screen.WriteLine(go.name + ": " + text.text);
+				}
+				if (mesh != null && !string.IsNullOrEmpty(mesh.text))
+				{
+					screen.WriteLine(go.name + ": " + mesh.text);
+				}
+				if (input != null)
+				{
+					screen.WriteLine(go.name + " [" + input.text + "]");
+				}
+				if (button != null)
+				{
+					screen.WriteLine("<" + go.name + ">" + (button.interactable ? "" : " (off)"));
+				}
+			}
+			return screen.ToString();
+		}
+	}
+}

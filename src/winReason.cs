@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum winReason
+{
+	ELIMINATION,
+	OBJECTIVE,
+	COMON_OBJECTIVE
+}

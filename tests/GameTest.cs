@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using GameHost;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from a fresh engine, with its own empty data folder, at the scene it names, and
+/// drives it with the host's own commands.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly StringWriter output = new StringWriter();
+	protected readonly string dataFolder;
+	protected Shell shell;
+
+	protected GameTest()
+	{
+		dataFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataFolder);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataFolder);
+	}
+
+	protected void Start(string scene = "Menu")
+	{
+		shell = Shell.Start(scene, output);
+	}
+
+	protected string Do(params string[] commands)
+	{
+		foreach (string command in commands)
+		{
+			shell.Execute(command);
+		}
+		return Shell.Screen();
+	}
+
+	public virtual void Dispose()
+	{
+		Engine.Reset();
+		Directory.Delete(dataFolder, true);
+	}
+}
