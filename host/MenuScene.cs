@@ -53,6 +53,8 @@ namespace GameHost
 			Button("QuitMatchButton", login.rejoinMatchPanel, login, "QuitMatch");
 
 			Fill(Make<AlertViewController>("AlertViewController", canvas));
+			MenuPanels(canvas, menu);
+			StorePanels(canvas);
 
 			Make<AchievementManager>("AchievementManager").gameObject.tag = "AchievementManager";
 			Sound();

@@ -27,6 +27,12 @@ namespace GameHost
 
 		public bool Finished { get; private set; }
 
+		/// <summary>
+		/// When on, `wait` takes as long as the time it runs, so the network's answers arrive during it; tests of
+		/// the offline game turn it off to run their frames at once.
+		/// </summary>
+		public bool Paced { get; set; } = true;
+
 		private Shell(TextWriter output)
 		{
 			this.output = output;
@@ -82,7 +88,7 @@ namespace GameHost
 					Engine.Frame(Step);
 					break;
 				case "wait":
-					Engine.Run(float.Parse(args[0], CultureInfo.InvariantCulture), Step);
+					Wait(float.Parse(args[0], CultureInfo.InvariantCulture));
 					break;
 				case "screen":
 					output.Write(Screen());
@@ -101,6 +107,18 @@ namespace GameHost
 			if (Engine.QuitRequested)
 			{
 				Finished = true;
+			}
+		}
+
+		private void Wait(float seconds)
+		{
+			for (float waited = 0; waited < seconds && !Engine.QuitRequested; waited += Step)
+			{
+				Engine.Frame(Step);
+				if (Paced)
+				{
+					System.Threading.Thread.Sleep((int)(Step * 1000));
+				}
 			}
 		}
 

@@ -66,6 +66,7 @@ public class AlertViewController : MonoBehaviour
 		Alert closed = current;
 		current = null;
 		panel.SetActive(false);
+		message.text = string.Empty;
 
 		if (closed.closeCallback != null)
 			closed.closeCallback();

@@ -215,7 +215,8 @@ public abstract class CPUPlayerController : MonoBehaviour
 	/// </summary>
 	private void FinishTurn()
 	{
-		if (player.Cards.Count != 5 && !player.hasReceivedCardThisTurn)
+		// Game.PickCard never returns while every card is held, so no card is taken then.
+		if (player.Cards.Count != 5 && !player.hasReceivedCardThisTurn && game.cardsList.Exists(c => !c.HeldByPlayer))
 		{
 			if (player.NumberOfConqueredNationsInTurn >= 2 ||
 				(player.NumberOfConqueredNationsInTurn == 1 && player.exchangesMade < 3))

@@ -258,11 +258,11 @@ public class Player : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Marks the player as lost and the last one to lose. A loss on the board (forced false) is
-	/// checked for the end of the game and then reported through OnPlayerDidLoseEvent. A forced loss
-	/// (another player met the objective, the player quit, the server ended the match) is announced
-	/// by its caller, so it is checked and reported only when it leaves a single player. A forced
-	/// loss of the player whose turn it is ends that turn.
+	/// Marks the player as lost and the last one to lose, and returns its cards to the deck. A loss
+	/// on the board (forced false) is checked for the end of the game and then reported through
+	/// OnPlayerDidLoseEvent. A forced loss (another player met the objective, the player quit, the
+	/// server ended the match) is announced by its caller, so it is checked and reported only when it
+	/// leaves a single player. A forced loss of the player whose turn it is ends that turn.
 	/// </summary>
 	public void SetPlayerLost(LostReason reason, bool forced)
 	{
@@ -272,6 +272,13 @@ public class Player : MonoBehaviour
 		lost = true;
 		lostReason = reason;
 		game.lastPlayerThatLost = this;
+
+		// The cards go back to the deck.
+		foreach (Card card in cards)
+		{
+			card.HeldByPlayer = false;
+		}
+		cards.Clear();
 
 		if (!forced || game.GetAlivePlayersCount() <= 1)
 		{

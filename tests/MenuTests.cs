@@ -1,7 +1,32 @@
+using System;
+using System.IO;
+using GameHost;
+using UnityEngine;
 using Xunit;
 
 public class MenuTests : GameTest
 {
+	private readonly TextWriter console = Console.Out;
+	private readonly StringWriter log = new StringWriter();
+
+	public MenuTests()
+	{
+		// Stored settings are read again from this test's own folder before a test sets any.
+		Engine.Reset();
+		Console.SetOut(log);
+	}
+
+	public override void Dispose()
+	{
+		Console.SetOut(console);
+		base.Dispose();
+	}
+
+	private static LoginMethodViewController Login
+	{
+		get { return MainMenuViewController.Instance.loginMethodViewController; }
+	}
+
 	[Fact]
 	public void MenuStartsAndOpensThePlayPopup()
 	{
@@ -10,5 +35,153 @@ public class MenuTests : GameTest
 		Assert.Contains("--- Menu ---", screen);
 		Assert.Contains("<PlayOfflineButton>", screen);
 		Assert.Contains("<PlayOnlineButton>", screen);
+	}
+
+	[Fact]
+	public void CloseShutsTheTopLayerAndQuitsWhenNoneIsOpen()
+	{
+		Start();
+		Do("press PlayButton", "press LoginMethodViewController Open", "key Escape");
+		Assert.False(Login.loginMethodPanel.activeSelf);
+		Assert.True(MainMenuViewController.Instance.popUp.activeSelf);
+		string screen = Do("press BackButton");
+		Assert.DoesNotContain("<PlayOfflineButton>", screen);
+		Assert.False(Engine.QuitRequested);
+		Do("key Escape");
+		Assert.True(Engine.QuitRequested);
+		Assert.Contains("Quit app", log.ToString());
+	}
+
+	[Fact]
+	public void CloseGoesErrorThenRegisterThenLoginThenPopup()
+	{
+		Start();
+		MainMenuViewController menu = MainMenuViewController.Instance;
+		Do("press PlayButton");
+		foreach (GameObject panel in new[] { Login.loginMethodPanel, Login.registerPanel, Login.errorPanel })
+		{
+			panel.SetActive(true);
+		}
+		foreach (GameObject panel in new[] { Login.errorPanel, Login.registerPanel, Login.loginMethodPanel, menu.popUp })
+		{
+			Do("key Escape");
+			Assert.False(panel.activeSelf);
+			Assert.False(menu.darkBG.activeSelf);
+			Assert.False(Engine.QuitRequested);
+		}
+	}
+
+	[Theory]
+	[InlineData("", "FreeEditionLabel: Free edition", "<restorePurchasesButton>")]
+	[InlineData("Pr", "premiumLogoText", null)]
+	[InlineData("S", "VIPInNameLabel: VIP", null)]
+	public void PremiumLookFollowsTheStoredFlags(string flag, string shown, string alsoShown)
+	{
+		if (flag != "")
+		{
+			PlayerPrefs.SetInt(flag, 1);
+		}
+		Start();
+		string screen = Do("screen");
+		Assert.Contains(shown, screen);
+		if (alsoShown != null)
+		{
+			Assert.Contains(alsoShown, screen);
+		}
+		else
+		{
+			Assert.DoesNotContain("FreeEditionLabel", screen);
+			Assert.DoesNotContain("<restorePurchasesButton>", screen);
+			Assert.DoesNotContain("<PremiumButton>", screen);
+		}
+	}
+
+	[Theory]
+	[InlineData(-1, false)]
+	[InlineData(30, true)]
+	public void SubscriptionLookEndsAtItsExpiry(int days, bool vip)
+	{
+		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
+		PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, DateHelper.DateTimeToUnixTimestamp(DateTime.UtcNow.AddDays(days)).ToString());
+		Start();
+		string screen = Do("screen");
+		Assert.Equal(vip, screen.Contains("VIPInNameLabel"));
+		Assert.Equal(!vip, screen.Contains("FreeEditionLabel"));
+	}
+
+	[Fact]
+	public void ClosingTheSessionForgetsThePlayerAndTheSubscription()
+	{
+		PlayerPrefs.SetString("PlayerID", "ann@example.com");
+		PlayerPrefs.SetString("PlayerName", "Ann");
+		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
+		Start();
+		Assert.Contains("userName: Ann", Do("screen"));
+		string screen = Do("press CloseSessionButton");
+		Assert.DoesNotContain("userName", screen);
+		Assert.Contains("FreeEditionLabel", screen);
+		Assert.False(PlayerPrefs.HasKey("PlayerID"));
+		Assert.False(PlayerPrefs.HasKey(Premium.S_FLAG));
+	}
+
+	[Fact]
+	public void DeletingAllSettingsLogsOutAndDropsPremium()
+	{
+		PlayerPrefs.SetString("PlayerID", "ann@example.com");
+		PlayerPrefs.SetString("PlayerName", "Ann");
+		PlayerPrefs.SetInt(Premium.PREMIUM_FLAG, 1);
+		Start();
+		string screen = Do("press DeleteAllPrefsButton");
+		Assert.DoesNotContain("userName", screen);
+		Assert.Contains("FreeEditionLabel", screen);
+		Assert.False(PlayerPrefs.HasKey(Premium.PREMIUM_FLAG));
+		Assert.False(PlayerPrefs.HasKey("PlayerName"));
+	}
+
+	[Fact]
+	public void MoreGamesPanelOpensItsLinkAndCloses()
+	{
+		Start();
+		Assert.Contains("MoreGamesTitle: More games", Do("press MoreGamesButton"));
+		Do("press MoreGamesLinkButton");
+		Assert.Contains("[OpenURL] https://games.example/", log.ToString());
+		Assert.DoesNotContain("MoreGamesTitle", Do("press MoreGamesCloseButton"));
+	}
+
+	[Fact]
+	public void TutorialOpensStepsResetsAndEnds()
+	{
+		Start();
+		string screen = Do("press TutorialButton");
+		Assert.Contains("TutorialText1", screen);
+		Assert.Contains("[Analytics] Tutorial / Inicio", log.ToString());
+		Assert.Contains("TutorialText2", Do("press TutorialNextButton"));
+		Assert.DoesNotContain("TutorialText", Do("press TutorialCloseButton"));
+		screen = Do("press TutorialButton");
+		Assert.Contains("TutorialText1", screen);
+		Assert.DoesNotContain("TutorialText2", screen);
+		Assert.Contains("TutorialText3", Do("press TutorialNextButton", "press TutorialNextButton"));
+		Assert.DoesNotContain("TutorialText", Do("press TutorialEndButton"));
+		Assert.Contains("[Analytics] Tutorial / Fin", log.ToString());
+	}
+
+	[Fact]
+	public void EscapeClosesTheTutorialBeforeTheMenu()
+	{
+		Start();
+		Do("press TutorialButton", "press TutorialNextButton");
+		string screen = Do("key Escape");
+		Assert.DoesNotContain("TutorialText", screen);
+		Assert.Contains("<PlayButton>", screen);
+		Assert.False(Engine.QuitRequested);
+		Assert.Contains("TutorialText1", Do("press TutorialButton"));
+	}
+
+	[Fact]
+	public void HelpButtonOpensTheFaq()
+	{
+		Start();
+		Do("press HelpButton");
+		Assert.Contains("[Support] FAQ shown", log.ToString());
 	}
 }

@@ -45,7 +45,7 @@ namespace GameServer
 			app.MapGet("/", () => Results.Content(CheckPage, "text/html"));
 			app.MapGet("/serverIP", () => "127.0.0.1:" + port);
 			app.MapGet("/realtime/verifyClientVersion", (string clientVersion) =>
-				Version.Parse(clientVersion) < Version.Parse(minVersion) ? "NeedsToUpdate" : "OK");
+				ParseVersion(clientVersion) < ParseVersion(minVersion) ? "NeedsToUpdate" : "OK");
 			app.MapPost("/auth/sendVerificationEmail", async (HttpRequest request) =>
 			{
 				IFormCollection form = await request.ReadFormAsync();
@@ -94,6 +94,11 @@ namespace GameServer
 			realtime.StartClock();
 			Console.WriteLine("listening on 127.0.0.1:" + port);
 			await app.WaitForShutdownAsync();
+		}
+
+		private static Version ParseVersion(string version)
+		{
+			return Version.Parse(version.Contains('.') ? version : version + ".0");
 		}
 	}
 }

@@ -44,19 +44,25 @@ namespace GameServer
 			{
 				Opened(connection);
 			}
-			await connection.Receive(text =>
+			try
+			{
+				await connection.Receive(text =>
+				{
+					lock (sync)
+					{
+						Handle(connection, Json.Parse(text), text);
+					}
+				});
+			}
+			finally
 			{
 				lock (sync)
 				{
-					Handle(connection, Json.Parse(text), text);
+					Closed(connection);
 				}
-			});
-			lock (sync)
-			{
-				Closed(connection);
+				connection.Finish();
+				await pump;
 			}
-			connection.Finish();
-			await pump;
 		}
 
 		/// <summary>Every second: turn timers, confirmation deadlines, players gone too long.</summary>
@@ -340,10 +346,7 @@ namespace GameServer
 			places[player.Id] = NoRoom;
 			if (!match.Finished && !player.Lost)
 			{
-				if (match.Drop(player))
-				{
-					NextTurn(match);
-				}
+				bool turnPassed = match.Drop(player);
 				List<MatchPlayer> alive = match.Players.Where(p => !p.Lost).ToList();
 				List<MatchPlayer> humans = alive.Where(p => !p.Bot).ToList();
 				if (alive.Count == 1 || humans.Count == 1)
@@ -366,6 +369,10 @@ namespace GameServer
 				else
 				{
 					SendToMatch(match, new Dictionary<string, object> { { "Command", "PlayerQuit" }, { "Player", player.Id } }, null);
+					if (turnPassed)
+					{
+						NextTurn(match);
+					}
 					HandBots(match);
 				}
 			}

@@ -86,6 +86,15 @@ public static class Unibiller
 		onPurchaseCompleteEvent?.Invoke(new Unibill.PurchaseEvent(new Unibill.PurchasableItem(itemId), receipt));
 	}
 
+	/// <summary>Test hook: drops every handler (Engine.Reset sends no OnDestroy, so handlers of destroyed objects stay).</summary>
+	public static void ResetForTest()
+	{
+		onBillerReady = null;
+		onPurchaseCompleteEvent = null;
+		onPurchaseFailed = null;
+		onTransactionsRestored = null;
+	}
+
 	/// <summary>Test hook: raises onPurchaseFailed at once for that item with that reason.</summary>
 	public static void FailPurchaseForTest(string itemId, Unibill.PurchaseFailureReason reason)
 	{

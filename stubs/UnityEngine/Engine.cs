@@ -106,6 +106,8 @@ namespace UnityEngine
 			{
 				Sync(c);
 			}
+			// Objects destroyed while loading (a second copy of a kept object) are gone before the first frame.
+			FlushDestroys();
 		}
 
 		public static void Frame(float step)

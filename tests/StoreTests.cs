@@ -1,0 +1,351 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.Json.Nodes;
+using com.shephertz.app42.paas.sdk.csharp;
+using com.shephertz.app42.paas.sdk.csharp.user;
+using GameHost;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The upselling panels, the store that answers unpaid, purchases a test completes, restore, the store's start, ads.</summary>
+public class StoreTests : GameTest
+{
+	private readonly TextWriter console = Console.Out;
+	private readonly StringWriter log = new StringWriter();
+
+	public StoreTests()
+	{
+		Unibiller.ResetForTest();
+		Console.SetOut(log);
+	}
+
+	public override void Dispose()
+	{
+		Console.SetOut(console);
+		base.Dispose();
+	}
+
+	public static string Receipt(DateTime purchase, string token)
+	{
+		Hashtable json = new Hashtable { { "purchaseTime", (long)(purchase - DateTime.UnixEpoch).TotalMilliseconds }, { "purchaseToken", token } };
+		return new Hashtable { { "json", json.toJson() } }.toJson();
+	}
+
+	/// <summary>An account of the App42 stand-in with its user document, signed in as the login stores it.</summary>
+	public static void SignedIn()
+	{
+		ServiceAPI api = new ServiceAPI("k", "s");
+		api.BuildUserService().CreateUser("mail_1", "secret", "ana@mail.example", new[] { "R" }, new UnityCallBackUser((u, e) => { }));
+		JSONClass row = new JSONClass();
+		row.Add("userid", "mail_1");
+		api.BuildStorageService().InsertJSONDocument("BRADAVIO", "WG_UserInfo", row, new UnityCallBackStorage((d, e) => { }));
+		PlayerPrefs.SetString("PlayerID", "mail_1");
+	}
+
+	public static JsonNode App42(string folder)
+	{
+		return JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "app42.json")));
+	}
+
+	private static string Text(string key)
+	{
+		return Localization.Instance.Localize(key);
+	}
+
+	[Theory]
+	[InlineData("PremiumButton", "upselling", "TEG Premium")]
+	[InlineData("SubscriptionsButton", "subscriptionUpselling", "Subscripciones")]
+	public void MenuOffersOpenWithTheirImpressionEvent(string button, string panel, string label)
+	{
+		Start();
+		if (button == "SubscriptionsButton")
+		{
+			Do("press MainMenuUpsellingController ShowSubscriptionUpselling");
+		}
+		else
+		{
+			Do("press " + button);
+		}
+		Assert.True(Shell.Find(panel).activeSelf);
+		Assert.Contains("[Analytics] Shopping / Impresiones / " + label, log.ToString());
+	}
+
+	[Fact]
+	public void MenuPurchaseAnsweredUnpaidShowsTheErrorAndUnlocksNothing()
+	{
+		Start();
+		string screen = Do("press PremiumButton", "press BuyPremiumButton");
+		Assert.Contains("[Store] purchase of " + StoreController.PREMIUM_ID + " not paid", log.ToString());
+		Assert.Contains("errorText: " + Text("PurchaseError"), screen);
+		Assert.Contains("<PremiumButton>", screen);
+		Assert.DoesNotContain("<BuyPremiumButton>", screen);
+		Assert.False(Premium.HasPremium());
+	}
+
+	[Fact]
+	public void MenuPurchaseOfAnOwnedItemHasItsOwnText()
+	{
+		Start();
+		Do("press MainMenuUpsellingController ShowSubscriptionUpselling", "press BuyMonthlyButton");
+		Unibiller.FailPurchaseForTest(StoreController.SUBSCRIPTION_MENSUAL_ID, Unibill.PurchaseFailureReason.ITEM_ALREADY_OWNED);
+		Assert.Contains("errorText: " + Text("PurchaseErrorAlreadyOwned"), Do());
+		Assert.False(Premium.HasSubscription());
+	}
+
+	[Fact]
+	public void CompletedPremiumGivesTheMenuItsPremiumLook()
+	{
+		Start();
+		Do("press PremiumButton", "press BuyPremiumButton");
+		Unibiller.CompletePurchaseForTest(StoreController.PREMIUM_ID, Receipt(DateTime.UtcNow, "t1"));
+		string screen = Do("wait 0.1");
+		Assert.Contains("PremiumLogoLabel: Premium", screen);
+		Assert.Contains("errorText: " + Text("PurchaseSuccess"), screen);
+		Assert.DoesNotContain("<PremiumButton>", screen);
+		Assert.DoesNotContain("<restorePurchasesButton>", screen);
+		Assert.True(Premium.HasPremium());
+		Assert.Contains("[Analytics] Shopping / Compra / TEG_Premium", log.ToString());
+	}
+
+	[Fact]
+	public void CompletedSubscriptionStoresItsExpiryAndIsRegisteredOnTheAccount()
+	{
+		Start();
+		SignedIn();
+
+		DateTime bought = new DateTime(2030, 1, 15, 10, 0, 0, DateTimeKind.Utc);
+		Do("press MainMenuUpsellingController ShowSubscriptionUpselling", "press BuyMonthlyButton");
+		Unibiller.CompletePurchaseForTest(StoreController.SUBSCRIPTION_MENSUAL_ID, Receipt(bought, "tok-9"));
+		string screen = Do("wait 0.3");
+
+		Assert.Equal(DateHelper.DateTimeToUnixTimestamp(bought.AddMonths(1)).ToString(), PlayerPrefs.GetString(Premium.EXPIRATION_DATE));
+		Assert.Equal("tok-9", PlayerPrefs.GetString("Token"));
+		Assert.True(Premium.HasSubscription());
+		Assert.Contains("VIPRibbonLabel: " + Text("MenuVIP"), screen);
+		Assert.Contains("update server premium callback message=Success", log.ToString());
+		JsonNode store = StoreTests.App42(dataFolder);
+		Assert.Contains("S", store["users"][0]["roles"].AsArray().Select(r => (string)r));
+		JsonNode user = store["documents"].AsArray().First(d => (string)d["collection"] == "WG_UserInfo")["json"];
+		Assert.Equal("20300215", (string)user["expiration_date"]);
+		Assert.Equal("GooglePlay", (string)user["suscription_platform"]);
+		Assert.Contains(store["documents"].AsArray(), d => (string)d["collection"] == "WG_PaymentGooglePlay" && (string)d["json"]["token"] == "tok-9");
+	}
+
+	[Fact]
+	public void RestoringPurchasesRestoresNothingAndRefreshesTheMenu()
+	{
+		Start();
+		string screen = Do("press restorePurchasesButton", "wait 0.1");
+		Assert.Contains("BILLY RESTORED TRANSACTIONS True", log.ToString());
+		Assert.Contains("<PremiumButton>", screen);
+		Assert.Contains("<restorePurchasesButton>", screen);
+		Assert.False(Premium.HasPremium());
+	}
+
+	[Fact]
+	public void StoreIsInitialisedOnceOnTheFirstFrameAndItsInitialiserSurvivesSceneLoads()
+	{
+		Start();
+		Assert.Single(Lines("BILLY INITIALIZING BILLER"));
+		Do("wait 0.1");
+		Assert.Single(Lines("BILLY READY"));
+		Application.LoadLevel("Menu");
+		Do("wait 0.2");
+		Assert.Single(Engine.Objects, go => go.GetComponent<UnibillInitializer>() != null);
+		Assert.Single(Lines("BILLY INITIALIZING BILLER"));
+	}
+
+	private string[] Lines(string text)
+	{
+		return log.ToString().Split('\n').Where(l => l.Trim() == text).ToArray();
+	}
+}
+
+/// <summary>Carrier billing against the game server stand-in, reached through the proxy setting.</summary>
+public class CarrierBillingTests : GameTest
+{
+	[Fact]
+	public void CarrierBillingGivesTimeAndLineButRefusesEveryRequest()
+	{
+		int port = 9400 + Environment.ProcessId % 500;
+		string dll = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "stubs", "GameServer", "bin", "Debug", "net10.0", "GameServer.dll");
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardOutput = true };
+		start.Environment["GAME_SERVER_PORT"] = port.ToString();
+		IWebProxy proxy = WebRequest.DefaultWebProxy;
+		using (Process server = Process.Start(start))
+		{
+			try
+			{
+				while (!server.StandardOutput.ReadLine().StartsWith("listening"))
+				{
+				}
+				// The proxy setting is read once a process; earlier tests may have read it already.
+				WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+				CarrierBillingPersonal billing = new CarrierBillingPersonal();
+				int success;
+				Assert.Equal("OK", billing.initialize("mail_1"));
+				Assert.Matches("^\"54[0-9]{10}\"$", billing.getAni());
+				Assert.Equal("OK", billing.suscribePersonal("mail_1", out success));
+				Assert.Equal(0, success);
+				billing.checkPinPersonal("mail_1", "1234", out success);
+				Assert.Equal(0, success);
+				billing.discardPinPersonal("mail_1", "1234", out success);
+				Assert.Equal(0, success);
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = proxy;
+				server.Kill();
+			}
+		}
+	}
+}
+
+/// <summary>The premium and expiry rules the store, the menu and the options rest on.</summary>
+public class PremiumTests : GameTest
+{
+	public PremiumTests()
+	{
+		Engine.Reset();
+	}
+
+	private static string Unix(DateTime date)
+	{
+		return DateHelper.DateTimeToUnixTimestamp(date).ToString();
+	}
+
+	private static User Account(params string[] roles)
+	{
+		User user = new User { userName = "mail_1" };
+		foreach (string role in roles)
+		{
+			user.roleList.Add(role);
+		}
+		return user;
+	}
+
+	[Fact]
+	public void NothingStoredIsNeitherPremiumNorSubscription()
+	{
+		Assert.False(Premium.HasPremium());
+		Assert.False(Premium.HasSubscription());
+	}
+
+	[Theory]
+	[InlineData("Pr", 1, true)]
+	[InlineData("Pr", 0, false)]
+	[InlineData("Old_TEG_Premium-User-Android", 1, true)]
+	public void PremiumFlagCountsOnlyWhenOne(string key, int value, bool premium)
+	{
+		PlayerPrefs.SetInt(key, value);
+		Assert.Equal(premium, Premium.HasPremium());
+		Assert.False(Premium.HasSubscription());
+	}
+
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(-1, false)]
+	public void StoreSubscriptionLastsUntilItsExpiry(int days, bool subscribed)
+	{
+		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Unix(DateTime.UtcNow.AddDays(days)));
+		Assert.Equal(subscribed, Premium.HasSubscription());
+		Assert.Equal(subscribed, Premium.HasPremium());
+	}
+
+	[Fact]
+	public void UnreadableStoreExpiryIsNoSubscription()
+	{
+		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, "soon");
+		Assert.False(Premium.HasSubscription());
+	}
+
+	[Theory]
+	[InlineData(null, true)]
+	[InlineData("never", true)]
+	[InlineData("past", false)]
+	[InlineData("future", true)]
+	public void AccountSubscriptionLastsUntilItsOwnExpiry(string expiry, bool subscribed)
+	{
+		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
+		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Unix(DateTime.UtcNow.AddDays(30)));
+		if (expiry != null)
+		{
+			PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, expiry == "past" ? Unix(DateTime.UtcNow.AddDays(-1)) : expiry == "future" ? Unix(DateTime.UtcNow.AddDays(1)) : expiry);
+		}
+		Assert.Equal(subscribed, Premium.HasSubscription());
+	}
+
+	[Fact]
+	public void AccountRolesGiveTheSubscriptionWithTheServersExpiry()
+	{
+		DateTime expiry = DateTime.UtcNow.Date.AddDays(10);
+		Premium.UpdatePremium(Account("R", Premium.S_FLAG), expiry, "Success", new ZENVOBEXManager());
+		Assert.Equal(1, PlayerPrefs.GetInt(Premium.S_FLAG));
+		Assert.Equal(Unix(expiry), PlayerPrefs.GetString(Premium.S_EXPIRATION_DATE));
+		Assert.True(Premium.HasSubscription());
+	}
+
+	[Fact]
+	public void AccountRoleWithoutServerExpiryKeepsTheSubscriptionOpen()
+	{
+		Premium.UpdatePremium(Account(Premium.S_FLAG), DateTime.MinValue, "Success", new ZENVOBEXManager());
+		Assert.False(PlayerPrefs.HasKey(Premium.S_EXPIRATION_DATE));
+		Assert.True(Premium.HasSubscription());
+	}
+
+	[Fact]
+	public void AccountWithoutTheRoleLosesTheAccountSubscriptionOnly()
+	{
+		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
+		PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, Unix(DateTime.UtcNow.AddDays(5)));
+		PlayerPrefs.SetInt(Premium.PREMIUM_FLAG, 1);
+		Premium.UpdatePremium(Account("R"), DateTime.MinValue, "Success", new ZENVOBEXManager());
+		Assert.False(PlayerPrefs.HasKey(Premium.S_FLAG));
+		Assert.False(PlayerPrefs.HasKey(Premium.S_EXPIRATION_DATE));
+		Assert.False(Premium.HasSubscription());
+		Assert.True(Premium.HasPremium());
+	}
+
+	[Fact]
+	public void OldPremiumRoleGivesPremium()
+	{
+		Premium.UpdatePremium(Account(Premium.OLD_PREMIUM_FLAG), DateTime.MinValue, "Success", new ZENVOBEXManager());
+		Assert.True(Premium.HasPremium());
+		Assert.False(Premium.HasSubscription());
+	}
+
+	[Fact]
+	public void StoreExpiryLaterThanTheServersIsSentToTheAccount()
+	{
+		StoreTests.SignedIn();
+		DateTime bought = new DateTime(2030, 1, 15, 0, 0, 0, DateTimeKind.Utc);
+		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Unix(bought.AddMonths(1)));
+		PlayerPrefs.SetString("PurchaseDate", Unix(bought));
+		PlayerPrefs.SetString("SubscriptionId", StoreController.SUBSCRIPTION_MENSUAL_ID);
+		PlayerPrefs.SetString("Token", "tok-2");
+
+		Premium.UpdatePremium(Account("R"), DateTime.UtcNow, "Success", new ZENVOBEXManager());
+		Engine.Run(0.3f, 0.05f);
+
+		JsonNode store = StoreTests.App42(dataFolder);
+		Assert.Contains("S", store["users"][0]["roles"].AsArray().Select(r => (string)r));
+		Assert.Contains(store["documents"].AsArray(), d => (string)d["json"]["expiration_date"] == "20300215");
+	}
+
+	[Fact]
+	public void SigningOutDropsTheAccountsPremiumButKeepsTheBoughtOne()
+	{
+		PlayerPrefs.SetInt(Premium.PREMIUM_FLAG, 1);
+		PlayerPrefs.SetInt(Premium.OLD_PREMIUM_FLAG, 1);
+		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
+		Premium.CleanSubscriptionAndPremiumFlags();
+		Assert.False(Premium.HasSubscription());
+		Assert.False(PlayerPrefs.HasKey(Premium.OLD_PREMIUM_FLAG));
+		Assert.True(Premium.HasPremium());
+	}
+}
