@@ -1,9 +1,23 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using static GameHost.SceneKit;
 
 namespace GameHost
 {
+	/// <summary>A nation's owner by name and colour, as its colour shows it on the board.</summary>
+	public class OwnerLabel : MonoBehaviour
+	{
+		public Nation nation;
+		public TextMesh label;
+
+		void Update()
+		{
+			Player owner = nation.Owner;
+			label.text = owner == null ? string.Empty : owner.playerName + " (" + ColorManager.getName(owner.colorId) + ")";
+		}
+	}
+
 	/// <summary>
 	/// The host's own small board: six continents of two or three nations, linked across continents,
 	/// card types spread over the nations. Input for the Map scene, not game data.
@@ -28,6 +42,27 @@ namespace GameHost
 		};
 
 		private static readonly CardType[] cardTypes = { CardType.BALOON, CardType.CANNON, CardType.SHIP };
+
+		public const int InitialReinforcementCount = 3;
+
+		/// <summary>The board without its objects, for the game server: each nation's id, continent, card type and neighbours, in id order.</summary>
+		public static IEnumerable<(int Id, contName Continent, CardType Card, int[] Neighbours)> Facts
+		{
+			get
+			{
+				List<string> names = NationNames.ToList();
+				foreach (string[] row in continents)
+				{
+					foreach (string name in row.Skip(2))
+					{
+						int id = names.IndexOf(name);
+						int[] neighbours = links.Select(link => link.Split('-')).Where(ends => ends.Contains(name))
+							.Select(ends => names.IndexOf(ends[0] == name ? ends[1] : ends[0])).ToArray();
+						yield return (id, (contName)System.Enum.Parse(typeof(contName), row[0]), cardTypes[id % cardTypes.Length], neighbours);
+					}
+				}
+			}
+		}
 
 		/// <summary>Nations in board order (their ids).</summary>
 		public static IEnumerable<string> NationNames
@@ -71,7 +106,7 @@ namespace GameHost
 			}
 			map.continents = built.ToArray();
 			map.islands = new[] { nations["Japan"], nations["Borneo"], nations["Australia"] };
-			map.initialReinforcementCount = 3;
+			map.initialReinforcementCount = InitialReinforcementCount;
 			map.minRoundReinforcementCount = 3;
 			return map;
 		}
@@ -81,8 +116,11 @@ namespace GameHost
 			GameObject go = Obj(name, parent);
 			go.AddComponent<SpriteRenderer>();
 			Make<SpriteRenderer>("Tank", go);
-			Make<TextMesh>("Troops", go);
+			Make<TextMesh>(name + "Troops", go).text = "1";
 			Nation nation = go.AddComponent<Nation>();
+			OwnerLabel owner = go.AddComponent<OwnerLabel>();
+			owner.nation = nation;
+			owner.label = Make<TextMesh>(name + "Owner", go);
 			nation.nationId = id;
 			nation.localizationKey = name;
 			nation.cardType = cardTypes[id % cardTypes.Length];

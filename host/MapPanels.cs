@@ -24,8 +24,9 @@ namespace GameHost
 			Localized("MenuLabel", Button("MenuButton", hud, menu, "Open").gameObject, "GameMenu");
 			Localized("ExitGameLabel", Button("ExitGameButton", hud, game, "ShowExitPanel").gameObject, "Exit");
 			Localized("NamesLabel", Button("NamesButton", hud, game, "ShowCountryNames").gameObject, "CountryNames");
-			game.SecretObjectiveBanner = Obj("SecretObjectiveBanner", hud, false);
-			game.secretObjectiveButton = Button("secretObjectiveButton", game.SecretObjectiveBanner, game, "ShowObjective");
+			game.SecretObjectiveBanner = Localized("SecretObjectiveBanner", hud, "SecretObjectives").gameObject;
+			game.SecretObjectiveBanner.SetActive(false);
+			game.secretObjectiveButton = Button("secretObjectiveButton", hud, game, "ShowObjective");
 			Localized("ObjectiveLabel", game.secretObjectiveButton.gameObject, "Objective");
 
 			GameObject objective = game.SecretObjectivePanel = Obj("SecretObjectivePanel", canvas, false);

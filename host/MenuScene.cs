@@ -42,6 +42,7 @@ namespace GameHost
 			login.RegRePassinput = Make<InputField>("RegRePassinput", login.registerPanel);
 			login.registerButton = Button("registerButton", login.registerPanel, login, "RegisterWithEmail");
 			login.successfullRegisterPanel = Obj("successfullRegisterPanel", loginRoot, false);
+			Localized("RegisteredCloseLabel", Wired("RegisteredCloseButton", login.successfullRegisterPanel, () => login.successfullRegisterPanel.SetActive(false)).gameObject, "Close");
 			login.resetPasswordPanel = Obj("resetPasswordPanel", loginRoot, false);
 			login.resetPasswordInput = Make<InputField>("resetPasswordInput", login.resetPasswordPanel);
 			Button("SendResetPassButton", login.resetPasswordPanel, login, "SendResetPassEmail");
@@ -56,7 +57,7 @@ namespace GameHost
 			MenuPanels(canvas, menu);
 			StorePanels(canvas);
 
-			Make<AchievementManager>("AchievementManager").gameObject.tag = "AchievementManager";
+			Achievements();
 			Sound();
 			Make<UnibillInitializer>("UnibillInitializer");
 			Make<PublicityController>("PublicityController");

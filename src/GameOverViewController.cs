@@ -34,7 +34,9 @@ public class GameOverViewController : MonoBehaviour
 
 		foreach (Player player in game.Players)
 		{
+			// The row's first text names its player.
 			GameObject row = Instantiate(statsPrefab);
+			row.GetComponentInChildren<Text>().text = player.playerName;
 			row.transform.SetParent(statsContainer.transform);
 			row.transform.localScale = new Vector3(1, 1, 1);
 			row.GetComponent<ObjectiveAndStats>().Init(player);

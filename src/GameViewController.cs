@@ -772,6 +772,7 @@ public class GameViewController : MonoBehaviour {
 				victory = true;
 
 			usernameApp = "APP_USERNAME";
+			zenvobex.SetGameResult(firstPlayerCreator, numPlayers, PlayerPrefs.GetString("PlayerID"), numBots, localPlayerScore, matchTeg, victory, usernameApp, numPlayersAlive, this.SetGameResutCallback);
 		}
 		
 		// Points are given only offline, and to every player whose name matches the stored player

@@ -37,6 +37,9 @@ public class ProfileViewController : MonoBehaviour
 		AchievementManager achievementManager = AchievementManager.Instance;
 		for (int i = 0; i < achievementManager.AchivTags.Count; i++)
 		{
+			// Ids no achievement uses keep an empty tag.
+			if (string.IsNullOrEmpty(achievementManager.AchivTags[i]))
+				continue;
 			GameObject icon = Instantiate(achievementIconPrefab);
 			icon.transform.SetParent(grid.transform);
 			icon.transform.localScale = new Vector3(1, 1, 1);

@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// Each test starts from a fresh engine, with its own empty data folder, at the scene it names, and
-/// drives it with the host's own commands.
+/// drives it with the host's own commands. The game server stand-in runs beside them.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
@@ -21,6 +21,7 @@ public abstract class GameTest : IDisposable
 		dataFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataFolder);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataFolder);
+		GameServerProcess.EnsureStarted();
 	}
 
 	protected void Start(string scene = "Menu")

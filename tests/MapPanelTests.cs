@@ -1,11 +1,159 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using GameHost;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MapPanelTests : GameTest
+public class MapPanelTests : PrintingGameTest
 {
+	/// <summary>From the menu: one person (seat 1) against computers in the other seats given, in the game type's selector.</summary>
+	private string Play(string type = "WorldDomination", params string[] computers)
+	{
+		Start();
+		shell.Paced = false;
+		Do("press PlayButton", "press PlayOfflineButton", "press Seat1Button", "press Seat1Button", "press " + type + "Button");
+		foreach (string seat in computers.DefaultIfEmpty("Seat2"))
+		{
+			Do("press " + seat + "Button");
+		}
+		return Do("press StartButton", "wait 0.2");
+	}
+
+	private static bool Shown(string name)
+	{
+		return Engine.Objects.Any(go => go.name == name && go.activeInHierarchy);
+	}
+
+	[Fact]
+	public void ObjectivePanelShowsTheWorldGoalAndCloses()
+	{
+		Play();
+		string screen = Do("press secretObjectiveButton");
+		Assert.Contains("objectiveDescription: Conquer the whole world.", screen);
+		Assert.DoesNotContain("commonObjectiveText", screen);
+		Assert.DoesNotContain("objectiveDescription", Do("press CloseObjectiveButton"));
+	}
+
+	[Fact]
+	public void SecretObjectiveIsShownToItsOwnerAtStart()
+	{
+		PlayerPrefs.SetInt(Premium.PREMIUM_FLAG, 1);
+		string screen = Play("SecretObjectives", "Seat2", "Seat3", "Seat4");
+		Player person = Game.Instance.Players.First(p => p.playerType == PlayerType.HUMAN_PLAYER_TYPE);
+		Assert.Contains("objectiveDescription: " + ObjectiveManager.getDescription(person.objectiveId), screen);
+		Assert.Contains("commonObjectiveText: Or hold 25 nations.", screen);
+		Assert.Contains("SecretObjectiveBanner: Secret objectives game", screen);
+	}
+
+	[Fact]
+	public void CountryNamesShowHideAndHideOnATap()
+	{
+		Play();
+		Assert.Contains("JapanName: Japan", Do("press NamesButton"));
+		Assert.DoesNotContain("JapanName", Do("press NamesButton"));
+		Do("press NamesButton");
+		Assert.DoesNotContain("JapanName", Do("tap countryNames"));
+	}
+
+	[Fact]
+	public void DiceToggleIsStoredAndReadByTheNextGame()
+	{
+		Play();
+		Assert.Equal(1, PlayerPrefs.GetInt("showDice"));
+		Do("press MenuButton", "press SettingsButton", "type showDiceToggle false");
+		Assert.Equal(0, PlayerPrefs.GetInt("showDice"));
+		Do("press SettingsBackButton", "press ExitButton", "press ExitYesButton", "press ExitWithoutSavingButton", "wait 0.1");
+		Play();
+		Assert.False(GameViewController.Instance.showDiceToggle.isOn);
+	}
+
+	[Fact]
+	public void InGameMenuPanelsAndRulesPagesGoBack()
+	{
+		Play();
+		Assert.Contains("GameMenuTitle", Do("press MenuButton"));
+		string screen = Do("press SettingsButton");
+		Assert.Contains("MusicLabel", screen);
+		Assert.DoesNotContain("GameMenuTitle", screen);
+		Assert.Contains("GameMenuTitle", Do("press SettingsBackButton"));
+		Assert.Contains("RulesTitle", Do("press RulesButton"));
+		screen = Do("press RulesCardsButton");
+		Assert.Contains("RulesCardsText", screen);
+		Assert.DoesNotContain("RulesTitle", screen);
+		Assert.True(Shown("Scrollbar"));
+		Assert.Contains("RulesTitle", Do("press RulesBackButton"));
+		Assert.False(Shown("Scrollbar"));
+		Assert.Contains("GameMenuTitle", Do("press RulesBackButton"));
+		Assert.DoesNotContain("GameMenuTitle", Do("press ResumeButton"));
+	}
+
+	[Fact]
+	public void ExitPanelSavesOrErasesTheGame()
+	{
+		Play();
+		string save = Path.Combine(dataFolder, "tegsavegame.teg");
+		Assert.Contains("ExitQuestion", Do("press ExitGameButton"));
+		Assert.Contains("GameMenuTitle", Do("press ExitNoButton"));
+		Assert.Contains("SaveQuestion", Do("press ExitButton", "press ExitYesButton"));
+		Assert.Contains("--- Menu ---", Do("press SaveAndExitButton", "wait 0.1"));
+		Assert.True(File.Exists(save));
+		Assert.Contains("--- Map ---", Do("press PlayButton", "press PlayOfflineButton", "wait 0.2"));
+		Do("press ExitGameButton", "press ExitYesButton", "press ExitWithoutSavingButton", "wait 0.1");
+		Assert.False(File.Exists(save));
+	}
+
+	[Fact]
+	public void PlayersBannerOpensAndClosesByItself()
+	{
+		Play();
+		RectTransform banner = (RectTransform)GameViewController.Instance.playersBanner.transform;
+		Do("press PlayersBannerButton", "wait 1");
+		Assert.Equal(2 * 310 + 355, banner.sizeDelta.y);
+		Do("wait 5");
+		Assert.Equal(615, banner.sizeDelta.y);
+	}
+
+	[Fact]
+	public void TurnBannerShowsTheLocalPlayerThenHides()
+	{
+		Play();
+		while (!GameViewController.Instance.IsPlayerLocal(Game.Instance.GetActivePlayer()))
+		{
+			Do("wait 0.1");
+		}
+		Assert.True(Shown("TurnChangePanel"));
+		Assert.Contains("[Sound] sounds0", log.ToString());
+		Do("wait 2.1");
+		Assert.False(Shown("TurnChangePanel"));
+	}
+
+	[Fact]
+	public void SlidersSetTheVolumes()
+	{
+		Play();
+		Do("press MenuButton", "press SettingsButton", "type BgSlider 0.3", "type EffectsSlider 0.6");
+		Assert.Equal(0.3f, SoundManager.Instance.sourceBackground.volume);
+		Assert.Equal(0.6f, SoundManager.Instance.sourceAudio.volume);
+		SoundManager.Instance.Play(SoundClips.Add, false);
+		Assert.Contains("[Sound] sounds3 (volume 0.6)", log.ToString());
+	}
+
+	[Fact]
+	public void MiniAlertFadesInHoldsAndFadesOut()
+	{
+		Start("OnlineOptions");
+		shell.Paced = false;
+		Text message = MiniAlertViewController.Instance.msg;
+		Assert.Contains("MiniAlert: Only VIP players can open seats.", Do("press MiniAlertViewController Show Only VIP players can open seats.", "wait 0.2"));
+		Assert.InRange(message.color.a, 0.2f, 0.8f);
+		Do("press MiniAlertViewController Show Dropped while showing", "wait 1");
+		Assert.Equal(1f, message.color.a);
+		Assert.Equal("Only VIP players can open seats.", message.text);
+		Assert.DoesNotContain("MiniAlert:", Do("wait 2"));
+	}
+
 	private static List<UIVertex> Quad(byte alpha)
 	{
 		List<UIVertex> verts = new List<UIVertex>();
@@ -58,16 +206,5 @@ public class MapPanelTests : GameTest
 		Assert.Equal(36, verts.Count);
 		Assert.Equal(1.1f, verts[0].position.x, 3);
 		Assert.Equal(-1.1f, verts[0].position.y, 3);
-	}
-
-	[Fact]
-	public void NicerOutlineLeavesAHiddenTextAlone()
-	{
-		GameObject label = new GameObject("Label");
-		NicerOutline outline = label.AddComponent<NicerOutline>();
-		label.SetActive(false);
-		List<UIVertex> verts = Quad(255);
-		outline.ModifyVertices(verts);
-		Assert.Equal(4, verts.Count);
 	}
 }

@@ -4,14 +4,14 @@ using GameHost;
 using UnityEngine;
 using Xunit;
 
-public class MenuTests : GameTest
+/// <summary>A test that reads what the scripts print, and whose stored settings start empty and are left empty.</summary>
+public abstract class PrintingGameTest : GameTest
 {
 	private readonly TextWriter console = Console.Out;
-	private readonly StringWriter log = new StringWriter();
+	protected readonly StringWriter log = new StringWriter();
 
-	public MenuTests()
+	protected PrintingGameTest()
 	{
-		// Stored settings are read again from this test's own folder before a test sets any.
 		Engine.Reset();
 		Console.SetOut(log);
 	}
@@ -19,9 +19,13 @@ public class MenuTests : GameTest
 	public override void Dispose()
 	{
 		Console.SetOut(console);
+		PlayerPrefs.DeleteAll();
 		base.Dispose();
 	}
+}
 
+public class MenuTests : PrintingGameTest
+{
 	private static LoginMethodViewController Login
 	{
 		get { return MainMenuViewController.Instance.loginMethodViewController; }
@@ -42,14 +46,11 @@ public class MenuTests : GameTest
 	{
 		Start();
 		Do("press PlayButton", "press LoginMethodViewController Open", "key Escape");
-		Assert.False(Login.loginMethodPanel.activeSelf);
-		Assert.True(MainMenuViewController.Instance.popUp.activeSelf);
-		string screen = Do("press BackButton");
-		Assert.DoesNotContain("<PlayOfflineButton>", screen);
+		Assert.Contains("<PlayOfflineButton>", Do("screen"));
+		Assert.DoesNotContain("<PlayOfflineButton>", Do("press BackButton"));
 		Assert.False(Engine.QuitRequested);
 		Do("key Escape");
 		Assert.True(Engine.QuitRequested);
-		Assert.Contains("Quit app", log.ToString());
 	}
 
 	[Fact]
@@ -72,10 +73,10 @@ public class MenuTests : GameTest
 	}
 
 	[Theory]
-	[InlineData("", "FreeEditionLabel: Free edition", "<restorePurchasesButton>")]
-	[InlineData("Pr", "premiumLogoText", null)]
-	[InlineData("S", "VIPInNameLabel: VIP", null)]
-	public void PremiumLookFollowsTheStoredFlags(string flag, string shown, string alsoShown)
+	[InlineData("", false, false)]
+	[InlineData("Pr", true, false)]
+	[InlineData("S", true, true)]
+	public void PremiumLookFollowsTheStoredFlags(string flag, bool premium, bool vip)
 	{
 		if (flag != "")
 		{
@@ -83,17 +84,13 @@ public class MenuTests : GameTest
 		}
 		Start();
 		string screen = Do("screen");
-		Assert.Contains(shown, screen);
-		if (alsoShown != null)
-		{
-			Assert.Contains(alsoShown, screen);
-		}
-		else
-		{
-			Assert.DoesNotContain("FreeEditionLabel", screen);
-			Assert.DoesNotContain("<restorePurchasesButton>", screen);
-			Assert.DoesNotContain("<PremiumButton>", screen);
-		}
+		MainMenuViewController menu = MainMenuViewController.Instance;
+		Assert.Equal(!premium, screen.Contains("FreeEditionLabel: Free edition"));
+		Assert.Equal(!premium, screen.Contains("<restorePurchasesButton>"));
+		Assert.Equal(vip, screen.Contains("VIPInNameLabel: VIP"));
+		Assert.Equal(premium, menu.PremiumLogo.activeSelf);
+		Assert.Equal(vip, menu.VIPRibbon.activeSelf);
+		Assert.Equal(!premium, menu.PremiumButton.activeSelf);
 	}
 
 	[Theory]

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text.Json.Nodes;
 using com.shephertz.app42.paas.sdk.csharp;
 using com.shephertz.app42.paas.sdk.csharp.user;
@@ -58,43 +56,41 @@ public class StoreTests : GameTest
 	}
 
 	[Theory]
-	[InlineData("PremiumButton", "upselling", "TEG Premium")]
-	[InlineData("SubscriptionsButton", "subscriptionUpselling", "Subscripciones")]
-	public void MenuOffersOpenWithTheirImpressionEvent(string button, string panel, string label)
+	[InlineData("Menu", "PremiumButton", "upselling", "TEG Premium")]
+	[InlineData("Menu", "MainMenuUpsellingController ShowSubscriptionUpselling", "subscriptionUpselling", "Subscripciones")]
+	[InlineData("OnlineOptions", "PremiumButton", "upselling", "TEG Premium")]
+	[InlineData("OnlineOptions", "VIPButton", "subscriptionUpselling", "Subscripciones")]
+	public void OffersOpenWithTheirImpressionEvent(string scene, string press, string panel, string label)
 	{
-		Start();
-		if (button == "SubscriptionsButton")
-		{
-			Do("press MainMenuUpsellingController ShowSubscriptionUpselling");
-		}
-		else
-		{
-			Do("press " + button);
-		}
+		Start(scene);
+		Do("press " + press);
 		Assert.True(Shell.Find(panel).activeSelf);
 		Assert.Contains("[Analytics] Shopping / Impresiones / " + label, log.ToString());
 	}
 
-	[Fact]
-	public void MenuPurchaseAnsweredUnpaidShowsTheErrorAndUnlocksNothing()
+	[Theory]
+	[InlineData("Menu", "PremiumButton", "BuyPremiumButton")]
+	[InlineData("OnlineOptions", "VIPButton", "BuyAnnualButton")]
+	public void PurchaseAnsweredUnpaidShowsTheErrorAndUnlocksNothing(string scene, string open, string buy)
 	{
-		Start();
-		string screen = Do("press PremiumButton", "press BuyPremiumButton");
-		Assert.Contains("[Store] purchase of " + StoreController.PREMIUM_ID + " not paid", log.ToString());
-		Assert.Contains("errorText: " + Text("PurchaseError"), screen);
-		Assert.Contains("<PremiumButton>", screen);
-		Assert.DoesNotContain("<BuyPremiumButton>", screen);
+		Start(scene);
+		string screen = Do("press " + open, "press " + buy);
+		Assert.Contains(" not paid", log.ToString());
+		Assert.Contains(": " + Text("PurchaseError"), screen);
+		Assert.DoesNotContain("<" + buy + ">", screen);
 		Assert.False(Premium.HasPremium());
 	}
 
-	[Fact]
-	public void MenuPurchaseOfAnOwnedItemHasItsOwnText()
+	[Theory]
+	[InlineData("Menu")]
+	[InlineData("OnlineOptions")]
+	public void PurchaseOfAnOwnedItemHasItsOwnText(string scene)
 	{
-		Start();
-		Do("press MainMenuUpsellingController ShowSubscriptionUpselling", "press BuyMonthlyButton");
-		Unibiller.FailPurchaseForTest(StoreController.SUBSCRIPTION_MENSUAL_ID, Unibill.PurchaseFailureReason.ITEM_ALREADY_OWNED);
-		Assert.Contains("errorText: " + Text("PurchaseErrorAlreadyOwned"), Do());
-		Assert.False(Premium.HasSubscription());
+		Start(scene);
+		Do("press PremiumButton", "press BuyPremiumButton");
+		Unibiller.FailPurchaseForTest(StoreController.PREMIUM_ID, Unibill.PurchaseFailureReason.ItemAlreadyOwned);
+		Assert.Contains(": " + Text("PurchaseErrorAlreadyOwned"), Do());
+		Assert.False(Premium.HasPremium());
 	}
 
 	[Fact]
@@ -160,49 +156,24 @@ public class StoreTests : GameTest
 		Assert.Single(Lines("BILLY INITIALIZING BILLER"));
 	}
 
-	private string[] Lines(string text)
-	{
-		return log.ToString().Split('\n').Where(l => l.Trim() == text).ToArray();
-	}
-}
-
-/// <summary>Carrier billing against the game server stand-in, reached through the proxy setting.</summary>
-public class CarrierBillingTests : GameTest
-{
 	[Fact]
 	public void CarrierBillingGivesTimeAndLineButRefusesEveryRequest()
 	{
-		int port = 9400 + Environment.ProcessId % 500;
-		string dll = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "stubs", "GameServer", "bin", "Debug", "net10.0", "GameServer.dll");
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardOutput = true };
-		start.Environment["GAME_SERVER_PORT"] = port.ToString();
-		IWebProxy proxy = WebRequest.DefaultWebProxy;
-		using (Process server = Process.Start(start))
-		{
-			try
-			{
-				while (!server.StandardOutput.ReadLine().StartsWith("listening"))
-				{
-				}
-				// The proxy setting is read once a process; earlier tests may have read it already.
-				WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-				CarrierBillingPersonal billing = new CarrierBillingPersonal();
-				int success;
-				Assert.Equal("OK", billing.initialize("mail_1"));
-				Assert.Matches("^\"54[0-9]{10}\"$", billing.getAni());
-				Assert.Equal("OK", billing.suscribePersonal("mail_1", out success));
-				Assert.Equal(0, success);
-				billing.checkPinPersonal("mail_1", "1234", out success);
-				Assert.Equal(0, success);
-				billing.discardPinPersonal("mail_1", "1234", out success);
-				Assert.Equal(0, success);
-			}
-			finally
-			{
-				WebRequest.DefaultWebProxy = proxy;
-				server.Kill();
-			}
-		}
+		CarrierBillingPersonal billing = new CarrierBillingPersonal();
+		int success;
+		Assert.Equal("OK", billing.initialize("mail_1"));
+		Assert.Matches("^\"54[0-9]{10}\"$", billing.getAni());
+		Assert.Equal("OK", billing.suscribePersonal("mail_1", out success));
+		Assert.Equal(0, success);
+		billing.checkPinPersonal("mail_1", "1234", out success);
+		Assert.Equal(0, success);
+		billing.discardPinPersonal("mail_1", "1234", out success);
+		Assert.Equal(0, success);
+	}
+
+	private string[] Lines(string text)
+	{
+		return log.ToString().Split('\n').Where(l => l.Trim() == text).ToArray();
 	}
 }
 

@@ -56,6 +56,11 @@ namespace BestHTTP.WebSocket
 			{
 				Queue(() => socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None));
 			}
+			else
+			{
+				// A socket still connecting is given up, as the library aborts its request.
+				socket.Abort();
+			}
 		}
 
 		private void Queue(Func<Task> action)

@@ -11,13 +11,17 @@ namespace GameServer
 		public bool Bot;
 		public bool Lost;
 		public bool Quit;
+		public int Color;
+		public int Objective;
+		public MatchPlayer Killer;
 		// When the player's socket closed, while it stays closed.
 		public DateTime? Away;
 	}
 
 	/// <summary>
 	/// Follows troops, owners and turns from the relayed actions as the game's Game, AttackAction and
-	/// friends apply them, to know whose turn it is (a bot's needs HandleBot) and who was knocked out.
+	/// friends apply them, to know whose turn it is (a bot's needs HandleBot), who was knocked out and
+	/// when the match was won.
 	/// </summary>
 	public class Match
 	{
@@ -30,19 +34,36 @@ namespace GameServer
 		// The controller and bot last sent HandleBot, this turn.
 		public string HandedTo;
 
+		// ObjectiveManager.checkObjectiveAchieved's goals 1 to 9: nations to hold in each continent, 0 for all of it.
+		private static readonly string[] goals =
+		{
+			"AFRICA 0 AMENORTE 5 EUROPA 4", "AMESUR 0 EUROPA 7", "ASIA 0 AMESUR 2", "EUROPA 0 ASIA 4 AMESUR 2", "AMENORTE 0 ASIA 4 OCEANIA 2",
+			"OCEANIA 2 AFRICA 2 AMESUR 2 EUROPA 3 AMENORTE 4 ASIA 3", "OCEANIA 0 AMENORTE 0 EUROPA 2", "AMESUR 0 AFRICA 0 ASIA 4", "OCEANIA 0 AFRICA 0 AMENORTE 5",
+		};
+
+		private readonly Board board;
+		private readonly bool objectiveGame;
 		private readonly Dictionary<int, int> troops = new Dictionary<int, int>();
 		private readonly Dictionary<int, MatchPlayer> owners = new Dictionary<int, MatchPlayer>();
 		private int turn;
 		private int roundStart;
 		private int roundType;
 
-		public Match(string id, Dictionary<string, object> opening)
+		public Match(string id, Dictionary<string, object> opening, Board board)
 		{
 			Id = id;
 			Opening = opening;
+			this.board = board;
+			objectiveGame = Json.Int(opening["gameType"]) == 1;
 			foreach (Dictionary<string, object> playerHt in ((List<object>)opening["players"]).Cast<Dictionary<string, object>>())
 			{
-				MatchPlayer player = new MatchPlayer { Id = playerHt["playerId"].ToString(), Bot = Json.Int(playerHt["playerType"]) == 1 };
+				MatchPlayer player = new MatchPlayer
+				{
+					Id = playerHt["playerId"].ToString(),
+					Bot = Json.Int(playerHt["playerType"]) == 1,
+					Color = Json.Int(playerHt["colorId"]),
+					Objective = playerHt.ContainsKey("objectiveId") ? Json.Int(playerHt["objectiveId"]) : 0,
+				};
 				Players.Add(player);
 				foreach (object nationId in (List<object>)playerHt[OpeningState.NationsKey])
 				{
@@ -143,6 +164,12 @@ namespace GameServer
 				if (!owners.ContainsValue(defender))
 				{
 					Lose(defender);
+					defender.Killer = attacker;
+				}
+				if (objectiveGame && !Finished && Achieved(attacker))
+				{
+					Finished = true;
+					Players.ForEach(p => p.Lost = p != attacker);
 				}
 			}
 			else
@@ -150,6 +177,41 @@ namespace GameServer
 				troops[from] = attacking - attackerLosses;
 				troops[to] = defending - defenderLosses;
 			}
+		}
+
+		/// <summary>AttackAction.CheckObjectivesCompleted after a conquest: the player's objective, or 25 nations.</summary>
+		private bool Achieved(MatchPlayer player)
+		{
+			List<BoardNation> held = board.Nations.Where(n => owners[n.NationId] == player).ToList();
+			int objective = player.Objective;
+			if (held.Count >= 25)
+			{
+				return true;
+			}
+			if (objective >= 10 && objective <= 15)
+			{
+				MatchPlayer enemy = Players.Find(p => p.Color == objective - 10);
+				return enemy != null && enemy.Lost && enemy.Killer == player;
+			}
+			if (objective < 1 || objective > 9)
+			{
+				return false;
+			}
+			string[] goal = goals[objective - 1].Split(' ');
+			for (int i = 0; i < goal.Length; i += 2)
+			{
+				int count = board.Nations.Count(n => n.Continent == goal[i]);
+				int need = int.Parse(goal[i + 1]);
+				int have = held.Count(n => n.Continent == goal[i]);
+				if (need == 0 ? have != count : have < need)
+				{
+					return false;
+				}
+			}
+			// Objective 2 also needs three nations outside its continents, each bordering the other two.
+			List<BoardNation> outside = held.Where(n => n.Continent != "AMESUR" && n.Continent != "EUROPA").ToList();
+			return objective != 2 || outside.Any(a => outside.Any(b => a.Neighbours.Contains(b.NationId)
+				&& outside.Any(c => c != a && c != b && a.Neighbours.Contains(c.NationId) && b.Neighbours.Contains(c.NationId))));
 		}
 
 		/// <summary>Game.EndTurn's order of turns and rounds, skipping players who lost.</summary>

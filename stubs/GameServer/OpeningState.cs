@@ -5,17 +5,30 @@ using System.Linq;
 
 namespace GameServer
 {
-	/// <summary>The board facts the opening state needs: each nation's id and card type, and the map's initial reinforcement count.</summary>
+	/// <summary>The board facts the server needs: each nation's id, card type, continent and neighbours, and the map's initial reinforcement count.</summary>
 	public class Board
 	{
 		public List<BoardNation> Nations = new List<BoardNation>();
 		public int InitialReinforcementCount;
+
+		/// <summary>The host's board, the one its Map scene builds.</summary>
+		public static Board FromHost()
+		{
+			Board board = new Board { InitialReinforcementCount = GameHost.Board.InitialReinforcementCount };
+			foreach (var nation in GameHost.Board.Facts)
+			{
+				board.Nations.Add(new BoardNation { NationId = nation.Id, CardType = (int)nation.Card, Continent = nation.Continent.ToString(), Neighbours = nation.Neighbours });
+			}
+			return board;
+		}
 	}
 
 	public class BoardNation
 	{
 		public int NationId;
 		public int CardType;
+		public string Continent;
+		public int[] Neighbours;
 	}
 
 	public static class OpeningState

@@ -34,13 +34,7 @@ namespace GameServer
 			WebApplication app = builder.Build();
 			app.UseWebSockets();
 
-			// The host's board (host/Board.cs): fifteen nations, card types in turn, three initial reinforcements.
-			Board board = new Board { InitialReinforcementCount = 3 };
-			for (int id = 0; id < 15; id++)
-			{
-				board.Nations.Add(new BoardNation { NationId = id, CardType = id % 3 });
-			}
-			Realtime realtime = new Realtime(board);
+			Realtime realtime = new Realtime(Board.FromHost());
 
 			app.MapGet("/", () => Results.Content(CheckPage, "text/html"));
 			app.MapGet("/serverIP", () => "127.0.0.1:" + port);

@@ -288,7 +288,7 @@ namespace GameServer
 		{
 			rooms.Remove(room);
 			List<Seat> seats = room.Seats.Where(seat => seat.State == Seat.Human || seat.State == Seat.Cpu).ToList();
-			Match match = new Match("match_" + (++lastMatch), OpeningState.Build(seats, room.GameType, board));
+			Match match = new Match("match_" + (++lastMatch), OpeningState.Build(seats, room.GameType, board), board);
 			match.Timer = TurnSeconds;
 			matches[match.Id] = match;
 			foreach (Seat seat in room.Humans)
