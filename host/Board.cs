@@ -111,7 +111,8 @@ namespace GameHost
 			return map;
 		}
 
-		private static Nation Nation(string name, int id, GameObject parent)
+		/// <summary>A nation of the board: its picture, tank, troops and owner labels, with no links yet.</summary>
+		public static Nation Nation(string name, int id, GameObject parent)
 		{
 			GameObject go = Obj(name, parent);
 			go.AddComponent<SpriteRenderer>();

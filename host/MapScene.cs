@@ -121,6 +121,13 @@ namespace GameHost
 			Button("FortifyButton", attack, view, "Fortify");
 			Button("EndTurnButton", attack, view, "EndLocalPlayerTurn");
 
+			view.timerObj = Obj("timerObj", root, false);
+			view.timerText = Label("timerText", view.timerObj);
+			view.timerImg = Make<Image>("timerImg", view.timerObj);
+			view.reconnectPanel = Obj("reconnectPanel", root, false);
+			view.reconnectLabel = Label("reconnectLabel", view.reconnectPanel);
+			Button("QuitReconnectingButton", view.reconnectPanel, view, "QuitReconnecting");
+
 			PlayersBanner banner = view.playersBanner = Make<PlayersBanner>("PlayersBanner", root);
 			banner.PlayersContainer = Obj("PlayersContainer", banner.gameObject);
 			banner.displayButton = Button("PlayersBannerButton", banner.gameObject, banner, "click").gameObject;

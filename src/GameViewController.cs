@@ -1323,7 +1323,7 @@ public class GameViewController : MonoBehaviour {
 				// No card is given to a player already holding 5. Otherwise a card needs 2 or more
 				// conquests this turn, or exactly 1 conquest while fewer than 3 exchanges have
 				// been made.
-				if(activePlayer.Cards.Count != 5){
+				if(activePlayer.Cards.Count != 5 && this.game.cardsList.Exists(c => !c.HeldByPlayer)){
 					if(activePlayer.NumberOfConqueredNationsInTurn >= 2 ||
 						(activePlayer.NumberOfConqueredNationsInTurn == 1 && activePlayer.exchangesMade < 3)){
 						
@@ -1595,7 +1595,7 @@ public class GameViewController : MonoBehaviour {
 
 
 	private void OnApplicationQuit(){
-		if(!this.online)
+		if(!this.online && !this.game.Finished)
 			this.SaveGame();
 	}
 

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A highlight over a nation: a child object "Glow &lt;nation&gt;" with a tinted sprite. A lasting glow
-/// stays until its creator destroys it; a passing one (fade true) removes itself after a moment.
+/// stays until its creator destroys it; a passing one (fade true) removes itself after a moment. No
+/// nation gets no glow (null).
 /// </summary>
 public class Glow : MonoBehaviour
 {
@@ -13,6 +14,9 @@ public class Glow : MonoBehaviour
 
 	public static GameObject CreateGlowFor(Nation nation, bool fade = false)
 	{
+		// Clearing a selection asks for the glow of no nation: there is none.
+		if (nation == null)
+			return null;
 		GameObject glowObject = new GameObject("Glow " + nation.name);
 		glowObject.transform.parent = nation.transform;
 		glowObject.transform.position = nation.transform.position;

@@ -127,6 +127,7 @@ public class OfflineGameOptionsViewController : MonoBehaviour
 
   public void SetUpUnrestricted()
   {
+    restricted = false;
     foreach (Button b in restrictionButtons)
     {
       b.gameObject.SetActive(false);

@@ -168,6 +168,9 @@ public class Player : MonoBehaviour
 		while (actionQueue.Count > 0)
 		{
 			PlayerAction action = actionQueue[0];
+			// Online, the actions of several players arrive one after another: the oldest queued runs first.
+			if (!action.started && game.Players.Exists(p => p.actionQueue.Count > 0 && p.actionQueue[0].ActionId < action.ActionId))
+				return;
 			if (!action.started)
 				action.Run();
 			if (!action.fullyExecuted)
@@ -362,7 +365,8 @@ public class Player : MonoBehaviour
 	/// Restores what SaveState wrote. Only playerId, playerName, playerType, colorId and nations
 	/// are required; a missing key keeps its starting value. Owned nations get this player as their
 	/// owner (an entry may be a nation name or id). A computer player without a controller gets a
-	/// HardCPUPlayerController. Queued actions are dropped, as the state replaces their effects.
+	/// HardCPUPlayerController. Queued actions are dropped, as the state replaces their effects. The
+	/// game's count of people is taken again from the players restored so far.
 	/// </summary>
 	public void UpdateState(Hashtable ht)
 	{
@@ -427,12 +431,18 @@ public class Player : MonoBehaviour
 			}
 		}
 
+		// The offline game counts its people only when it is set up; a restored one counts them here.
+		game.humanPlayersOnGame = game.Players.FindAll(p => p.playerType == PlayerType.HUMAN_PLAYER_TYPE).Count;
+
 		if (playerType == PlayerType.CPU_PLAYER_TYPE && GetComponent<CPUPlayerController>() == null)
 		{
 			CPUPlayerController controller = gameObject.AddComponent<HardCPUPlayerController>();
 			controller.game = game;
 			controller.Player = this;
 		}
+		// Online, a bot plays only on the client the server hands it to (HandleBot), never the restored turns.
+		if (game.gvc != null && game.gvc.OnlineGame && GetComponent<CPUPlayerController>() != null)
+			GetComponent<CPUPlayerController>().enabled = false;
 	}
 
 	private Nation FindNation(string nameOrId)

@@ -22,6 +22,7 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataFolder);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataFolder);
 		GameServerProcess.EnsureStarted();
+		Engine.Reset();
 	}
 
 	protected void Start(string scene = "Menu")

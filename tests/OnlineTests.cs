@@ -1,16 +1,20 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using com.shephertz.app42.paas.sdk.csharp;
 using com.shephertz.app42.paas.sdk.csharp.user;
 using SimpleJSON;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +28,9 @@ public class OnlineTests : GameTest
 	private readonly TextWriter console = Console.Out;
 	private readonly StringWriter log = new StringWriter();
 	private readonly List<HostProcess> others = new List<HostProcess>();
+	// Accounts of their own, so that a match a test leaves on the server meets no other test.
+	private readonly string annId = "ann_" + Guid.NewGuid().ToString("N");
+	private readonly string bobId = "bob_" + Guid.NewGuid().ToString("N");
 
 	public OnlineTests()
 	{
@@ -71,8 +78,8 @@ public class OnlineTests : GameTest
 	/// <summary>Ann plays here, Bob in a host process of his own with a copy of the accounts; both are in the lobby.</summary>
 	private HostProcess TwoInTheLobby()
 	{
-		Account("mail_1", "ann", "secret");
-		Account("mail_2", "bob", "secret");
+		Account(annId, "ann", "secret");
+		Account(bobId, "bob", "secret");
 		HostProcess bob = Other(GameServerProcess.Port);
 		Start();
 		Assert.Contains("userName: ann", Do(SignIn("ann")));
@@ -88,6 +95,14 @@ public class OnlineTests : GameTest
 		HostProcess other = new HostProcess(folder, proxyPort);
 		others.Add(other);
 		return other;
+	}
+
+	/// <summary>The messages with COMMAND that the game sent while not connected (Online logs each).</summary>
+	private List<Hashtable> Sent(string command)
+	{
+		return Regex.Matches(log.ToString(), "^Not connected, message not sent: (.*)$", RegexOptions.Multiline)
+			.Select(m => MiniJsonExtensions.hashtableFromJson(m.Groups[1].Value.TrimEnd()))
+			.Where(message => (string)message["Command"] == command).ToList();
 	}
 
 	/// <summary>Hands the game a message as if the server had sent it.</summary>
@@ -110,10 +125,77 @@ public class OnlineTests : GameTest
 		return "{\"SlotState\":1,\"Username\":\"" + name + "\",\"UserId\":\"id_" + name + "\"}";
 	}
 
+	/// <summary>Ann creates a world domination room (seat 2 a computer player if asked), Bob takes seat 1 from the rooms list, Ann begins.</summary>
+	private HostProcess MatchOfTwo(bool bot)
+	{
+		HostProcess bob = TwoInTheLobby();
+		Do("press CreateRoomButton");
+		if (bot)
+		{
+			Do("press Cell2 click", "press Cell2 click");
+		}
+		Assert.Contains("Seat0: ann", Do("press DominationTypeButton", "press CreateButton", "wait 1.5"));
+		string rooms = bob.Do("wait 1", "press SeeRoomsButton", "wait 1.5");
+		string room = Regex.Match(rooms, "Room\\d+(?=Seat0: ann)").Value;
+		Assert.True(room != "", rooms);
+		Assert.Contains(room + "Seat1: bob", bob.Do("press " + room + "Seat1 click", "wait 1"));
+		string screen = Do("wait 0.5");
+		Assert.Contains("Seat1: bob", screen);
+		Assert.Contains("<BeginButton>" + Environment.NewLine, screen);
+		Assert.Contains("--- Map ---", Do("press BeginButton", "wait 1.5"));
+		Assert.Contains("--- Map ---", bob.Do("wait 1"));
+		return bob;
+	}
+
+	/// <summary>Lets both games run for the same time; returns Bob's screen.</summary>
+	private string Both(HostProcess bob, double seconds)
+	{
+		Task<string> there = Task.Run(() => bob.Do("wait " + seconds));
+		Do("wait " + seconds);
+		return there.Result;
+	}
+
+	/// <summary>The board on a screen: each nation's troops and owner.</summary>
+	private static string BoardOf(string screen)
+	{
+		screen = screen.Substring(screen.LastIndexOf("--- Map ---"));
+		return string.Join("\n", Regex.Matches(screen, "^\\w+(Troops|Owner): .*$", RegexOptions.Multiline).Select(m => m.Value.TrimEnd()));
+	}
+
+	/// <summary>Plays the turn of whichever person's turn it is, as a user would: all reinforcements on the strongest own nation, or one attack and the end of the turn.</summary>
+	private void PlayTurn(HostProcess bob)
+	{
+		Game game = Game.Instance;
+		Player player = game.GetActivePlayer();
+		if (player.playerType != PlayerType.HUMAN_PLAYER_TYPE || player.ActionQueue.Count > 0)
+		{
+			return;
+		}
+		Func<string[], string> act = player.playerId == annId ? (Func<string[], string>)(commands => Do(commands)) : commands => bob.Do(commands);
+		List<string> commands = new List<string>();
+		Nation strongest = player.NationsOwned.OrderByDescending(n => n.Troops).First();
+		if (player.PlayerPhase == PlayerPhase.REINFORCEMENTS)
+		{
+			commands.Add("tap " + strongest.name);
+			commands.AddRange(Enumerable.Repeat("press PlusButton", player.Reinforcements));
+			commands.Add("press StatusButton");
+		}
+		else
+		{
+			Nation enemy = strongest.connections.FirstOrDefault(n => n.Owner != player);
+			if (strongest.Troops > 1 && enemy != null)
+			{
+				commands.AddRange(new[] { "tap " + strongest.name, "tap " + enemy.name, "press attackButton", "wait 1.5" });
+			}
+			commands.Add("press EndTurnButton");
+		}
+		act(commands.ToArray());
+	}
+
 	[Fact]
 	public void PlayingOnlineFromTheMenuOpensTheLobby()
 	{
-		Account("mail_1", "ann", "secret");
+		Account(annId, "ann", "secret");
 		Start();
 		string screen = Do(SignIn("ann"));
 		Assert.Contains("--- OnlineOptions ---", screen);
@@ -121,13 +203,13 @@ public class OnlineTests : GameTest
 		Assert.Contains("roomsAvailable: ", screen);
 		Assert.Contains("roomsPlaying: ", screen);
 		Assert.Contains("{\"Command\":\"Connected\",\"RoomId\":\"nomansland\"}", log.ToString());
-		Assert.Equal("mail_1", Online.userId);
+		Assert.Equal(annId, Online.userId);
 	}
 
 	[Fact]
 	public void AnOldVersionAndAnUnreachableServerShowTheirAlerts()
 	{
-		Account("mail_1", "ann", "secret");
+		Account(annId, "ann", "secret");
 		int asked = 0;
 		Balancer balancer = null;
 		using (balancer = new Balancer(path => path == "/serverIP" ? "127.0.0.1:" + (++asked == 1 ? balancer.Port : 1)
@@ -141,14 +223,324 @@ public class OnlineTests : GameTest
 			Assert.Contains("--- Menu ---", screen);
 		}
 	}
+
+	[Fact]
+	public void AQuickMatchRoomStartsWhenFullAndEveryoneConfirms()
+	{
+		HostProcess bob = TwoInTheLobby();
+		string screen = Do("press QuickMatchButton", "wait 1");
+		Assert.Contains("Seat0: ann", screen);
+		Assert.Contains("Seat3: Cerrado", screen);
+		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanUnlock"), Do("press Seat3 click"));
+		screen = Do("press Seat1 click", "press Seat4 click", "wait 0.5");
+		Assert.Contains("Seat4: " + Text("BotName4"), screen);
+		Assert.Contains("<BeginButton> (off)", screen);
+
+		Assert.Contains("roomsAvailable: 1", bob.Do("wait 1"));
+		Assert.Contains("MatchFoundText", bob.Do("press QuickMatchButton", "wait 1"));
+		screen = Do("wait 0.5");
+		Assert.Contains("Seat2: bob", screen);
+		Assert.Contains("<BeginButton>" + Environment.NewLine, screen);
+		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanKick"), Do("wait 2", "press Seat2 click"));
+		bob.Do("press ConfirmMatchButton");
+		Assert.Contains("--- Map ---", Do("press ConfirmMatchButton", "wait 1"));
+		Assert.Contains("--- Map ---", bob.Do("wait 0.5"));
+
+		Assert.Contains("--- Menu ---", bob.Do("press ExitGameButton", "press ExitYesButton", "wait 1"));
+		int color = Game.Instance.GetPlayerWithId(bobId).colorId;
+		Assert.Contains("alertMessage: " + string.Format(Text("GeneralLeft"), ColorManager.getHexColor(color), "bob"), Do("wait 1"));
+		Assert.False(Game.Instance.Finished);
+	}
+
+	[Fact]
+	public void EveryActionIsAppliedOnTheOtherClientInStep()
+	{
+		HostProcess bob = MatchOfTwo(true);
+		Func<string, string> owners = screen => string.Join("\n", BoardOf(screen).Split('\n').Where(line => line.Contains("Owner")));
+		Assert.Equal(owners(Do()), owners(bob.Do()));
+		Stopwatch time = Stopwatch.StartNew();
+		while ((Game.Instance.RoundType != RoundType.NORMAL_ROUND || Game.Instance.GetActivePlayer().playerType == PlayerType.CPU_PLAYER_TYPE) && time.Elapsed.TotalSeconds < 90)
+		{
+			PlayTurn(bob);
+			Both(bob, 1);
+		}
+		string there = Both(bob, 2);
+		Assert.Equal(BoardOf(Do()), BoardOf(there));
+		string received = log.ToString() + bob.All;
+		Assert.Contains("\"FromUserId\":\"cpu2\"", received);
+		Assert.Contains("ATTACK_ACTION", received);
+		Assert.Matches("timerText: 0:\\d\\d", there);
+	}
+
+	[Fact]
+	public void AfterLostPingsTheGameReconnectsAndARunningMatchIsRejoined()
+	{
+		HostProcess bob = MatchOfTwo(false);
+		if (Game.Instance.GetActivePlayer().playerId == annId)
+		{
+			PlayTurn(bob);
+			Both(bob, 1);
+		}
+		Online.Instance.websocket.Close();
+		shell.Paced = false;
+		PlayTurn(bob);
+		Assert.Contains("reconnectLabel: " + Text("Reconnecting") + " (1)", Do("wait 16"));
+		shell.Paced = true;
+		string there = Both(bob, 2);
+		Assert.Contains("\"Command\":\"Resynch\"", log.ToString());
+		Assert.Equal(BoardOf(Do()), BoardOf(there));
+
+		Online.Disconnect();
+		Start();
+		string screen = Do("press PlayButton", "press PlayOnlineButton", "wait 1.5");
+		Assert.Contains("RejoinMatchText: " + Text("RejoinMatchText"), screen);
+		Do("press RejoinMatchButton", "wait 1");
+		Assert.Equal(BoardOf(Both(bob, 1)), BoardOf(Do()));
+	}
+
+	[Fact]
+	public void WhenTheOtherPlayerLeavesTheGameIsOverAndItsResultRecorded()
+	{
+		HostProcess bob = MatchOfTwo(false);
+		Assert.Contains("--- Menu ---", bob.Do("press ExitGameButton", "press ExitYesButton", "wait 1"));
+		string screen = Do("wait 1");
+		Assert.Contains("alertMessage: " + string.Format(Text("GeneralLeftYouWon"), ColorManager.getHexColor(Game.Instance.GetPlayerWithId(bobId).colorId), "bob"), screen);
+		Assert.Contains("winnerName: ann", Do("press AlertOkButton"));
+		Assert.Contains("--- OnlineOptions ---", Do("press GameOverCloseButton", "wait 1"));
+		JsonNode result = StoreTests.App42(dataFolder)["documents"].AsArray().First(d => (string)d["collection"] == "WG_Scoring")["json"];
+		Assert.Equal(annId, (string)result["username"]);
+		Assert.Equal("true", (string)result["wonMatch"]);
+		Assert.Equal("2", (string)result["initialHumanPlayers"]);
+		Assert.StartsWith("match_", (string)result["roomId"]);
+	}
+
+	/// <summary>An opening state for PLAYERS ("id:name" in turn order, cpu ids are bots): nations dealt in turn, the first to place 3.</summary>
+	private static Hashtable Opening(params string[] players)
+	{
+		ArrayList nations = new ArrayList();
+		ArrayList cards = new ArrayList();
+		ArrayList seats = new ArrayList();
+		int count = GameHost.Board.NationNames.Count();
+		for (int id = 0; id < count; id++)
+		{
+			nations.Add(new Hashtable { { "troops", 1 }, { "troopsReceivedThisRound", 0 } });
+			cards.Add(new Hashtable { { "nationId", id }, { "cardType", id % 3 }, { "heldByPlayer", false }, { "alreadyUsed", false } });
+		}
+		for (int i = 0; i < players.Length; i++)
+		{
+			string[] player = players[i].Split(':');
+			ArrayList owned = new ArrayList();
+			for (int id = i; id < count; id += players.Length)
+			{
+				owned.Add(id);
+			}
+			seats.Add(new Hashtable { { "playerId", player[0] }, { "playerName", player[1] }, { "playerType", player[0].StartsWith("cpu") ? 1 : 0 },
+				{ "colorId", i }, { "phase", i == 0 ? 1 : 0 }, { "reinforcements", i == 0 ? 3 : 0 }, { "nations", owned } });
+		}
+		return new Hashtable { { "map", new Hashtable { { "nations", nations } } }, { "cards", cards }, { "players", seats }, { "gameType", 2 },
+			{ "initialTroopCountPerNation", 1 }, { "playersTurnIndex", 0 }, { "roundNumber", 0 }, { "roundType", 0 }, { "roundStartPlayerIndex", 0 },
+			{ "nationsPerReinforcementRatio", 2 }, { "currentCardIndex", 0 }, { "lastActionId", 0 } };
+	}
+
+	/// <summary>Ann (mail_1) in the lobby gets StartMatch with the opening state: the match's map is on.</summary>
+	private string StartMatch(params string[] players)
+	{
+		Online.userId = "mail_1";
+		Start("OnlineOptions");
+		shell.Paced = false;
+		Receive(new Hashtable { { "Command", "StartMatch" }, { "MatchId", "match_9" }, { "Game", Opening(players) } }.toJson());
+		return Do("wait 0.2");
+	}
+
+	private static string Action(int id, string from, string type, string data = "")
+	{
+		return "{\"Command\":\"GameMessage\",\"MatchId\":\"match_9\",\"SenderId\":\"" + from + "\",\"ActionData\":{\"ActionId\":" + id
+			+ ",\"FromUserId\":\"" + from + "\",\"ActionType\":\"" + type + "\"" + data + "}}";
+	}
+
+	private static readonly string BobPlaces = Action(0, "mail_2", "PLACE_TROOP_ACTION", ",\"NationIds\":[0],\"Troops\":[3]");
+	private static readonly string BobEnds = Action(1, "mail_2", "END_TURN_ACTION");
+
+	[Fact]
+	public void TheLobbyCountsAndListsTheRoomsEverySecond()
+	{
+		Online.userId = "mail_1";
+		Start("OnlineOptions");
+		shell.Paced = false;
+		string list = "{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":3,\"List\":[" + Room(4, 1, Person("ann"), OpenSeat, CpuSeat, ClosedSeat, OpenSeat, ClosedSeat)
+			+ "," + Room(7, 2, Person("bob"), Person("carl"), OpenSeat, ClosedSeat, OpenSeat, ClosedSeat) + "]}";
+		Receive(list);
+		string screen = Do("wait 0.1");
+		Assert.Contains("roomsAvailable: 2", screen);
+		Assert.Contains("roomsPlaying: 3", screen);
+		Assert.Contains("GetMatchLobbyList", log.ToString());
+
+		Receive(list);
+		screen = Do("press SeeRoomsButton", "wait 0.2");
+		Assert.Contains("Room4Type: Objetivos secretos", screen);
+		Assert.Contains("Room4Seat2: " + Text("BotName2"), screen);
+		Assert.Contains("Room7Seat1: carl", screen);
+		Assert.Contains("Room7Seat2FreeText", screen);
+		Receive("{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":3,\"List\":[" + Room(7, 2, Person("bob"), Person("carl"), Person("dan"), ClosedSeat, OpenSeat, ClosedSeat) + "]}");
+		screen = Do("wait 0.2");
+		Assert.DoesNotContain("Room4", screen);
+		Assert.Contains("Room7Seat2: dan", screen);
+
+		Do("press Room7Seat4 click");
+		Hashtable join = Sent("JoinRoom").Last();
+		Assert.Equal("matchLobby_7", join["RoomId"]);
+		Assert.Equal(4.0, ((Hashtable)join["Data"])["Slot"]);
+		Receive("{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":0,\"List\":[]}");
+		screen = Do("press BackButton", "wait 0.1");
+		Assert.Contains("roomsAvailable: 0", screen);
+		Assert.Contains("<SeeRoomsButton> (off)", screen);
+		Assert.Contains("--- Menu ---", Do("press BackButton", "wait 0.1"));
+		Assert.Equal("nomansland", Sent("JoinRoom").Last()["RoomId"]);
+	}
+
+	[Fact]
+	public void TheRoomSetUpKeepsItsClosingLimitsAndSendsTheSeats()
+	{
+		Start("OnlineOptions");
+		shell.Paced = false;
+		string screen = Do("press CreateRoomButton");
+		Assert.Contains("Cell3: Cerrado", screen);
+		Assert.Contains("ObjectiveTypeOnText: chosen", screen);
+		Assert.Contains("Cell1: Nuevo jugador", Do("press Cell1 click", "press Cell1 click", "press Cell1 click"));
+		Assert.Equal(2, CreateRoomViewController.Instance.blockedUsers);
+		Do("press DominationTypeButton", "press Cell2 click", "press Cell2 click", "press Cell4 click", "press Cell4 click");
+		Assert.Contains("Cell4: Cerrado", Do("press Cell4 click"));
+		Do("press CreateButton");
+		Hashtable create = Sent("CreateMatchLobby").Single();
+		Assert.Equal(2.0, create["GameType"]);
+		Assert.Equal(new object[] { 0.0, 0.0, 2.0, 3.0, 3.0, 3.0 }, ((ArrayList)create["Slots"]).Cast<Hashtable>().Select(slot => slot["SlotState"]));
+	}
+
+	[Fact]
+	public void ACanceledQuickMatchAndAClosedRoomShowTheirAlerts()
+	{
+		Start("OnlineOptions");
+		shell.Paced = false;
+		Receive("{\"Command\":\"AutomatchCanceled\",\"KeepSearching\":true}");
+		string screen = Do("wait 0.1");
+		Assert.Contains("SearchingText", screen);
+		Assert.DoesNotContain("MatchFoundText", screen);
+		Receive("{\"Command\":\"AutomatchCanceled\",\"KeepSearching\":false}");
+		Assert.Contains("AlertMessage: Se le ha removido de la cola", Do("wait 0.1"));
+		Receive("{\"Command\":\"JoinRoomSuccess\",\"RoomId\":\"nomansland\"}");
+		Assert.DoesNotContain("SearchingText", Do("press AlertCloseButton", "wait 0.1"));
+		Assert.Single(Sent("JoinRoom"));
+
+		Receive("{\"Command\":\"UpdateMatchState\",\"MatchState\":" + Room(3, 1, OpenSeat, Person("ann"), CpuSeat, ClosedSeat, OpenSeat, ClosedSeat) + "}");
+		Assert.Contains("AlertMessage: " + Text("MatchClosed"), Do("wait 0.1"));
+		Assert.Equal(2, Sent("JoinRoom").Count);
+	}
+
+	[Fact]
+	public void GameMessagesApplyInOrderAndAGapAsksForAResynch()
+	{
+		string screen = StartMatch("mail_2:bob", "mail_1:ann");
+		Assert.Contains("--- Map ---", screen);
+		Assert.Contains("AlaskaOwner: bob", screen);
+		Receive(BobPlaces);
+		Receive(BobEnds);
+		screen = Do("wait 1");
+		Assert.Contains("AlaskaTroops: 4", screen);
+		Assert.Equal("mail_1", Game.Instance.GetActivePlayer().playerId);
+
+		Receive(Action(5, "mail_2", "END_TURN_ACTION"));
+		Receive(Action(2, "mail_1", "END_TURN_ACTION"));
+		Do("wait 0.2");
+		Assert.Equal("match_9", Sent("Resynch").Single()["MatchId"]);
+		Assert.Equal("mail_1", Game.Instance.GetActivePlayer().playerId);
+		Receive(new Hashtable { { "Command", "Resynch" }, { "MatchId", "match_9" }, { "Game", Opening("mail_2:bob", "mail_1:ann") } }.toJson());
+		Assert.Contains("AlaskaTroops: 1", Do("wait 0.2"));
+		Assert.Equal("mail_2", Game.Instance.GetActivePlayer().playerId);
+		Receive(BobPlaces);
+		Assert.Contains("AlaskaTroops: 4", Do("wait 1"));
+	}
+
+	[Fact]
+	public void TimerTicksSetTheTurnClockThatRunsDownBetweenThem()
+	{
+		StartMatch("mail_1:ann", "mail_2:bob");
+		Receive("{\"Command\":\"TimerTick\",\"Seconds\":30}");
+		Assert.Contains("timerText: 0:30", Do("wait 0.1"));
+		Assert.Contains("timerText: 0:27", Do("wait 3"));
+		Receive("{\"Command\":\"TimerTick\",\"Seconds\":25}");
+		Assert.Contains("timerText: 0:25", Do("wait 0.1"));
+	}
+
+	[Fact]
+	public void OnlyTheBotHandedToThisClientPlaysAndNotTheTurnsAResynchReplays()
+	{
+		StartMatch("mail_1:ann", "cpu1:CPU 2", "cpu2:CPU 3");
+		CPUPlayerController first = Game.Instance.GetPlayerWithId("cpu1").GetComponent<CPUPlayerController>();
+		CPUPlayerController second = Game.Instance.GetPlayerWithId("cpu2").GetComponent<CPUPlayerController>();
+		Assert.False(first.enabled || second.enabled);
+		Receive("{\"Command\":\"HandleBot\",\"ControllerId\":\"mail_1\",\"BotId\":\"cpu2\"}");
+		Do("wait 0.1");
+		Assert.True(second.enabled && !first.enabled);
+		Assert.Single(Sent("HandleBotOk"));
+		Receive(new Hashtable { { "Command", "Resynch" }, { "MatchId", "match_9" }, { "Game", Opening("mail_1:ann", "cpu1:CPU 2", "cpu2:CPU 3") } }.toJson());
+		Do("wait 0.1");
+		Assert.False(second.enabled);
+		Receive("{\"Command\":\"HandleBot\",\"ControllerId\":\"mail_1\",\"BotId\":\"cpu2\"}");
+		Receive("{\"Command\":\"HandleBot\",\"ControllerId\":\"mail_2\",\"BotId\":\"cpu1\"}");
+		Do("wait 0.2");
+		Assert.False(first.enabled || second.enabled);
+		Assert.Equal(2, Sent("HandleBotOk").Count);
+	}
+
+	[Fact]
+	public void APlayerWhoQuitsIsShownLostAndTheirTurnPasses()
+	{
+		StartMatch("mail_2:bob", "mail_1:ann", "mail_3:carl");
+		Receive("{\"Command\":\"PlayerQuit\",\"Player\":\"mail_2\"}");
+		string screen = Do("wait 0.2");
+		Assert.Contains("alertMessage: " + string.Format(Text("GeneralLeft"), ColorManager.getHexColor(0), "bob"), screen);
+		Assert.True(Game.Instance.GetPlayerWithId("mail_2").Lost);
+		Assert.False(Game.Instance.Finished);
+		Assert.Equal("mail_1", Game.Instance.GetActivePlayer().playerId);
+	}
+
+	[Fact]
+	public void AReconnectionToAMatchThatEndedSaysSoAndLeaves()
+	{
+		StartMatch("mail_1:ann", "mail_2:bob");
+		Online.ServerIP = "127.0.0.1:" + GameServerProcess.Port;
+		Assert.Contains("reconnectLabel: " + Text("Reconnecting") + " (1)", Do("wait 16"));
+		Assert.Equal(5, Sent("Ping").Count);
+		shell.Paced = true;
+		Assert.Contains("alertMessage: " + Text("GameAlreadyOver"), Do("wait 1"));
+		Assert.Contains("--- OnlineOptions ---", Do("press AlertOkButton", "wait 1"));
+	}
+
+	[Fact]
+	public void ASocketThatCannotOpenQueuesConnectFailed()
+	{
+		Online.ServerIP = "127.0.0.1:1";
+		Online.Connect();
+		string message = null;
+		for (int i = 0; i < 100 && message == null; i++)
+		{
+			Thread.Sleep(20);
+			Engine.Frame(0.05f);
+			message = Online.GetMessage();
+		}
+		Assert.Equal("{\"Command\":\"ConnectFailed\"}", message);
+	}
 }
 
 /// <summary>Another copy of the game: the host program in its own process, data folder and proxy setting, fed commands on its input.</summary>
 public sealed class HostProcess : IDisposable
 {
 	private readonly Process process;
-	private readonly StringBuilder printed = new StringBuilder();
 	private int calls;
+	private int read;
+
+	/// <summary>Everything the program printed.</summary>
+	public readonly StringBuilder All = new StringBuilder();
 
 	public HostProcess(string folder, int proxyPort)
 	{
@@ -156,7 +548,6 @@ public sealed class HostProcess : IDisposable
 		{
 			RedirectStandardInput = true,
 			RedirectStandardOutput = true,
-			UseShellExecute = false,
 		};
 		start.Environment["GAME_DATA_DIR"] = folder;
 		start.Environment["http_proxy"] = "http://127.0.0.1:" + proxyPort;
@@ -164,9 +555,9 @@ public sealed class HostProcess : IDisposable
 		process = Process.Start(start);
 		process.OutputDataReceived += (sender, line) =>
 		{
-			lock (printed)
+			lock (All)
 			{
-				printed.AppendLine(line.Data);
+				All.AppendLine(line.Data);
 			}
 		};
 		process.BeginOutputReadLine();
@@ -176,40 +567,28 @@ public sealed class HostProcess : IDisposable
 	public string Do(params string[] commands)
 	{
 		string mark = "? unknown command done" + (++calls);
-		foreach (string command in commands)
-		{
-			process.StandardInput.WriteLine(command);
-		}
-		process.StandardInput.WriteLine("screen");
-		process.StandardInput.WriteLine("done" + calls);
+		process.StandardInput.WriteLine(string.Join("\n", commands.Append("screen").Append("done" + calls)));
 		Stopwatch waited = Stopwatch.StartNew();
-		while (true)
+		while (waited.Elapsed.TotalSeconds < 60)
 		{
-			lock (printed)
+			lock (All)
 			{
-				string text = printed.ToString();
+				string text = All.ToString(read, All.Length - read);
 				int end = text.IndexOf(mark);
 				if (end >= 0)
 				{
-					printed.Remove(0, end + mark.Length);
+					read += end + mark.Length;
 					return text.Substring(0, end);
 				}
 			}
-			Assert.True(waited.Elapsed.TotalSeconds < 60, "the other game did not answer");
 			Thread.Sleep(20);
 		}
+		throw new TimeoutException("the other game did not answer");
 	}
 
 	public void Dispose()
 	{
-		try
-		{
-			process.StandardInput.WriteLine("quit");
-			process.StandardInput.Close();
-		}
-		catch (IOException)
-		{
-		}
+		process.StandardInput.WriteLine("quit");
 		if (!process.WaitForExit(5000))
 		{
 			process.Kill();

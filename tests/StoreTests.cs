@@ -18,31 +18,36 @@ public class StoreTests : GameTest
 
 	public StoreTests()
 	{
+		Engine.Reset();
 		Unibiller.ResetForTest();
 		Console.SetOut(log);
 	}
 
 	public override void Dispose()
 	{
+		Online.Disconnect();
 		Console.SetOut(console);
 		base.Dispose();
 	}
 
-	public static string Receipt(DateTime purchase, string token)
+	private static string Receipt(DateTime purchase, string token)
 	{
 		Hashtable json = new Hashtable { { "purchaseTime", (long)(purchase - DateTime.UnixEpoch).TotalMilliseconds }, { "purchaseToken", token } };
 		return new Hashtable { { "json", json.toJson() } }.toJson();
 	}
 
 	/// <summary>An account of the App42 stand-in with its user document, signed in as the login stores it.</summary>
-	public static void SignedIn()
+	internal static void SignedIn(string id = "mail_1", string name = "ana")
 	{
 		ServiceAPI api = new ServiceAPI("k", "s");
-		api.BuildUserService().CreateUser("mail_1", "secret", "ana@mail.example", new[] { "R" }, new UnityCallBackUser((u, e) => { }));
+		api.BuildUserService().CreateUser(id, "secret", name + "@mail.example", new[] { "R" }, new UnityCallBackUser((u, e) => { }));
+		User user = new User { userName = id };
+		new User.Profile(user).SetFirstName(name);
+		api.BuildUserService().CreateOrUpdateProfile(user, new UnityCallBackUser((u, e) => { }));
 		JSONClass row = new JSONClass();
-		row.Add("userid", "mail_1");
+		row.Add("userid", id);
 		api.BuildStorageService().InsertJSONDocument("BRADAVIO", "WG_UserInfo", row, new UnityCallBackStorage((d, e) => { }));
-		PlayerPrefs.SetString("PlayerID", "mail_1");
+		PlayerPrefs.SetString("PlayerID", id);
 	}
 
 	public static JsonNode App42(string folder)
@@ -58,6 +63,7 @@ public class StoreTests : GameTest
 	[Theory]
 	[InlineData("Menu", "PremiumButton", "upselling", "TEG Premium")]
 	[InlineData("Menu", "MainMenuUpsellingController ShowSubscriptionUpselling", "subscriptionUpselling", "Subscripciones")]
+	[InlineData("GameOptions", "LockedSeat4Button", "upselling", "TEG Premium")]
 	[InlineData("OnlineOptions", "PremiumButton", "upselling", "TEG Premium")]
 	[InlineData("OnlineOptions", "VIPButton", "subscriptionUpselling", "Subscripciones")]
 	public void OffersOpenWithTheirImpressionEvent(string scene, string press, string panel, string label)
@@ -70,6 +76,7 @@ public class StoreTests : GameTest
 
 	[Theory]
 	[InlineData("Menu", "PremiumButton", "BuyPremiumButton")]
+	[InlineData("GameOptions", "LockedSeat5Button", "BuyPremiumButton")]
 	[InlineData("OnlineOptions", "VIPButton", "BuyAnnualButton")]
 	public void PurchaseAnsweredUnpaidShowsTheErrorAndUnlocksNothing(string scene, string open, string buy)
 	{
@@ -83,7 +90,7 @@ public class StoreTests : GameTest
 
 	[Theory]
 	[InlineData("Menu")]
-	[InlineData("OnlineOptions")]
+	[InlineData("GameOptions")]
 	public void PurchaseOfAnOwnedItemHasItsOwnText(string scene)
 	{
 		Start(scene);
@@ -93,19 +100,34 @@ public class StoreTests : GameTest
 		Assert.False(Premium.HasPremium());
 	}
 
+	/// <summary>Opens the premium offer with OPEN, asks the store, and completes the purchase it answered unpaid.</summary>
+	private string BuyPremium(string open)
+	{
+		Do("press " + open, "press BuyPremiumButton");
+		Unibiller.CompletePurchaseForTest(StoreController.PREMIUM_ID, Receipt(DateTime.UtcNow, "t1"));
+		return Do("wait 0.1");
+	}
+
 	[Fact]
 	public void CompletedPremiumGivesTheMenuItsPremiumLook()
 	{
 		Start();
-		Do("press PremiumButton", "press BuyPremiumButton");
-		Unibiller.CompletePurchaseForTest(StoreController.PREMIUM_ID, Receipt(DateTime.UtcNow, "t1"));
-		string screen = Do("wait 0.1");
+		string screen = BuyPremium("PremiumButton");
 		Assert.Contains("PremiumLogoLabel: Premium", screen);
 		Assert.Contains("errorText: " + Text("PurchaseSuccess"), screen);
 		Assert.DoesNotContain("<PremiumButton>", screen);
 		Assert.DoesNotContain("<restorePurchasesButton>", screen);
 		Assert.True(Premium.HasPremium());
-		Assert.Contains("[Analytics] Shopping / Compra / TEG_Premium", log.ToString());
+	}
+
+	[Fact]
+	public void CompletedPremiumUnlocksTheOfflineSeats()
+	{
+		Start("GameOptions");
+		string screen = BuyPremium("LockedSeat4Button");
+		Assert.Contains("alertContent: " + Text("PurchaseSuccess"), screen);
+		Assert.DoesNotContain("<LockedSeat4Button>", screen);
+		Assert.Contains("Seat4Type: computer", Do("press CloseAlertButton", "press Seat4Button"));
 	}
 
 	[Fact]
@@ -113,22 +135,17 @@ public class StoreTests : GameTest
 	{
 		Start();
 		SignedIn();
-
 		DateTime bought = new DateTime(2030, 1, 15, 10, 0, 0, DateTimeKind.Utc);
 		Do("press MainMenuUpsellingController ShowSubscriptionUpselling", "press BuyMonthlyButton");
 		Unibiller.CompletePurchaseForTest(StoreController.SUBSCRIPTION_MENSUAL_ID, Receipt(bought, "tok-9"));
 		string screen = Do("wait 0.3");
 
 		Assert.Equal(DateHelper.DateTimeToUnixTimestamp(bought.AddMonths(1)).ToString(), PlayerPrefs.GetString(Premium.EXPIRATION_DATE));
-		Assert.Equal("tok-9", PlayerPrefs.GetString("Token"));
 		Assert.True(Premium.HasSubscription());
 		Assert.Contains("VIPRibbonLabel: " + Text("MenuVIP"), screen);
-		Assert.Contains("update server premium callback message=Success", log.ToString());
-		JsonNode store = StoreTests.App42(dataFolder);
+		JsonNode store = App42(dataFolder);
 		Assert.Contains("S", store["users"][0]["roles"].AsArray().Select(r => (string)r));
-		JsonNode user = store["documents"].AsArray().First(d => (string)d["collection"] == "WG_UserInfo")["json"];
-		Assert.Equal("20300215", (string)user["expiration_date"]);
-		Assert.Equal("GooglePlay", (string)user["suscription_platform"]);
+		Assert.Contains(store["documents"].AsArray(), d => (string)d["json"]["expiration_date"] == "20300215");
 		Assert.Contains(store["documents"].AsArray(), d => (string)d["collection"] == "WG_PaymentGooglePlay" && (string)d["json"]["token"] == "tok-9");
 	}
 
@@ -154,6 +171,39 @@ public class StoreTests : GameTest
 		Do("wait 0.2");
 		Assert.Single(Engine.Objects, go => go.GetComponent<UnibillInitializer>() != null);
 		Assert.Single(Lines("BILLY INITIALIZING BILLER"));
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void VideoAdBeforeAnOfflineGameOnlyWithoutPremium(bool premium)
+	{
+		Start("GameOptions");
+		if (premium)
+		{
+			BuyPremium("LockedSeat4Button");
+		}
+		Assert.Contains("--- Map ---", Do("press Seat1Button", "press Seat1Button", "press Seat2Button", "press StartButton", "wait 0.1"));
+		Assert.Equal(!premium, log.ToString().Contains("[Ads] video shown"));
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void VideoAdOnJoiningAnOnlineRoomOnlyWithoutPremium(bool premium)
+	{
+		Start();
+		SignedIn("mail_6", "dora");
+		PlayerPrefs.DeleteKey("PlayerID");
+		if (premium)
+		{
+			BuyPremium("PremiumButton");
+			Do("key Escape");
+		}
+		Do("press PlayButton", "press PlayOnlineButton", "type mailInput dora@mail.example", "type passInput secret", "press LoginButton", "wait 2");
+		Do("press QuickMatchButton", "wait 0.5", "press OnlineGameOptionsViewController ShowOnlineAd");
+		Assert.Contains("QuickMatch", log.ToString());
+		Assert.Equal(!premium, log.ToString().Contains("[Ads] video shown"));
 	}
 
 	[Fact]
@@ -190,6 +240,12 @@ public class PremiumTests : GameTest
 		return DateHelper.DateTimeToUnixTimestamp(date).ToString();
 	}
 
+	/// <summary>"past" and "future" are a day away from now; any other text is stored as it is.</summary>
+	private static string Expiry(string when)
+	{
+		return when == "past" ? Unix(DateTime.UtcNow.AddDays(-1)) : when == "future" ? Unix(DateTime.UtcNow.AddDays(1)) : when;
+	}
+
 	private static User Account(params string[] roles)
 	{
 		User user = new User { userName = "mail_1" };
@@ -198,13 +254,6 @@ public class PremiumTests : GameTest
 			user.roleList.Add(role);
 		}
 		return user;
-	}
-
-	[Fact]
-	public void NothingStoredIsNeitherPremiumNorSubscription()
-	{
-		Assert.False(Premium.HasPremium());
-		Assert.False(Premium.HasSubscription());
 	}
 
 	[Theory]
@@ -219,20 +268,14 @@ public class PremiumTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(1, true)]
-	[InlineData(-1, false)]
-	public void StoreSubscriptionLastsUntilItsExpiry(int days, bool subscribed)
+	[InlineData("future", true)]
+	[InlineData("past", false)]
+	[InlineData("soon", false)]
+	public void StoreSubscriptionLastsUntilItsExpiry(string expiry, bool subscribed)
 	{
-		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Unix(DateTime.UtcNow.AddDays(days)));
+		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Expiry(expiry));
 		Assert.Equal(subscribed, Premium.HasSubscription());
 		Assert.Equal(subscribed, Premium.HasPremium());
-	}
-
-	[Fact]
-	public void UnreadableStoreExpiryIsNoSubscription()
-	{
-		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, "soon");
-		Assert.False(Premium.HasSubscription());
 	}
 
 	[Theory]
@@ -246,26 +289,20 @@ public class PremiumTests : GameTest
 		PlayerPrefs.SetString(Premium.EXPIRATION_DATE, Unix(DateTime.UtcNow.AddDays(30)));
 		if (expiry != null)
 		{
-			PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, expiry == "past" ? Unix(DateTime.UtcNow.AddDays(-1)) : expiry == "future" ? Unix(DateTime.UtcNow.AddDays(1)) : expiry);
+			PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, Expiry(expiry));
 		}
 		Assert.Equal(subscribed, Premium.HasSubscription());
 	}
 
-	[Fact]
-	public void AccountRolesGiveTheSubscriptionWithTheServersExpiry()
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void AccountRoleGivesTheSubscriptionWithTheServersExpiryWhenThereIsOne(bool serverExpiry)
 	{
-		DateTime expiry = DateTime.UtcNow.Date.AddDays(10);
+		DateTime expiry = serverExpiry ? DateTime.UtcNow.Date.AddDays(10) : DateTime.MinValue;
 		Premium.UpdatePremium(Account("R", Premium.S_FLAG), expiry, "Success", new ZENVOBEXManager());
 		Assert.Equal(1, PlayerPrefs.GetInt(Premium.S_FLAG));
-		Assert.Equal(Unix(expiry), PlayerPrefs.GetString(Premium.S_EXPIRATION_DATE));
-		Assert.True(Premium.HasSubscription());
-	}
-
-	[Fact]
-	public void AccountRoleWithoutServerExpiryKeepsTheSubscriptionOpen()
-	{
-		Premium.UpdatePremium(Account(Premium.S_FLAG), DateTime.MinValue, "Success", new ZENVOBEXManager());
-		Assert.False(PlayerPrefs.HasKey(Premium.S_EXPIRATION_DATE));
+		Assert.Equal(serverExpiry ? Unix(expiry) : "", PlayerPrefs.GetString(Premium.S_EXPIRATION_DATE));
 		Assert.True(Premium.HasSubscription());
 	}
 

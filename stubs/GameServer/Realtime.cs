@@ -302,7 +302,8 @@ namespace GameServer
 		private void GameMessage(string userId, Dictionary<string, object> message, string text)
 		{
 			Match match = MatchOf(userId);
-			if (match == null || match.Player(userId).Quit)
+			// An action out of the match's order (a client acting on a state it has not caught up with) is dropped.
+			if (match == null || match.Player(userId).Quit || Json.Int(((Dictionary<string, object>)message["ActionData"])["ActionId"]) != match.Messages.Count)
 			{
 				return;
 			}
@@ -348,11 +349,10 @@ namespace GameServer
 			{
 				bool turnPassed = match.Drop(player);
 				List<MatchPlayer> alive = match.Players.Where(p => !p.Lost).ToList();
-				List<MatchPlayer> humans = alive.Where(p => !p.Bot).ToList();
-				if (alive.Count == 1 || humans.Count == 1)
+				if (alive.Count == 1)
 				{
 					match.Finished = true;
-					MatchPlayer winner = humans.Count == 1 ? humans[0] : alive[0];
+					MatchPlayer winner = alive[0];
 					SendToMatch(match, new Dictionary<string, object>
 					{
 						{ "Command", "GameOver" },
