@@ -5,7 +5,7 @@ using static GameHost.SceneKit;
 
 namespace GameHost
 {
-	/// <summary>A nation's owner by name and colour, as its colour shows it on the board.</summary>
+	/// <summary>A nation's owner by name and colour, as its colour shows it on the board, and whether it glows.</summary>
 	public class OwnerLabel : MonoBehaviour
 	{
 		public Nation nation;
@@ -15,6 +15,7 @@ namespace GameHost
 		{
 			Player owner = nation.Owner;
 			label.text = owner == null ? string.Empty : owner.playerName + " (" + ColorManager.getName(owner.colorId) + ")";
+			label.text += nation.GetComponentInChildren<Glow>() != null ? " (highlighted)" : string.Empty;
 		}
 	}
 
