@@ -12,7 +12,7 @@ namespace GameHost
 
 		void Update()
 		{
-			label.text = seat.human ? "person" : seat.cpu ? "computer" : "empty";
+			label.text = Localization.Instance.Localize(seat.human ? "SeatPerson" : seat.cpu ? "SeatComputer" : "SeatEmpty");
 		}
 	}
 
@@ -37,7 +37,7 @@ namespace GameHost
 				seat.ofvc = options;
 				SeatLook look = seat.gameObject.AddComponent<SeatLook>();
 				look.seat = seat;
-				look.label = Label(seatName + "Type", seat.gameObject, "empty");
+				look.label = Label(seatName + "Type", seat.gameObject);
 				seat.playerName = Make<InputField>("PlayerName" + (i + 1), seat.gameObject);
 				seat.playerName.text = "Nuevo jugador";
 				seat.playerName.interactable = false;
@@ -45,8 +45,8 @@ namespace GameHost
 				Fill(seat);
 			}
 
-			GameTypeSelector domination = Selector("WorldDomination", root, GameType.STRATEGIC_GAME_TYPE, 2, "World domination", "2 players or more");
-			GameTypeSelector objectives = Selector("SecretObjectives", root, GameType.OBJECTIVE_GAME_TYPE, 4, "Secret objectives", "4 players or more");
+			GameTypeSelector domination = Selector("WorldDomination", root, GameType.STRATEGIC_GAME_TYPE, 2, "WorldDomination", "TwoPlayersOrMore");
+			GameTypeSelector objectives = Selector("SecretObjectives", root, GameType.OBJECTIVE_GAME_TYPE, 4, "SecretObjectivesType", "FourPlayersOrMore");
 			domination.otherType = objectives;
 			objectives.otherType = domination;
 			domination.enabled = true;
@@ -76,9 +76,9 @@ namespace GameHost
 			GameTypeSelector selector = Make<GameTypeSelector>(name, parent);
 			selector.gameType = type;
 			selector.minPlayers = minPlayers;
-			selector.topText = Label(name + "Title", selector.gameObject, top);
-			selector.Bottomtext = Label(name + "Players", selector.gameObject, bottom);
-			selector.highlighter = Label(name + "Selected", selector.gameObject, "selected").gameObject;
+			selector.topText = Localized(name + "Title", selector.gameObject, top);
+			selector.Bottomtext = Localized(name + "Players", selector.gameObject, bottom);
+			selector.highlighter = Localized(name + "Selected", selector.gameObject, "Selected").gameObject;
 			selector.highlighter.SetActive(false);
 			Button(name + "Button", selector.gameObject, selector, "SetType");
 			return Fill(selector);

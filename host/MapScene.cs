@@ -41,7 +41,7 @@ namespace GameHost
 			{
 				caption = Button("Card" + card.card.Nation.name, gameObject, card, "OnClick").gameObject.AddComponent<Text>();
 			}
-			caption.text = card.card.CardType + (card.selected ? " (picked)" : "");
+			caption.text = card.card.CardType + (card.selected ? " (" + Localization.Instance.Localize("CardPicked") + ")" : "");
 		}
 	}
 
@@ -135,7 +135,7 @@ namespace GameHost
 			PlayerInBanner inBanner = row.AddComponent<PlayerInBanner>();
 			inBanner.playerName = Label("playerName", row);
 			inBanner.playerStatus = Label("playerStatus", row);
-			inBanner.Dead = Label("Dead", row, "defeated").gameObject;
+			inBanner.Dead = Localized("Dead", row, "Defeated").gameObject;
 			inBanner.Dead.SetActive(false);
 			Fill(inBanner);
 			Fill(banner);
@@ -158,7 +158,7 @@ namespace GameHost
 			CardsViewController cards = view.cardsViewController = Make<CardsViewController>("CardsViewController", canvas);
 			cards.gvc = view;
 			cards.cardsPanel = Obj("cardsPanel", cards.gameObject, false);
-			cards.NoCards = Label("NoCards", cards.cardsPanel, "No cards").gameObject;
+			cards.NoCards = Localized("NoCards", cards.cardsPanel, "NoCards").gameObject;
 			cards.cardsContainer = Obj("cardsContainer", cards.cardsPanel);
 			cards.infoText = Obj("infoText", cards.cardsPanel, false);
 			Label("CardsInfo", cards.infoText);

@@ -59,10 +59,10 @@ namespace GameHost
 			Room(lobby.lobbyRoomPrefab.AddComponent<LobbyRoom>(), null);
 
 			lobby.searchingAutoMatch = Obj("searchingAutoMatch", root, false);
-			Label("SearchingText", lobby.searchingAutoMatch, "Searching for a match...");
+			Localized("SearchingText", lobby.searchingAutoMatch, "SearchingMatch");
 			Button("CancelSearchButton", lobby.searchingAutoMatch, lobby, "CancelAutoMatchSearch");
 			lobby.autoMatchFound = Obj("autoMatchFound", root, false);
-			Label("MatchFoundText", lobby.autoMatchFound, "Match found");
+			Localized("MatchFoundText", lobby.autoMatchFound, "MatchFound");
 			Button("ConfirmMatchButton", lobby.autoMatchFound, lobby, "ConfirmAutoMatch");
 
 			GameObject setUp = lobby.createRoomPanel = create.createRoomPanel = Obj("createRoomPanel", create.gameObject, false);
@@ -78,8 +78,8 @@ namespace GameHost
 			}
 			create.gameTypeSelectors = new[]
 			{
-				Selector("ObjectiveType", setUp, GameType.OBJECTIVE_GAME_TYPE, 4, "Secret objectives"),
-				Selector("DominationType", setUp, GameType.MILLION_GAME_TYPE, 2, "World domination"),
+				Selector("ObjectiveType", setUp, GameType.OBJECTIVE_GAME_TYPE, 4, "SecretObjectivesType"),
+				Selector("DominationType", setUp, GameType.MILLION_GAME_TYPE, 2, "WorldDomination"),
 			};
 			create.gameTypeSelectors[0].otherType = create.gameTypeSelectors[1];
 			create.gameTypeSelectors[1].otherType = create.gameTypeSelectors[0];
@@ -124,12 +124,12 @@ namespace GameHost
 				seat.crvc = create;
 				seat.playerName = seat.gameObject.AddComponent<Text>();
 				seat.open = Obj(name + "Open", seat.gameObject, false);
-				Label(name + "OpenText", seat.open, "open");
+				Localized(name + "OpenText", seat.open, "SeatOpen");
 				seat.available = Obj(name + "Free", seat.gameObject, false);
-				Label(name + "FreeText", seat.available, "free seat");
+				Localized(name + "FreeText", seat.available, "SeatFree");
 				seat.localPlayerImg = Obj(name + "You", seat.gameObject, false);
 				seat.localPlayerImg.AddComponent<Image>();
-				Label(name + "YouText", seat.localPlayerImg, "you");
+				Localized(name + "YouText", seat.localPlayerImg, "SeatYou");
 				Fill(seat);
 			}
 		}
@@ -140,9 +140,9 @@ namespace GameHost
 			Button(name + "Button", selector.gameObject, selector, "SetType");
 			selector.gameType = type;
 			selector.minPlayers = minPlayers;
-			selector.topText = Label(name + "Text", selector.gameObject, text);
+			selector.topText = Localized(name + "Text", selector.gameObject, text);
 			selector.highlighter = Obj(name + "On", selector.gameObject, false);
-			Label(name + "OnText", selector.highlighter, "chosen");
+			Localized(name + "OnText", selector.highlighter, "Chosen");
 			return Fill(selector);
 		}
 	}

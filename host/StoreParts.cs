@@ -37,7 +37,7 @@ namespace GameHost
 			Button("VIPButton", vipButton, upselling, "ShowSubscriptionUpselling");
 			if (menu != null)
 			{
-				Label("PremiumLogoLabel", menu.PremiumLogo, "Premium");
+				Localized("PremiumLogoLabel", menu.PremiumLogo, "Premium");
 				Localized("VIPRibbonLabel", menu.VIPRibbon, "MenuVIP");
 			}
 		}

@@ -54,7 +54,7 @@ public class AccountTests : GameTest
 		row.Add("expiration_date", expiration);
 		row.Add("suscription_date", expiration == "" ? "" : "20240101");
 		row.Add("suscription_platform", expiration == "" ? "NOT_DEFINED" : "ItunesApple");
-		api.BuildStorageService().InsertJSONDocument("BRADAVIO", "WG_UserInfo", row, new UnityCallBackStorage((d, e) => { }));
+		api.BuildStorageService().InsertJSONDocument(AccountName("dbName"), AccountName("collectionName"), row, new UnityCallBackStorage((d, e) => { }));
 	}
 
 	private JsonNode Store()
@@ -227,9 +227,9 @@ public class AccountTests : GameTest
 		ServiceAPI api = new ServiceAPI("k", "s");
 		foreach ((string user, int points) in new[] { ("mail_1", 100), ("mail_1", 50), ("mail_2", 500), ("mail_3", 10) })
 		{
-			api.BuildScoreBoardService().SaveUserScore("TEG", user, points, new ZENVOBEXManager.EmptyCallback());
+			api.BuildScoreBoardService().SaveUserScore(AccountName("gameName"), user, points, new ZENVOBEXManager.EmptyCallback());
 		}
-		api.BuildAchievementService().EarnAchievement("mail_1", "Blitz", "TEG", "", new ZENVOBEXManager.EmptyCallback());
+		api.BuildAchievementService().EarnAchievement("mail_1", "Blitz", AccountName("gameName"), "", new ZENVOBEXManager.EmptyCallback());
 		PlayerPrefs.SetString("PlayerID", "mail_1");
 		PlayerPrefs.SetString("PlayerName", "ann");
 		PlayerPrefs.SetString("PlayerEmail", "ann@example.com");

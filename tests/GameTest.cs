@@ -39,6 +39,19 @@ public abstract class GameTest : IDisposable
 		return Shell.Screen();
 	}
 
+	/// <summary>Whether the game has written its saved game in the data folder.</summary>
+	protected bool SavedGameExists
+	{
+		get { return Directory.GetFiles(dataFolder, "*savegame*").Length > 0; }
+	}
+
+	/// <summary>A name the scripts' account code keeps to itself (its database, its game), as it is.</summary>
+	protected static string AccountName(string field)
+	{
+		System.Reflection.FieldInfo info = typeof(ZENVOBEXManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance);
+		return (string)(info.IsLiteral ? info.GetRawConstantValue() : info.GetValue(new ZENVOBEXManager()));
+	}
+
 	public virtual void Dispose()
 	{
 		Engine.Reset();

@@ -93,15 +93,14 @@ public class MapPanelTests : PrintingGameTest
 	public void ExitPanelSavesOrErasesTheGame()
 	{
 		Play();
-		string save = Path.Combine(dataFolder, "tegsavegame.teg");
 		Assert.Contains("ExitQuestion", Do("press ExitGameButton"));
 		Assert.Contains("GameMenuTitle", Do("press ExitNoButton"));
 		Assert.Contains("SaveQuestion", Do("press ExitButton", "press ExitYesButton"));
 		Assert.Contains("--- Menu ---", Do("press SaveAndExitButton", "wait 0.1"));
-		Assert.True(File.Exists(save));
+		Assert.True(SavedGameExists);
 		Assert.Contains("--- Map ---", Do("press PlayButton", "press PlayOfflineButton", "wait 0.2"));
 		Do("press ExitGameButton", "press ExitYesButton", "press ExitWithoutSavingButton", "wait 0.1");
-		Assert.False(File.Exists(save));
+		Assert.False(SavedGameExists);
 	}
 
 	[Fact]

@@ -1,12 +1,12 @@
 using System.Collections;
-using com.shephertz.app42.paas.sdk.csharp;
-using com.shephertz.app42.paas.sdk.csharp.game;
-using com.shephertz.app42.paas.sdk.csharp.user;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using UnityEngine;
+using com.shephertz.app42.paas.sdk.csharp;
+using com.shephertz.app42.paas.sdk.csharp.game;
+using com.shephertz.app42.paas.sdk.csharp.user;
 using GameHost;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Offline games set up from the menu and played through the Map scene's buttons and taps.</summary>
@@ -27,10 +27,6 @@ public abstract class OfflineGameTest : PrintingGameTest
 		return GameObject.Find(name).GetComponent<Nation>();
 	}
 
-	protected string SaveFile
-	{
-		get { return Path.Combine(dataFolder, "tegsavegame.teg"); }
-	}
 
 	/// <summary>Sets up a game from the menu (started unless a test started it): each seat a person's name, "computer", or null for empty.</summary>
 	protected string Play(bool objectives, params string[] seats)
@@ -322,10 +318,10 @@ public class OfflineGameTests : OfflineGameTest
 		Assert.Contains("NationsWon: 2", screen);
 		Assert.Contains("achievementName: First victory", screen);
 		Assert.Contains("--- Menu ---", Do("press GameOverCloseButton"));
-		Assert.False(File.Exists(SaveFile));
+		Assert.False(SavedGameExists);
 
 		double score = -1;
-		new ScoreBoardService().GetScoresByUser("TEG", "mail_1", new Scores(s => score = s));
+		new ScoreBoardService().GetScoresByUser(AccountName("gameName"), "mail_1", new Scores(s => score = s));
 		Do("wait 0.1");
 		Assert.True(ana.points >= 7);
 		Assert.Equal(ana.points, score);
@@ -412,7 +408,7 @@ public class OfflineGameTests : OfflineGameTest
 		WaitTurn(Seat("Ana"));
 		string before = Snapshot();
 		Assert.Contains("--- Menu ---", Do("press ExitGameButton", "press ExitYesButton", "press SaveAndExitButton"));
-		Assert.True(File.Exists(SaveFile));
+		Assert.True(SavedGameExists);
 
 		Assert.Contains("--- Map ---", Do("press PlayButton", "press PlayOfflineButton", "wait 0.1"));
 		Assert.Equal(before, Snapshot());
@@ -431,7 +427,7 @@ public class OfflineGameTests : OfflineGameTest
 		Assert.NotEqual(round, TheGame.RoundType);
 
 		Assert.Contains("--- Menu ---", Do("press ExitGameButton", "press ExitYesButton", "press ExitWithoutSavingButton"));
-		Assert.False(File.Exists(SaveFile));
+		Assert.False(SavedGameExists);
 		Assert.Contains("--- GameOptions ---", Do("press PlayButton", "press PlayOfflineButton"));
 	}
 
@@ -440,7 +436,7 @@ public class OfflineGameTests : OfflineGameTest
 	{
 		Play(false, "Ana", "computer");
 		Do("quit");
-		Assert.True(File.Exists(SaveFile));
+		Assert.True(SavedGameExists);
 
 		Start();
 		shell.Paced = false;
@@ -452,9 +448,9 @@ public class OfflineGameTests : OfflineGameTest
 		Turn(ana, RoundType.FIRST_ATTACK_ROUND);
 		Conquer("Brazil", "Mexico");
 		Assert.True(TheGame.Finished);
-		Assert.False(File.Exists(SaveFile));
+		Assert.False(SavedGameExists);
 		Do("quit");
-		Assert.False(File.Exists(SaveFile));
+		Assert.False(SavedGameExists);
 	}
 
 	[Fact]

@@ -67,7 +67,7 @@ public class OnlineTests : GameTest
 		row.Add("userid", userName);
 		row.Add("email", name + "@example.com");
 		row.Add("expiration_date", "");
-		api.BuildStorageService().InsertJSONDocument("BRADAVIO", "WG_UserInfo", row, new UnityCallBackStorage((d, e) => { }));
+		api.BuildStorageService().InsertJSONDocument(AccountName("dbName"), AccountName("collectionName"), row, new UnityCallBackStorage((d, e) => { }));
 	}
 
 	private static string[] SignIn(string name)
@@ -159,7 +159,8 @@ public class OnlineTests : GameTest
 	private static string BoardOf(string screen)
 	{
 		screen = screen.Substring(screen.LastIndexOf("--- Map ---"));
-		return string.Join("\n", Regex.Matches(screen, "^\\w+(Troops|Owner): .*$", RegexOptions.Multiline).Select(m => m.Value.TrimEnd()));
+		// A nation's highlight fades on a timer of each client's own, so it is left out.
+		return string.Join("\n", Regex.Matches(screen, "^\\w+(Troops|Owner): .*$", RegexOptions.Multiline).Select(m => m.Value.Replace(" (highlighted)", "").TrimEnd()));
 	}
 
 	/// <summary>Plays the turn of whichever person's turn it is, as a user would: all reinforcements on the strongest own nation, or one attack and the end of the turn.</summary>

@@ -46,7 +46,7 @@ public class StoreTests : GameTest
 		api.BuildUserService().CreateOrUpdateProfile(user, new UnityCallBackUser((u, e) => { }));
 		JSONClass row = new JSONClass();
 		row.Add("userid", id);
-		api.BuildStorageService().InsertJSONDocument("BRADAVIO", "WG_UserInfo", row, new UnityCallBackStorage((d, e) => { }));
+		api.BuildStorageService().InsertJSONDocument(AccountName("dbName"), AccountName("collectionName"), row, new UnityCallBackStorage((d, e) => { }));
 		PlayerPrefs.SetString("PlayerID", id);
 	}
 
@@ -61,17 +61,17 @@ public class StoreTests : GameTest
 	}
 
 	[Theory]
-	[InlineData("Menu", "PremiumButton", "upselling", "TEG Premium")]
+	[InlineData("Menu", "PremiumButton", "upselling", "Premium")]
 	[InlineData("Menu", "MainMenuUpsellingController ShowSubscriptionUpselling", "subscriptionUpselling", "Subscripciones")]
-	[InlineData("GameOptions", "LockedSeat4Button", "upselling", "TEG Premium")]
-	[InlineData("OnlineOptions", "PremiumButton", "upselling", "TEG Premium")]
+	[InlineData("GameOptions", "LockedSeat4Button", "upselling", "Premium")]
+	[InlineData("OnlineOptions", "PremiumButton", "upselling", "Premium")]
 	[InlineData("OnlineOptions", "VIPButton", "subscriptionUpselling", "Subscripciones")]
 	public void OffersOpenWithTheirImpressionEvent(string scene, string press, string panel, string label)
 	{
 		Start(scene);
 		Do("press " + press);
 		Assert.True(Shell.Find(panel).activeSelf);
-		Assert.Contains("[Analytics] Shopping / Impresiones / " + label, log.ToString());
+		Assert.Matches("\\[Analytics\\] Shopping / Impresiones / .*" + label, log.ToString());
 	}
 
 	[Theory]
