@@ -13,18 +13,8 @@ using Xunit;
 /// <summary>Registering, signing in by e-mail and Facebook, password reset, the stored player, the profile and achievements.</summary>
 public class AccountTests : GameTest
 {
-	private readonly TextWriter console = Console.Out;
-	private readonly StringWriter log = new StringWriter();
-
-	public AccountTests()
-	{
-		Engine.Reset();
-		Console.SetOut(log);
-	}
-
 	public override void Dispose()
 	{
-		Console.SetOut(console);
 		foreach (string field in new[] { "ID", "NAME", "EMAIL" })
 		{
 			Environment.SetEnvironmentVariable("FB_USER_" + field, null);

@@ -13,6 +13,9 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
 	protected readonly StringWriter output = new StringWriter();
+	/// <summary>What the scripts and stand-ins printed during the test.</summary>
+	protected readonly StringWriter log = new StringWriter();
+	private readonly TextWriter console = Console.Out;
 	protected readonly string dataFolder;
 	protected Shell shell;
 
@@ -23,6 +26,7 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataFolder);
 		GameServerProcess.EnsureStarted();
 		Engine.Reset();
+		Console.SetOut(log);
 	}
 
 	protected void Start(string scene = "Menu")
@@ -54,6 +58,7 @@ public abstract class GameTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		Console.SetOut(console);
 		Engine.Reset();
 		Directory.Delete(dataFolder, true);
 	}

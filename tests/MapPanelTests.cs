@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MapPanelTests : PrintingGameTest
+public class MapPanelTests : GameTest
 {
 	/// <summary>From the menu: one person (seat 1) against computers in the other seats given, in the game type's selector.</summary>
 	private string Play(string type = "WorldDomination", params string[] computers)

@@ -4,27 +4,7 @@ using GameHost;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A test that reads what the scripts print, and whose stored settings start empty and are left empty.</summary>
-public abstract class PrintingGameTest : GameTest
-{
-	private readonly TextWriter console = Console.Out;
-	protected readonly StringWriter log = new StringWriter();
-
-	protected PrintingGameTest()
-	{
-		Engine.Reset();
-		Console.SetOut(log);
-	}
-
-	public override void Dispose()
-	{
-		Console.SetOut(console);
-		PlayerPrefs.DeleteAll();
-		base.Dispose();
-	}
-}
-
-public class MenuTests : PrintingGameTest
+public class MenuTests : GameTest
 {
 	private static LoginMethodViewController Login
 	{

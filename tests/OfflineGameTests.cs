@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Offline games set up from the menu and played through the Map scene's buttons and taps.</summary>
-public abstract class OfflineGameTest : PrintingGameTest
+public abstract class OfflineGameTest : GameTest
 {
 	protected static Game TheGame
 	{

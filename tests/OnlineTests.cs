@@ -25,8 +25,6 @@ using Xunit;
 /// </summary>
 public class OnlineTests : GameTest
 {
-	private readonly TextWriter console = Console.Out;
-	private readonly StringWriter log = new StringWriter();
 	private readonly List<HostProcess> others = new List<HostProcess>();
 	// Accounts of their own, so that a match a test leaves on the server meets no other test.
 	private readonly string annId = "ann_" + Guid.NewGuid().ToString("N");
@@ -34,8 +32,6 @@ public class OnlineTests : GameTest
 
 	public OnlineTests()
 	{
-		Engine.Reset();
-		Console.SetOut(log);
 		while (Online.GetMessage() != null)
 		{
 		}
@@ -45,7 +41,6 @@ public class OnlineTests : GameTest
 	{
 		Online.Disconnect();
 		others.ForEach(other => other.Dispose());
-		Console.SetOut(console);
 		base.Dispose();
 	}
 

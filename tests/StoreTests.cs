@@ -13,20 +13,14 @@ using Xunit;
 /// <summary>The upselling panels, the store that answers unpaid, purchases a test completes, restore, the store's start, ads.</summary>
 public class StoreTests : GameTest
 {
-	private readonly TextWriter console = Console.Out;
-	private readonly StringWriter log = new StringWriter();
-
 	public StoreTests()
 	{
-		Engine.Reset();
 		Unibiller.ResetForTest();
-		Console.SetOut(log);
 	}
 
 	public override void Dispose()
 	{
 		Online.Disconnect();
-		Console.SetOut(console);
 		base.Dispose();
 	}
 
