@@ -260,7 +260,12 @@ public class OnlineTests : GameTest
 			PlayTurn(bob);
 			Both(bob, 1);
 		}
+		// The other client applies the last actions a moment later.
 		string there = Both(bob, 2);
+		for (int tries = 0; tries < 8 && BoardOf(Do()) != BoardOf(there); tries++)
+		{
+			there = Both(bob, 1);
+		}
 		Assert.Equal(BoardOf(Do()), BoardOf(there));
 		string received = log.ToString() + bob.All;
 		Assert.Contains("\"FromUserId\":\"cpu2\"", received);
