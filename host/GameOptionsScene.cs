@@ -55,6 +55,7 @@ namespace GameHost
 			options.StartButton = Button("StartButton", root, options, "StartGame");
 			Button("BackButton", root, options, "Back");
 			Button("HelpButton", root, options, "OpenHelp");
+			Button("LinkButton", root, options, "OpenLink", "https://games.example/");
 			Make<HelpShiftController>("HelpShiftController", canvas);
 
 			StorePanels(canvas);

@@ -63,6 +63,7 @@ namespace GameHost
 			Localized("VIPInNameLabel", menu.VIPIconInName, "MenuVIP");
 			Localized("BackLabel", Button("BackButton", root, menu, "Close").gameObject, "MenuBack");
 			Localized("DeleteAllPrefsLabel", Button("DeleteAllPrefsButton", root, menu, "DeleteAllPrefs").gameObject, "MenuDeleteAll");
+			Button("DeletePremiumServerButton", root, menu, "DeletePremiumServer");
 
 			LoginMethodViewController login = menu.loginMethodViewController;
 			Localized("LoginTitle", login.loginMethodPanel, "LoginTitle");

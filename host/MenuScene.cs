@@ -53,7 +53,8 @@ namespace GameHost
 			Button("RejoinMatchButton", login.rejoinMatchPanel, login, "RejoinMatch");
 			Button("QuitMatchButton", login.rejoinMatchPanel, login, "QuitMatch");
 
-			Fill(Make<AlertViewController>("AlertViewController", canvas));
+			AlertViewController alert = Fill(Make<AlertViewController>("AlertViewController", canvas));
+			Button("AlertCloseButton", alert.panel, alert, "Close");
 			MenuPanels(canvas, menu);
 			StorePanels(canvas);
 

@@ -50,6 +50,7 @@ namespace GameHost
 			lobby.seeRooms = Button("SeeRoomsButton", main, lobby, "SeeRooms");
 			Button("CreateRoomButton", main, create, "Show");
 			Button("HelpButton", main, lobby, "OpenHelp");
+			Button("LinkButton", main, lobby, "OpenLink", "https://games.example/");
 			Button("BackButton", root, lobby, "Back");
 
 			lobby.lobbyRooms = Obj("lobbyRooms", root, false);
@@ -74,6 +75,7 @@ namespace GameHost
 				cell.playerName = cell.gameObject.AddComponent<Text>();
 				cell.playerName.text = i == 0 ? string.Empty : "Nuevo jugador";
 				cell.tintImg = new System.Collections.Generic.List<Image> { Make<Image>("Tint" + i, Obj("Tints" + i, cell.gameObject)) };
+				Button("Cell" + i + "Button", cell.gameObject, cell, "click");
 				Fill(cell);
 			}
 			create.gameTypeSelectors = new[]
@@ -123,6 +125,7 @@ namespace GameHost
 				seat.lobbyRoom = room;
 				seat.crvc = create;
 				seat.playerName = seat.gameObject.AddComponent<Text>();
+				Button(name + "Button", seat.gameObject, seat, "click");
 				seat.open = Obj(name + "Open", seat.gameObject, false);
 				Localized(name + "OpenText", seat.open, "SeatOpen");
 				seat.available = Obj(name + "Free", seat.gameObject, false);

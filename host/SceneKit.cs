@@ -7,14 +7,20 @@ using UnityEngine.UI;
 
 namespace GameHost
 {
+	/// <summary>The engine's onClick of the button on this object, kept in fields so that a clone of a prefab calls its own copy of the target.</summary>
+	public class OnClick : MonoBehaviour
+	{
+		public Component target;
+		public string method;
+		public object arg;
+	}
+
 	/// <summary>
 	/// Helpers the scenes are built with: objects, labels, buttons wired to a method, and one generic
 	/// filler that gives a component's unwired widget and art fields blank placeholders.
 	/// </summary>
 	public static class SceneKit
 	{
-		private static readonly Dictionary<Button, Action> clicks = new Dictionary<Button, Action>();
-
 		public static GameObject Obj(string name, GameObject parent = null, bool active = true)
 		{
 			GameObject go = new GameObject(name);
@@ -42,22 +48,22 @@ namespace GameHost
 		public static Button Button(string name, GameObject parent, Component target, string method, object arg = null)
 		{
 			Button button = Make<Button>(name, parent);
-			clicks[button] = () =>
-			{
-				MethodInfo info = target.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == (arg == null ? 0 : 1));
-				info.Invoke(target, arg == null ? new object[0] : new object[] { arg });
-			};
+			OnClick click = button.gameObject.AddComponent<OnClick>();
+			click.target = target;
+			click.method = method;
+			click.arg = arg;
 			return button;
 		}
 
 		public static bool Click(Button button)
 		{
-			Action click;
-			if (button == null || !clicks.TryGetValue(button, out click))
+			OnClick click = button == null ? null : button.GetComponent<OnClick>();
+			if (click == null)
 			{
 				return false;
 			}
-			click();
+			MethodInfo info = click.target.GetType().GetMethods().First(m => m.Name == click.method && m.GetParameters().Length == (click.arg == null ? 0 : 1));
+			info.Invoke(click.target, click.arg == null ? new object[0] : new object[] { click.arg });
 			return true;
 		}
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace GameHost
@@ -11,8 +12,7 @@ namespace GameHost
 	/// <summary>
 	/// The user's input: one command a line.
 	///   press BUTTON                clicks a button of the scene (when it is on)
-	///   press OBJECT METHOD [ARG]   calls a public method of a component on OBJECT, as a UI button's click does
-	///   tap OBJECT                  mouse down and up on OBJECT
+	///   tap OBJECT                  mouse down and up on OBJECT (on an input field, focuses it)
 	///   key KEYCODE                 presses a key for one frame
 	///   type OBJECT TEXT            types TEXT into an input field (or sets a slider's value, a toggle's state)
 	///   wait SECONDS                runs frames for that long
@@ -66,14 +66,21 @@ namespace GameHost
 
 		private void Run(string command, string[] args)
 		{
+			// A scene loaded at the end of the last frame has its scripts started before the user's input reaches it.
+			Engine.StartPending();
 			switch (command)
 			{
 				case "press":
-					Press(Find(args[0]), args.Length > 1 ? args[1] : null, args.Length > 2 ? string.Join(" ", args.Skip(2)) : null);
+					if (args.Length != 1)
+					{
+						throw new ArgumentException("press takes one button's name");
+					}
+					Press(Find(args[0]));
 					Engine.Frame(Step);
 					break;
 				case "tap":
 					GameObject tapped = Find(args[0]);
+					tapped.GetComponent<InputField>()?.OnPointerClick(new PointerEventData(EventSystem.current));
 					Engine.SendMessageTo(tapped, "OnMouseDown");
 					Engine.Frame(Step);
 					Engine.SendMessageTo(tapped, "OnMouseUp");
@@ -132,7 +139,7 @@ namespace GameHost
 			return found;
 		}
 
-		private void Press(GameObject target, string method, string arg)
+		private void Press(GameObject target)
 		{
 			Selectable selectable = target.GetComponent<Selectable>();
 			if (selectable != null && !selectable.interactable)
@@ -140,34 +147,10 @@ namespace GameHost
 				output.WriteLine(target.name + " is off");
 				return;
 			}
-			if (method == null)
+			if (!SceneKit.Click(target.GetComponent<Button>()))
 			{
-				if (!SceneKit.Click(target.GetComponent<Button>()))
-				{
-					throw new ArgumentException(target.name + " is not a wired button");
-				}
-				return;
+				throw new ArgumentException(target.name + " is not a wired button");
 			}
-			foreach (MonoBehaviour component in target.GetComponents<MonoBehaviour>())
-			{
-				MethodInfo info = component.GetType().GetMethods().FirstOrDefault(m => m.Name == method && m.GetParameters().Length == (arg == null ? 0 : 1));
-				if (info != null)
-				{
-					object[] values = arg == null ? new object[0] : new object[] { Convert(arg, info.GetParameters()[0].ParameterType) };
-					info.Invoke(component, values);
-					return;
-				}
-			}
-			throw new ArgumentException("no method " + method + " on " + target.name);
-		}
-
-		private static object Convert(string arg, System.Type type)
-		{
-			if (typeof(UnityEngine.Object).IsAssignableFrom(type))
-			{
-				return Find(arg);
-			}
-			return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 		}
 
 		private static void Type(GameObject target, string text)

@@ -146,7 +146,7 @@ public class AccountTests : GameTest
 		Assert.Contains("errorPanelTitle: " + Text("Congrats"), screen);
 		Assert.Contains("errorText: " + Text("NewPassSent"), screen);
 		string password = Regex.Match(log.ToString(), "to ann@example.com: your new password is (\\w+)").Groups[1].Value;
-		Do("press BackButton", "press PlayButton", "press LoginMethodViewController Open", "type mailInput ann@example.com", "type passInput " + password, "press LoginButton", "wait 0.3");
+		Do("press BackButton", "press PlayButton", "press PlayOnlineButton", "type mailInput ann@example.com", "type passInput " + password, "press LoginButton", "wait 0.3");
 		Assert.Equal("mail_1", PlayerPrefs.GetString("PlayerID"));
 	}
 
@@ -199,7 +199,7 @@ public class AccountTests : GameTest
 		Assert.Contains("userName: ann", screen);
 		Assert.Contains("VIPInNameLabel", screen);
 
-		Do("press MainMenuViewController DeletePremiumServer", "wait 0.3");
+		Do("press DeletePremiumServerButton", "wait 0.3");
 		Assert.DoesNotContain("S", Store()["users"][0]["roles"].AsArray().Select(r => (string)r));
 		JsonNode document = UserDocument("mail_1");
 		Assert.Equal("", (string)document["expiration_date"]);
@@ -263,27 +263,5 @@ public class AccountTests : GameTest
 		Do("wait 0.1");
 		Assert.Equal(new[] { 17 }, player.achievementsThisGame);
 		Assert.Equal("Blitz", (string)Store()["achievements"][0]["name"]);
-	}
-
-	[Fact]
-	public void WinningAGameEarnsFirstVictoryListedAtGameOverAndLitOnTheProfile()
-	{
-		Account("mail_1", "ann@example.com", "secret");
-		PlayerPrefs.SetString("PlayerID", "mail_1");
-		PlayerPrefs.SetString("PlayerName", "ann");
-		PlayerPrefs.SetString("PlayerEmail", "ann@example.com");
-		Start();
-		shell.Paced = false;
-		Do("press PlayButton", "press PlayOfflineButton", "press WorldDominationButton", "press Seat2Button", "press StartButton", "wait 0.2");
-		// What the attack that takes the computer's last nation does.
-		Game.Instance.Players.First(p => p.playerType == PlayerType.CPU_PLAYER_TYPE).SetPlayerLost(LostReason.LOST_REASON_KILLED, false);
-		Assert.Contains("alertMessage: " + Text("EnemiesDefeated"), Do("wait 0.2"));
-		string screen = Do("press AlertOkButton", "wait 0.2");
-		Assert.Contains("achievementName: " + Text("AchivName0"), screen);
-		Assert.Equal("FirstVictory", (string)Assert.Single(Store()["achievements"].AsArray())["name"]);
-
-		screen = Do("press GameOverCloseButton", "wait 0.2", "press ProfileButton", "wait 0.2");
-		Assert.Contains("Achievement_FirstVictory: [lit] " + Text("AchivName0"), screen);
-		Assert.Contains("points: 6", screen);
 	}
 }

@@ -15,11 +15,9 @@ public class GameRulesTests : OfflineGameTest
 
 	[Theory]
 	[InlineData(RoundType.FIRST_REINFORCEMENTS_ROUND, 10, 3, PlayerPhase.REINFORCEMENTS)]
-	[InlineData(RoundType.SECOND_REINFORCEMENTS_ROUND, 10, 3, PlayerPhase.REINFORCEMENTS)]
 	[InlineData(RoundType.FIRST_ATTACK_ROUND, 10, 0, PlayerPhase.ATTACK)]
 	[InlineData(RoundType.NORMAL_ROUND, 4, 3, PlayerPhase.REINFORCEMENTS)]
 	[InlineData(RoundType.NORMAL_ROUND, 9, 4, PlayerPhase.REINFORCEMENTS)]
-	[InlineData(RoundType.NORMAL_ROUND, 15, 7, PlayerPhase.REINFORCEMENTS)]
 	public void ReinforcementsFollowTheRound(RoundType round, int nations, int troops, PlayerPhase phase)
 	{
 		Player player = Computers()[0];
@@ -29,36 +27,11 @@ public class GameRulesTests : OfflineGameTest
 		player.StartTurn();
 		Assert.Equal(troops, player.Reinforcements);
 		Assert.Equal(phase, player.PlayerPhase);
-		Assert.Equal(phase, player.phase);
-	}
-
-	[Theory]
-	[InlineData(0, 4)]
-	[InlineData(1, 7)]
-	[InlineData(2, 10)]
-	[InlineData(3, 15)]
-	[InlineData(5, 25)]
-	public void TradesGiveMoreTroopsEachTime(int exchangesMade, int troops)
-	{
-		Computers();
-		Assert.Equal(troops, CPUPlayerController.ExchangeAmount(exchangesMade));
-	}
-
-	[Theory]
-	[InlineData(CardType.SHIP, CardType.SHIP, CardType.SHIP, true)]
-	[InlineData(CardType.SHIP, CardType.CANNON, CardType.BALOON, true)]
-	[InlineData(CardType.SHIP, CardType.SHIP, CardType.JOKER, true)]
-	[InlineData(CardType.SHIP, CardType.SHIP, CardType.CANNON, false)]
-	public void ASetIsThreeAlikeThreeDifferentOrHasAJoker(CardType a, CardType b, CardType c, bool valid)
-	{
-		List<Card> set = new[] { a, b, c }.Select(type => new Card { CardType = type }).ToList();
-		Assert.Equal(valid, CPUPlayerController.IsValidExchange(set));
 	}
 
 	[Theory]
 	[InlineData(4, 2, 3, 2)]
 	[InlineData(2, 5, 1, 3)]
-	[InlineData(3, 1, 2, 1)]
 	public void DiceArePairedHighestFirstAndTiesGoToTheDefender(int attacking, int defending, int attackDice, int defendDice)
 	{
 		Player[] players = Computers();

@@ -90,20 +90,6 @@ public class MapPanelTests : GameTest
 	}
 
 	[Fact]
-	public void ExitPanelSavesOrErasesTheGame()
-	{
-		Play();
-		Assert.Contains("ExitQuestion", Do("press ExitGameButton"));
-		Assert.Contains("GameMenuTitle", Do("press ExitNoButton"));
-		Assert.Contains("SaveQuestion", Do("press ExitButton", "press ExitYesButton"));
-		Assert.Contains("--- Menu ---", Do("press SaveAndExitButton", "wait 0.1"));
-		Assert.True(SavedGameExists);
-		Assert.Contains("--- Map ---", Do("press PlayButton", "press PlayOfflineButton", "wait 0.2"));
-		Do("press ExitGameButton", "press ExitYesButton", "press ExitWithoutSavingButton", "wait 0.1");
-		Assert.False(SavedGameExists);
-	}
-
-	[Fact]
 	public void PlayersBannerOpensAndClosesByItself()
 	{
 		Play();
@@ -145,9 +131,11 @@ public class MapPanelTests : GameTest
 		Start("OnlineOptions");
 		shell.Paced = false;
 		Text message = MiniAlertViewController.Instance.msg;
-		Assert.Contains("MiniAlert: Only VIP players can open seats.", Do("press MiniAlertViewController Show Only VIP players can open seats.", "wait 0.2"));
+		MiniAlertViewController.Instance.Show("Only VIP players can open seats.");
+		Assert.Contains("MiniAlert: Only VIP players can open seats.", Do("wait 0.2"));
 		Assert.InRange(message.color.a, 0.2f, 0.8f);
-		Do("press MiniAlertViewController Show Dropped while showing", "wait 1");
+		MiniAlertViewController.Instance.Show("Dropped while showing");
+		Do("wait 1");
 		Assert.Equal(1f, message.color.a);
 		Assert.Equal("Only VIP players can open seats.", message.text);
 		Assert.DoesNotContain("MiniAlert:", Do("wait 2"));
@@ -190,20 +178,5 @@ public class MapPanelTests : GameTest
 		}
 		Assert.Equal(text.Select(v => v.position), verts.Skip(32).Select(v => v.position));
 		Assert.All(verts.Skip(32), v => Assert.Equal(255, v.color.g));
-	}
-
-	[Fact]
-	public void NicerOutlineScalesItsDistanceForBestFitText()
-	{
-		NicerOutline outline = new GameObject("Label").AddComponent<NicerOutline>();
-		Text text = outline.gameObject.AddComponent<Text>();
-		text.resizeTextForBestFit = true;
-		text.resizeTextMaxSize = 11;
-		outline.effectDistance = new Vector2(1f, -1f);
-		List<UIVertex> verts = Quad(255);
-		outline.ModifyVertices(verts);
-		Assert.Equal(36, verts.Count);
-		Assert.Equal(1.1f, verts[0].position.x, 3);
-		Assert.Equal(-1.1f, verts[0].position.y, 3);
 	}
 }

@@ -25,12 +25,20 @@ public class MenuTests : GameTest
 	public void CloseShutsTheTopLayerAndQuitsWhenNoneIsOpen()
 	{
 		Start();
-		Do("press PlayButton", "press LoginMethodViewController Open", "key Escape");
-		Assert.Contains("<PlayOfflineButton>", Do("screen"));
-		Assert.DoesNotContain("<PlayOfflineButton>", Do("press BackButton"));
+		Assert.Contains("<LoginButton>", Do("press PlayButton", "press PlayOnlineButton"));
+		Assert.DoesNotContain("<LoginButton>", Do("key Escape"));
+		Assert.DoesNotContain("<PlayOfflineButton>", Do("press PlayButton", "press BackButton"));
 		Assert.False(Engine.QuitRequested);
 		Do("key Escape");
 		Assert.True(Engine.QuitRequested);
+	}
+
+	[Fact]
+	public void TabMovesFromTheTappedMailFieldToThePassword()
+	{
+		Start();
+		Do("press PlayButton", "press PlayOnlineButton", "tap mailInput", "key Tab", "wait 0.1");
+		Assert.True(Login.passInput.isFocused);
 	}
 
 	[Fact]

@@ -152,7 +152,7 @@ public class OfflineGameTests : OfflineGameTest
 	public void SetUpNeedsThePlayersOfTheGameTypeAndAPersonAndKeepsLockedSeatsWithoutPremium()
 	{
 		Start();
-		Do("press PlayButton", "press PlayOfflineButton");
+		Assert.Contains("Seat4Type: empty", Do("press PlayButton", "press PlayOfflineButton", "press Seat4Button"));
 		Assert.Contains("Seat1Type: computer", Do("press Seat1Button"));
 		Assert.Contains("<StartButton> (off)", Do("screen"));
 		Assert.Contains("<StartButton> (off)", Do("press Seat2Button"));
@@ -237,7 +237,9 @@ public class OfflineGameTests : OfflineGameTest
 
 		string screen = Do("press CardExchangeButton", "press CardAlaska", "press CardCanada");
 		Assert.Contains("<ExchangeButton> (off)", screen);
-		screen = Do("press CardMexico");
+		// On the host's board Alaska and Congo are balloons, Canada a cannon and Mexico a ship.
+		Assert.Contains("<ExchangeButton> (off)", Do("press CardCongo"));
+		screen = Do("press CardCongo", "press CardMexico");
 		Assert.Contains("CardsInfo: 4 troops will be added.", screen);
 		Assert.Contains("AvailableUnits: 7", Do("press ExchangeButton"));
 		Assert.Equal(1, ana.exchangesMade);
@@ -325,6 +327,7 @@ public class OfflineGameTests : OfflineGameTest
 		Do("wait 0.1");
 		Assert.True(ana.points >= 7);
 		Assert.Equal(ana.points, score);
+		Assert.Contains("Achievement_FirstVictory: [lit] First victory", Do("press ProfileButton", "wait 0.2"));
 	}
 
 	[Fact]

@@ -127,13 +127,13 @@ public class OnlineTests : GameTest
 		Do("press CreateRoomButton");
 		if (bot)
 		{
-			Do("press Cell2 click", "press Cell2 click");
+			Do("press Cell2Button", "press Cell2Button");
 		}
 		Assert.Contains("Seat0: ann", Do("press DominationTypeButton", "press CreateButton", "wait 1.5"));
 		string rooms = bob.Do("wait 1", "press SeeRoomsButton", "wait 1.5");
 		string room = Regex.Match(rooms, "Room\\d+(?=Seat0: ann)").Value;
 		Assert.True(room != "", rooms);
-		Assert.Contains(room + "Seat1: bob", bob.Do("press " + room + "Seat1 click", "wait 1"));
+		Assert.Contains(room + "Seat1: bob", bob.Do("press " + room + "Seat1Button", "wait 1"));
 		string screen = Do("wait 0.5");
 		Assert.Contains("Seat1: bob", screen);
 		Assert.Contains("<BeginButton>" + Environment.NewLine, screen);
@@ -214,7 +214,7 @@ public class OnlineTests : GameTest
 			HostProcess ann = Other(balancer.Port);
 			string screen = ann.Do(SignIn("ann"));
 			Assert.Contains("message: Existe una version mas reciente de esta aplicacion", screen);
-			screen = ann.Do("press AlertViewController Close", "press PlayButton", "press PlayOnlineButton", "wait 2");
+			screen = ann.Do("press AlertCloseButton", "press PlayButton", "press PlayOnlineButton", "wait 2");
 			Assert.Contains("message: La conexion ha fallado", screen);
 			Assert.Contains("--- Menu ---", screen);
 		}
@@ -227,8 +227,8 @@ public class OnlineTests : GameTest
 		string screen = Do("press QuickMatchButton", "wait 1");
 		Assert.Contains("Seat0: ann", screen);
 		Assert.Contains("Seat3: Cerrado", screen);
-		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanUnlock"), Do("press Seat3 click"));
-		screen = Do("press Seat1 click", "press Seat4 click", "wait 0.5");
+		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanUnlock"), Do("press Seat3Button"));
+		screen = Do("press Seat1Button", "press Seat4Button", "wait 0.5");
 		Assert.Contains("Seat4: " + Text("BotName4"), screen);
 		Assert.Contains("<BeginButton> (off)", screen);
 
@@ -237,7 +237,7 @@ public class OnlineTests : GameTest
 		screen = Do("wait 0.5");
 		Assert.Contains("Seat2: bob", screen);
 		Assert.Contains("<BeginButton>" + Environment.NewLine, screen);
-		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanKick"), Do("wait 2", "press Seat2 click"));
+		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanKick"), Do("wait 2", "press Seat2Button"));
 		bob.Do("press ConfirmMatchButton");
 		Assert.Contains("--- Map ---", Do("press ConfirmMatchButton", "wait 1"));
 		Assert.Contains("--- Map ---", bob.Do("wait 0.5"));
@@ -387,7 +387,7 @@ public class OnlineTests : GameTest
 		Assert.DoesNotContain("Room4", screen);
 		Assert.Contains("Room7Seat2: dan", screen);
 
-		Do("press Room7Seat4 click");
+		Do("press Room7Seat4Button");
 		Hashtable join = Sent("JoinRoom").Last();
 		Assert.Equal("matchLobby_7", join["RoomId"]);
 		Assert.Equal(4.0, ((Hashtable)join["Data"])["Slot"]);
@@ -407,10 +407,10 @@ public class OnlineTests : GameTest
 		string screen = Do("press CreateRoomButton");
 		Assert.Contains("Cell3: Cerrado", screen);
 		Assert.Contains("ObjectiveTypeOnText: chosen", screen);
-		Assert.Contains("Cell1: Nuevo jugador", Do("press Cell1 click", "press Cell1 click", "press Cell1 click"));
+		Assert.Contains("Cell1: Nuevo jugador", Do("press Cell1Button", "press Cell1Button", "press Cell1Button"));
 		Assert.Equal(2, CreateRoomViewController.Instance.blockedUsers);
-		Do("press DominationTypeButton", "press Cell2 click", "press Cell2 click", "press Cell4 click", "press Cell4 click");
-		Assert.Contains("Cell4: Cerrado", Do("press Cell4 click"));
+		Do("press DominationTypeButton", "press Cell2Button", "press Cell2Button", "press Cell4Button", "press Cell4Button");
+		Assert.Contains("Cell4: Cerrado", Do("press Cell4Button"));
 		Do("press CreateButton");
 		Hashtable create = Sent("CreateMatchLobby").Single();
 		Assert.Equal(2.0, create["GameType"]);

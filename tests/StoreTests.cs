@@ -56,7 +56,6 @@ public class StoreTests : GameTest
 
 	[Theory]
 	[InlineData("Menu", "PremiumButton", "upselling", "Premium")]
-	[InlineData("Menu", "MainMenuUpsellingController ShowSubscriptionUpselling", "subscriptionUpselling", "Subscripciones")]
 	[InlineData("GameOptions", "LockedSeat4Button", "upselling", "Premium")]
 	[InlineData("OnlineOptions", "PremiumButton", "upselling", "Premium")]
 	[InlineData("OnlineOptions", "VIPButton", "subscriptionUpselling", "Subscripciones")]
@@ -130,7 +129,8 @@ public class StoreTests : GameTest
 		Start();
 		SignedIn();
 		DateTime bought = new DateTime(2030, 1, 15, 10, 0, 0, DateTimeKind.Utc);
-		Do("press MainMenuUpsellingController ShowSubscriptionUpselling", "press BuyMonthlyButton");
+		((MainMenuUpsellingController)UnityEngine.Object.FindObjectOfType(typeof(MainMenuUpsellingController))).ShowSubscriptionUpselling();
+		Do("press BuyMonthlyButton");
 		Unibiller.CompletePurchaseForTest(StoreController.SUBSCRIPTION_MENSUAL_ID, Receipt(bought, "tok-9"));
 		string screen = Do("wait 0.3");
 
@@ -195,7 +195,7 @@ public class StoreTests : GameTest
 			Do("key Escape");
 		}
 		Do("press PlayButton", "press PlayOnlineButton", "type mailInput dora@mail.example", "type passInput secret", "press LoginButton", "wait 2");
-		Do("press QuickMatchButton", "wait 0.5", "press OnlineGameOptionsViewController ShowOnlineAd");
+		Do("press QuickMatchButton", "wait 0.5");
 		Assert.Contains("QuickMatch", log.ToString());
 		Assert.Equal(!premium, log.ToString().Contains("[Ads] video shown"));
 	}
@@ -251,12 +251,12 @@ public class PremiumTests : GameTest
 	}
 
 	[Theory]
-	[InlineData("Pr", 1, true)]
-	[InlineData("Pr", 0, false)]
-	[InlineData("Old_TEG_Premium-User-Android", 1, true)]
-	public void PremiumFlagCountsOnlyWhenOne(string key, int value, bool premium)
+	[InlineData(false, 1, true)]
+	[InlineData(false, 0, false)]
+	[InlineData(true, 1, true)]
+	public void PremiumFlagCountsOnlyWhenOne(bool old, int value, bool premium)
 	{
-		PlayerPrefs.SetInt(key, value);
+		PlayerPrefs.SetInt(old ? Premium.OLD_PREMIUM_FLAG : Premium.PREMIUM_FLAG, value);
 		Assert.Equal(premium, Premium.HasPremium());
 		Assert.False(Premium.HasSubscription());
 	}

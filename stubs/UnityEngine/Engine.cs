@@ -132,14 +132,7 @@ namespace UnityEngine
 					Console.Error.WriteLine("ERROR: " + e);
 				}
 			}
-			foreach (Component c in components.ToArray())
-			{
-				if (c.onEnabled && !c.started && !c.destroyed)
-				{
-					c.started = true;
-					Call(c, "Start");
-				}
-			}
+			StartPending();
 			foreach (Component c in components.ToArray())
 			{
 				if (c.onEnabled && c.started && !c.destroyed)
@@ -156,6 +149,19 @@ namespace UnityEngine
 				LoadScene(scene);
 			}
 			Input.down.Clear();
+		}
+
+		/// <summary>Runs Start on each enabled component that has not started, as the engine does before a frame's input and updates.</summary>
+		public static void StartPending()
+		{
+			foreach (Component c in components.ToArray())
+			{
+				if (c.onEnabled && !c.started && !c.destroyed)
+				{
+					c.started = true;
+					Call(c, "Start");
+				}
+			}
 		}
 
 		public static void Run(float seconds, float step)
