@@ -33,11 +33,6 @@ public class AlertViewController : MonoBehaviour
 		}
 	}
 
-	public bool IsShowing
-	{
-		get { return current != null; }
-	}
-
 	public void Show(string message, Action closeCallback = null, int kind = 0)
 	{
 		if (IsSame(current, message, kind))

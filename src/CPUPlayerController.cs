@@ -18,9 +18,6 @@ public abstract class CPUPlayerController : MonoBehaviour
 	// Fortification moves allowed in one turn, so troops can't shuttle back and forth for ever.
 	public int maxFortificationMoves = 10;
 
-	// Exchange values used when the scene has no CardsViewController.
-	private static readonly int[] defaultExchanges = { 4, 7, 10, 5 };
-
 	private bool cardsChecked;
 	private int conquestsHandled;
 	private int fortificationMoves;
@@ -39,7 +36,6 @@ public abstract class CPUPlayerController : MonoBehaviour
 
 	public Player Player
 	{
-		get { return player; }
 		set
 		{
 			player = value;
@@ -164,18 +160,14 @@ public abstract class CPUPlayerController : MonoBehaviour
 	public static int ExchangeAmount(int exchangesMade)
 	{
 		CardsViewController cvc = CardsViewController.Instance;
-		int first = cvc != null ? cvc.firstExchange : defaultExchanges[0];
-		int second = cvc != null ? cvc.secondExchange : defaultExchanges[1];
-		int third = cvc != null ? cvc.thirdExchange : defaultExchanges[2];
-		int after = cvc != null ? cvc.exchangesAfter3 : defaultExchanges[3];
 		switch (exchangesMade)
 		{
 		case 0:
-			return first;
+			return cvc.firstExchange;
 		case 1:
-			return second;
+			return cvc.secondExchange;
 		default:
-			return third + (exchangesMade - 2) * after;
+			return cvc.thirdExchange + (exchangesMade - 2) * cvc.exchangesAfter3;
 		}
 	}
 

@@ -5,7 +5,6 @@ using UnityEngine;
 /// </summary>
 public enum LostReason
 {
-	NONE = 0,
 	LOST_REASON_KILLED = 1,
 	LOST_REASON_DISCONNECT = 2,
 	LOST_REASON_OTHER_PLAYER_OBJECTIVE_ACHIEVED = 3

@@ -99,7 +99,6 @@ public class Player : MonoBehaviour
 
 	public bool PickedCard
 	{
-		get { return pickedCard; }
 		set { pickedCard = value; }
 	}
 

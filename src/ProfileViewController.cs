@@ -20,7 +20,6 @@ public class ProfileViewController : MonoBehaviour
 	public Image achievementImage;
 	public Text achievementTitle;
 	public Text achievementDescription;
-	public GameObject selectedAchievement;
 
 	public static ProfileViewController Instance
 	{
@@ -62,7 +61,6 @@ public class ProfileViewController : MonoBehaviour
 
 	public void showAchievement(GameObject icon, string title, string description, Sprite sprite)
 	{
-		selectedAchievement = icon;
 		achievementImage.sprite = sprite;
 		achievementTitle.text = title;
 		achievementDescription.text = description;

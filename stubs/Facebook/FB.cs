@@ -14,9 +14,7 @@ namespace Facebook
 
 public enum HttpMethod
 {
-	GET,
-	POST,
-	DELETE
+	GET
 }
 
 public class FBResult

@@ -25,11 +25,6 @@ namespace UnityEngine
 
 		public static string LoadedScene { get; private set; }
 
-		public static float Time
-		{
-			get { return UnityEngine.Time.time; }
-		}
-
 		public static IEnumerable<GameObject> Objects
 		{
 			get

@@ -165,11 +165,6 @@ namespace UnityEngine
 			Deliver(methodName, new object[0]);
 		}
 
-		public void SendMessage(string methodName, object value)
-		{
-			Deliver(methodName, new object[] { value });
-		}
-
 		private void Deliver(string methodName, object[] args)
 		{
 			Engine.Send(this, methodName, args, out bool received);

@@ -20,17 +20,7 @@ namespace UnityEngine
 			return a > b ? a : b;
 		}
 
-		public static float Max(float a, float b)
-		{
-			return a > b ? a : b;
-		}
-
 		public static int Abs(int value)
-		{
-			return Math.Abs(value);
-		}
-
-		public static float Abs(float value)
 		{
 			return Math.Abs(value);
 		}
@@ -64,11 +54,6 @@ namespace UnityEngine
 		{
 			return min < max ? rng.Next(min, max) : min;
 		}
-
-		public static float Range(float min, float max)
-		{
-			return min + (float)rng.NextDouble() * (max - min);
-		}
 	}
 
 	public struct Color
@@ -95,24 +80,9 @@ namespace UnityEngine
 			get { return new Color(1f, 1f, 1f, 1f); }
 		}
 
-		public static Color black
-		{
-			get { return new Color(0f, 0f, 0f, 1f); }
-		}
-
 		public static Color grey
 		{
 			get { return new Color(0.5f, 0.5f, 0.5f, 1f); }
-		}
-
-		public static Color gray
-		{
-			get { return grey; }
-		}
-
-		public static Color clear
-		{
-			get { return new Color(0f, 0f, 0f, 0f); }
 		}
 
 		public static Color Lerp(Color a, Color b, float t)
@@ -129,11 +99,6 @@ namespace UnityEngine
 		private static byte ToByte(float f)
 		{
 			return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-		}
-
-		public override string ToString()
-		{
-			return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 		}
 	}
 
@@ -200,11 +165,6 @@ namespace UnityEngine
 		{
 			return HashCode.Combine(x, y);
 		}
-
-		public override string ToString()
-		{
-			return string.Format("({0:F1}, {1:F1})", x, y);
-		}
 	}
 
 	public struct Vector3
@@ -251,11 +211,6 @@ namespace UnityEngine
 		public override int GetHashCode()
 		{
 			return HashCode.Combine(x, y, z);
-		}
-
-		public override string ToString()
-		{
-			return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
 		}
 	}
 

@@ -31,11 +31,6 @@ namespace UnityEngine
 			get { return parentT == null ? this : parentT.Root; }
 		}
 
-		public int childCount
-		{
-			get { return children.Count; }
-		}
-
 		public Transform GetChild(int index)
 		{
 			return children[index];
