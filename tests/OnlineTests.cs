@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -530,6 +531,50 @@ public class OnlineTests : GameTest
 			message = Online.GetMessage();
 		}
 		Assert.Equal("{\"Command\":\"ConnectFailed\"}", message);
+	}
+
+	/// <summary>Ann on the game server by the game's connection alone, no scene: the test speaks the protocol itself.</summary>
+	private void Connect()
+	{
+		Online.userId = annId;
+		Online.ServerIP = "127.0.0.1:" + GameServerProcess.Port;
+		Online.Connect();
+		Until("Connected");
+	}
+
+	/// <summary>The messages from the server up to the first with COMMAND.</summary>
+	private static List<Hashtable> Until(string command)
+	{
+		List<Hashtable> messages = new List<Hashtable>();
+		Stopwatch time = Stopwatch.StartNew();
+		while (time.Elapsed.TotalSeconds < 10 && (messages.Count == 0 || (string)messages.Last()["Command"] != command))
+		{
+			Engine.Frame(0.02f);
+			string text = Online.GetMessage();
+			if (text != null)
+			{
+				messages.Add(text.hashtableFromJson());
+			}
+			else
+			{
+				Thread.Sleep(10);
+			}
+		}
+		return messages;
+	}
+
+	[Fact]
+	public async Task ASocketWhoseClientIsGoneLeavesTheOpenOneLive()
+	{
+		Connect();
+		using (ClientWebSocket gone = new ClientWebSocket())
+		{
+			await gone.ConnectAsync(new Uri("ws://" + Online.ServerIP + "/realtime?userId=" + annId), CancellationToken.None);
+			// Answered Connected, then given up by its client.
+			await gone.ReceiveAsync(new ArraySegment<byte>(new byte[1024]), CancellationToken.None);
+		}
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		Assert.Equal("Pong", Until("Pong").Last()["Command"]);
 	}
 }
 

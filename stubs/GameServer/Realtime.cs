@@ -23,6 +23,8 @@ namespace GameServer
 
 		private readonly object sync = new object();
 		private readonly Dictionary<string, Connection> connections = new Dictionary<string, Connection>();
+		// New sockets of users whose socket is still open: answered, they take over once they speak or the open one closes.
+		private readonly List<Connection> waiting = new List<Connection>();
 		private readonly Dictionary<string, string> places = new Dictionary<string, string>();
 		private readonly List<Room> rooms = new List<Room>();
 		private readonly Dictionary<string, Match> matches = new Dictionary<string, Match>();
@@ -77,14 +79,21 @@ namespace GameServer
 			}, null, 1000, 1000);
 		}
 
+		/// <summary>
+		/// A socket whose client is gone (an attempt given up while connecting) may still arrive here
+		/// after the live one: a new socket never displaces an open one by arriving, only by speaking.
+		/// </summary>
 		private void Opened(Connection connection)
 		{
 			string userId = connection.UserId;
-			if (connections.TryGetValue(userId, out Connection old))
+			if (connections.ContainsKey(userId))
 			{
-				old.Finish();
+				waiting.Add(connection);
 			}
-			connections[userId] = connection;
+			else
+			{
+				connections[userId] = connection;
+			}
 
 			string roomId = NoRoom;
 			Match match = MatchOf(userId);
@@ -93,14 +102,21 @@ namespace GameServer
 				match.Player(userId).Away = null;
 				roomId = match.Id;
 			}
-			Send(userId, new Dictionary<string, object> { { "Command", "Connected" }, { "RoomId", roomId } });
+			connection.Send(Json.Write(new Dictionary<string, object> { { "Command", "Connected" }, { "RoomId", roomId } }));
 		}
 
 		private void Closed(Connection connection)
 		{
 			string userId = connection.UserId;
-			if (!connections.TryGetValue(userId, out Connection current) || current != connection)
+			if (waiting.Remove(connection) || !connections.TryGetValue(userId, out Connection current) || current != connection)
 			{
+				return;
+			}
+			Connection next = waiting.FindLast(c => c.UserId == userId);
+			if (next != null)
+			{
+				waiting.Remove(next);
+				connections[userId] = next;
 				return;
 			}
 			connections.Remove(userId);
@@ -119,6 +135,11 @@ namespace GameServer
 		private void Handle(Connection connection, Dictionary<string, object> message, string text)
 		{
 			string userId = connection.UserId;
+			if (waiting.Remove(connection))
+			{
+				connections[userId].Finish();
+				connections[userId] = connection;
+			}
 			switch (message["Command"].ToString())
 			{
 				case "JoinRoom":
