@@ -563,6 +563,19 @@ public class OnlineTests : GameTest
 		return messages;
 	}
 
+	/// <summary>Ann creates a world domination room with CPUS computer players and starts it: the match's opening state.</summary>
+	private static Hashtable MatchWithBots(int cpus)
+	{
+		ArrayList slots = new ArrayList { new Hashtable { { "SlotState", 1 } } };
+		for (int i = 1; i < 6; i++)
+		{
+			slots.Add(new Hashtable { { "SlotState", i <= cpus ? 2 : 3 } });
+		}
+		Online.Send(new Hashtable { { "Command", "CreateMatchLobby" }, { "GameType", 2 }, { "Slots", slots }, { "Data", new Hashtable { { "Username", "ann" } } } });
+		Online.Send(new Hashtable { { "Command", "StartMatch" } });
+		return (Hashtable)Until("StartMatch").Last()["Game"];
+	}
+
 	[Fact]
 	public async Task ASocketWhoseClientIsGoneLeavesTheOpenOneLive()
 	{
@@ -575,6 +588,39 @@ public class OnlineTests : GameTest
 		}
 		Online.Send(new Hashtable { { "Command", "Ping" } });
 		Assert.Equal("Pong", Until("Pong").Last()["Command"]);
+	}
+
+	[Fact]
+	public void TheServerCountsTheTroopsACardOfAnOwnNationGives()
+	{
+		Connect();
+		ArrayList players = (ArrayList)MatchWithBots(1)["players"];
+		Func<string, List<int>> nations = id => ((ArrayList)players.Cast<Hashtable>().First(p => (string)p["playerId"] == id)["nations"]).Cast<double>().Select(n => (int)n).ToList();
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		Until("Pong");
+		int actionId = 0;
+		Action<string, Hashtable> act = (type, data) =>
+		{
+			data["ActionId"] = actionId++;
+			data["FromUserId"] = annId;
+			data["ActionType"] = type;
+			Online.Send(new Hashtable { { "Command", "GameMessage" }, { "ActionData", data } });
+		};
+		// 3 more troops on one of Ann's nations take the bot's first nation; the bot's others fall in a chain.
+		int from = nations(annId)[0];
+		act("GIVE_CARD_ACTION", new Hashtable { { "CardNationId", from } });
+		int losses = 2;
+		foreach (int nation in nations("cpu1"))
+		{
+			act("ATTACK_ACTION", new Hashtable { { "AttackingNationId", from }, { "DefendingNationId", nation }, { "AttackingLosses", losses }, { "DefendingLosses", 1 } });
+			from = nation;
+			losses = 0;
+		}
+		act("END_TURN_ACTION", new Hashtable());
+		act("END_TURN_ACTION", new Hashtable());
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		// The bot was knocked out: the match is over and no turn of it is handed out.
+		Assert.DoesNotContain(Until("Pong"), message => (string)message["Command"] == "HandleBot");
 	}
 }
 

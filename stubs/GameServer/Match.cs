@@ -115,6 +115,13 @@ namespace GameServer
 				case "SINGLE_NATION_REINFORCEMENT_ACTION":
 					troops[Json.Int(action["CardNationId"])] += 3;
 					break;
+				case "GIVE_CARD_ACTION":
+					// A card naming a nation its player holds is spent at once for 3 troops there.
+					if (owners[Json.Int(action["CardNationId"])] == Player(action["FromUserId"].ToString()))
+					{
+						troops[Json.Int(action["CardNationId"])] += 3;
+					}
+					break;
 				case "ATTACK_ACTION":
 					Attack(Player(action["FromUserId"].ToString()), Json.Int(action["AttackingNationId"]), Json.Int(action["DefendingNationId"]),
 						Json.Int(action["AttackingLosses"]), Json.Int(action["DefendingLosses"]));
