@@ -622,6 +622,16 @@ public class OnlineTests : GameTest
 		// The bot was knocked out: the match is over and no turn of it is handed out.
 		Assert.DoesNotContain(Until("Pong"), message => (string)message["Command"] == "HandleBot");
 	}
+
+	[Fact]
+	public void TheRoomsCreatorIsFirstInTheMatchsPlayers()
+	{
+		Connect();
+		for (int i = 0; i < 8; i++)
+		{
+			Assert.Equal(annId, ((Hashtable)((ArrayList)MatchWithBots(5)["players"])[0])["playerId"]);
+		}
+	}
 }
 
 /// <summary>Another copy of the game: the host program in its own process, data folder and proxy setting, fed commands on its input.</summary>

@@ -50,17 +50,19 @@ namespace GameServer
 		/// random turn order, secret objectives in the objective game, the nations one by one from the
 		/// last player in turn order with one troop each, a shuffled deck of one card per nation, and
 		/// the first player's turn started in the first reinforcements round. A seat's index is its
-		/// player's colour; a human's id is its user id.
+		/// player's colour; a human's id is its user id. The room's creator (the first seat) stays
+		/// first in the players list, as the game's record of the match reads it; the first turn is drawn.
 		/// </summary>
 		public static Dictionary<string, object> Build(List<Seat> seats, int gameType, Board board)
 		{
-			List<Seat> order = seats.OrderBy(seat => random.Next()).ToList();
+			List<Seat> order = seats.Take(1).Concat(seats.Skip(1).OrderBy(seat => random.Next())).ToList();
+			int first = random.Next(order.Count);
 
 			// Objectives 10 to 15 destroy the colour id - 10: those of absent colours, and a player's own, are never dealt.
 			List<int> taken = Enumerable.Range(0, 6).Where(color => !seats.Any(seat => seat.Index == color)).Select(color => 10 + color).ToList();
 			List<List<object>> owned = order.Select(seat => new List<object>()).ToList();
 			List<BoardNation> free = board.Nations.ToList();
-			for (int i = order.Count - 1; free.Count > 0; i = (i + order.Count - 1) % order.Count)
+			for (int i = (first + order.Count - 1) % order.Count; free.Count > 0; i = (i + order.Count - 1) % order.Count)
 			{
 				BoardNation nation = free[random.Next(free.Count)];
 				free.Remove(nation);
@@ -78,8 +80,8 @@ namespace GameServer
 					{ "playerName", human ? seat.Username : "CPU " + (seat.Index + 1) },
 					{ "playerType", human ? HumanPlayer : CpuPlayer },
 					{ "colorId", seat.Index },
-					{ "phase", i == 0 ? ReinforcementsPhase : 0 },
-					{ "reinforcements", i == 0 ? board.InitialReinforcementCount : 0 },
+					{ "phase", i == first ? ReinforcementsPhase : 0 },
+					{ "reinforcements", i == first ? board.InitialReinforcementCount : 0 },
 					{ NationsKey, owned[i] },
 				};
 				if (!human)
@@ -124,10 +126,10 @@ namespace GameServer
 				{ "players", players },
 				{ "gameType", gameType },
 				{ "initialTroopCountPerNation", 1 },
-				{ "playersTurnIndex", 0 },
+				{ "playersTurnIndex", first },
 				{ "roundNumber", 0 },
 				{ "roundType", 0 },
-				{ "roundStartPlayerIndex", 0 },
+				{ "roundStartPlayerIndex", first },
 				{ "nationsPerReinforcementRatio", 2 },
 				{ "currentCardIndex", 0 },
 				{ "lastActionId", 0 },
