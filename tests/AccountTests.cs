@@ -286,4 +286,18 @@ public class AccountTests : GameTest
 		Assert.Contains("Achievement_FirstVictory: [lit] " + Text("AchivName0"), screen);
 		Assert.Contains("points: 6", screen);
 	}
+
+	[Fact]
+	public void AnAchievementAlreadyHeldIsNotListedAgain()
+	{
+		Account("mail_1", "ann@example.com", "secret");
+		PlayerPrefs.SetString("PlayerID", "mail_1");
+		Start("Profile");
+		Player player = new GameObject("Ann").AddComponent<Player>();
+		AchievementManager.Instance.setAchievement(17, player);
+		AchievementManager.Instance.setAchievement(17, player);
+		Do("wait 0.1");
+		Assert.Equal(new[] { 17 }, player.achievementsThisGame);
+		Assert.Single(Store()["achievements"].AsArray());
+	}
 }
