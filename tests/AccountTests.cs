@@ -248,7 +248,7 @@ public class AccountTests : GameTest
 	}
 
 	[Fact]
-	public void SignedInPlayerEarnsAnAchievementRecordedOnTheAccount()
+	public void SignedInPlayerEarnsAnAchievementOnceRecordedOnTheAccount()
 	{
 		Account("mail_1", "ann@example.com", "secret");
 		Start("Profile");
@@ -260,8 +260,9 @@ public class AccountTests : GameTest
 
 		PlayerPrefs.SetString("PlayerID", "mail_1");
 		AchievementManager.Instance.setAchievement(17, player);
+		AchievementManager.Instance.setAchievement(17, player);
 		Do("wait 0.1");
 		Assert.Equal(new[] { 17 }, player.achievementsThisGame);
-		Assert.Equal("Blitz", (string)Store()["achievements"][0]["name"]);
+		Assert.Equal("Blitz", (string)Assert.Single(Store()["achievements"].AsArray())["name"]);
 	}
 }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -312,6 +313,7 @@ public class OnlineTests : GameTest
 		Assert.Equal(annId, (string)result["username"]);
 		Assert.Equal("true", (string)result["wonMatch"]);
 		Assert.Equal("2", (string)result["initialHumanPlayers"]);
+		Assert.Equal("true", (string)result["isHost"]);
 		Assert.StartsWith("match_", (string)result["roomId"]);
 	}
 
@@ -530,6 +532,106 @@ public class OnlineTests : GameTest
 			message = Online.GetMessage();
 		}
 		Assert.Equal("{\"Command\":\"ConnectFailed\"}", message);
+	}
+
+	/// <summary>Ann on the game server by the game's connection alone, no scene: the test speaks the protocol itself.</summary>
+	private void Connect()
+	{
+		Online.userId = annId;
+		Online.ServerIP = "127.0.0.1:" + GameServerProcess.Port;
+		Online.Connect();
+		Until("Connected");
+	}
+
+	/// <summary>The messages from the server up to the first with COMMAND.</summary>
+	private static List<Hashtable> Until(string command)
+	{
+		List<Hashtable> messages = new List<Hashtable>();
+		Stopwatch time = Stopwatch.StartNew();
+		while (time.Elapsed.TotalSeconds < 10 && (messages.Count == 0 || (string)messages.Last()["Command"] != command))
+		{
+			Engine.Frame(0.02f);
+			string text = Online.GetMessage();
+			if (text != null)
+			{
+				messages.Add(text.hashtableFromJson());
+			}
+			else
+			{
+				Thread.Sleep(10);
+			}
+		}
+		return messages;
+	}
+
+	/// <summary>Ann creates a world domination room with CPUS computer players and starts it: the match's opening state.</summary>
+	private static Hashtable MatchWithBots(int cpus)
+	{
+		ArrayList slots = new ArrayList { new Hashtable { { "SlotState", 1 } } };
+		for (int i = 1; i < 6; i++)
+		{
+			slots.Add(new Hashtable { { "SlotState", i <= cpus ? 2 : 3 } });
+		}
+		Online.Send(new Hashtable { { "Command", "CreateMatchLobby" }, { "GameType", 2 }, { "Slots", slots }, { "Data", new Hashtable { { "Username", "ann" } } } });
+		Online.Send(new Hashtable { { "Command", "StartMatch" } });
+		return (Hashtable)Until("StartMatch").Last()["Game"];
+	}
+
+	[Fact]
+	public async Task ASocketWhoseClientIsGoneLeavesTheOpenOneLive()
+	{
+		Connect();
+		using (ClientWebSocket gone = new ClientWebSocket())
+		{
+			await gone.ConnectAsync(new Uri("ws://" + Online.ServerIP + "/realtime?userId=" + annId), CancellationToken.None);
+			// Answered Connected, then given up by its client.
+			await gone.ReceiveAsync(new ArraySegment<byte>(new byte[1024]), CancellationToken.None);
+		}
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		Assert.Equal("Pong", Until("Pong").Last()["Command"]);
+	}
+
+	[Fact]
+	public void TheServerCountsTheTroopsACardOfAnOwnNationGives()
+	{
+		Connect();
+		ArrayList players = (ArrayList)MatchWithBots(1)["players"];
+		Func<string, List<int>> nations = id => ((ArrayList)players.Cast<Hashtable>().First(p => (string)p["playerId"] == id)["nations"]).Cast<double>().Select(n => (int)n).ToList();
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		Until("Pong");
+		int actionId = 0;
+		Action<string, Hashtable> act = (type, data) =>
+		{
+			data["ActionId"] = actionId++;
+			data["FromUserId"] = annId;
+			data["ActionType"] = type;
+			Online.Send(new Hashtable { { "Command", "GameMessage" }, { "ActionData", data } });
+		};
+		// 3 more troops on one of Ann's nations take the bot's first nation; the bot's others fall in a chain.
+		int from = nations(annId)[0];
+		act("GIVE_CARD_ACTION", new Hashtable { { "CardNationId", from } });
+		int losses = 2;
+		foreach (int nation in nations("cpu1"))
+		{
+			act("ATTACK_ACTION", new Hashtable { { "AttackingNationId", from }, { "DefendingNationId", nation }, { "AttackingLosses", losses }, { "DefendingLosses", 1 } });
+			from = nation;
+			losses = 0;
+		}
+		act("END_TURN_ACTION", new Hashtable());
+		act("END_TURN_ACTION", new Hashtable());
+		Online.Send(new Hashtable { { "Command", "Ping" } });
+		// The bot was knocked out: the match is over and no turn of it is handed out.
+		Assert.DoesNotContain(Until("Pong"), message => (string)message["Command"] == "HandleBot");
+	}
+
+	[Fact]
+	public void TheRoomsCreatorIsFirstInTheMatchsPlayers()
+	{
+		Connect();
+		for (int i = 0; i < 8; i++)
+		{
+			Assert.Equal(annId, ((Hashtable)((ArrayList)MatchWithBots(5)["players"])[0])["playerId"]);
+		}
 	}
 }
 
