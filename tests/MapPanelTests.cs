@@ -1,24 +1,17 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using GameHost;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class MapPanelTests : GameTest
 {
-	/// <summary>From the menu: one person (seat 1) against computers in the other seats given, in the game type's selector.</summary>
-	private string Play(string type = "WorldDomination", params string[] computers)
+	/// <summary>From the menu: one person (seat 1) against a computer (seat 2) in world domination.</summary>
+	private string Play()
 	{
 		Start();
 		shell.Paced = false;
-		Do("press PlayButton", "press PlayOfflineButton", "press Seat1Button", "press Seat1Button", "press " + type + "Button");
-		foreach (string seat in computers.DefaultIfEmpty("Seat2"))
-		{
-			Do("press " + seat + "Button");
-		}
-		return Do("press StartButton", "wait 0.2");
+		return Do("press PlayButton", "press PlayOfflineButton", "press Seat1Button", "press Seat1Button", "press WorldDominationButton", "press Seat2Button", "press StartButton", "wait 0.2");
 	}
 
 	private static bool Shown(string name)
@@ -34,17 +27,6 @@ public class MapPanelTests : GameTest
 		Assert.Contains("objectiveDescription: Conquer the whole world.", screen);
 		Assert.DoesNotContain("commonObjectiveText", screen);
 		Assert.DoesNotContain("objectiveDescription", Do("press CloseObjectiveButton"));
-	}
-
-	[Fact]
-	public void SecretObjectiveIsShownToItsOwnerAtStart()
-	{
-		PlayerPrefs.SetInt(Premium.PREMIUM_FLAG, 1);
-		string screen = Play("SecretObjectives", "Seat2", "Seat3", "Seat4");
-		Player person = Game.Instance.Players.First(p => p.playerType == PlayerType.HUMAN_PLAYER_TYPE);
-		Assert.Contains("objectiveDescription: " + ObjectiveManager.getDescription(person.objectiveId), screen);
-		Assert.Contains("commonObjectiveText: Or hold 25 nations.", screen);
-		Assert.Contains("SecretObjectiveBanner: Secret objectives game", screen);
 	}
 
 	[Fact]

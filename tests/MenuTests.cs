@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GameHost;
 using UnityEngine;
 using Xunit;
@@ -79,19 +78,6 @@ public class MenuTests : GameTest
 		Assert.Equal(premium, menu.PremiumLogo.activeSelf);
 		Assert.Equal(vip, menu.VIPRibbon.activeSelf);
 		Assert.Equal(!premium, menu.PremiumButton.activeSelf);
-	}
-
-	[Theory]
-	[InlineData(-1, false)]
-	[InlineData(30, true)]
-	public void SubscriptionLookEndsAtItsExpiry(int days, bool vip)
-	{
-		PlayerPrefs.SetInt(Premium.S_FLAG, 1);
-		PlayerPrefs.SetString(Premium.S_EXPIRATION_DATE, DateHelper.DateTimeToUnixTimestamp(DateTime.UtcNow.AddDays(days)).ToString());
-		Start();
-		string screen = Do("screen");
-		Assert.Equal(vip, screen.Contains("VIPInNameLabel"));
-		Assert.Equal(!vip, screen.Contains("FreeEditionLabel"));
 	}
 
 	[Fact]

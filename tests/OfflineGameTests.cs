@@ -182,6 +182,8 @@ public class OfflineGameTests : OfflineGameTest
 		Assert.Equal(15, TheGame.cardsList.Count);
 		Assert.Equal(4, TheGame.Players.Select(p => p.objectiveId).Distinct().Count());
 		Assert.Contains("objectiveDescription: " + ObjectiveManager.getDescription(Seat("Ana").objectiveId), screen);
+		Assert.Contains("commonObjectiveText: Or hold 25 nations.", screen);
+		Assert.Contains("SecretObjectiveBanner: Secret objectives game", screen);
 		Assert.Equal(4, Count(screen, "playerName: "));
 		Assert.Contains("playerStatus: Placing troops", screen);
 		Assert.Equal(RoundType.FIRST_REINFORCEMENTS_ROUND, TheGame.RoundType);
