@@ -100,19 +100,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponents<T>()
-		{
-			List<T> found = new List<T>();
-			foreach (Component c in components)
-			{
-				if (c is T t)
-				{
-					found.Add(t);
-				}
-			}
-			return found.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			if (activeInHierarchy)
