@@ -45,6 +45,7 @@ namespace GameHost
 		private static readonly CardType[] cardTypes = { CardType.BALOON, CardType.CANNON, CardType.SHIP };
 
 		public const int InitialReinforcementCount = 3;
+		public const int MinRoundReinforcementCount = 3;
 
 		/// <summary>The board without its objects, for the game server: each nation's id, continent, card type and neighbours, in id order.</summary>
 		public static IEnumerable<(int Id, contName Continent, CardType Card, int[] Neighbours)> Facts
@@ -108,7 +109,7 @@ namespace GameHost
 			map.continents = built.ToArray();
 			map.islands = new[] { nations["Japan"], nations["Borneo"], nations["Australia"] };
 			map.initialReinforcementCount = InitialReinforcementCount;
-			map.minRoundReinforcementCount = 3;
+			map.minRoundReinforcementCount = MinRoundReinforcementCount;
 			return map;
 		}
 

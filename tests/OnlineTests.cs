@@ -151,15 +151,30 @@ public class OnlineTests : GameTest
 		return there.Result;
 	}
 
-	/// <summary>The board on a screen: each nation's troops and owner.</summary>
+	/// <summary>The board on a screen: each nation's troops and owner, and the players' banner with the phase of the one whose turn it is.</summary>
 	private static string BoardOf(string screen)
 	{
 		screen = screen.Substring(screen.LastIndexOf("--- Map ---"));
 		// A nation's highlight fades on a timer of each client's own, so it is left out.
-		return string.Join("\n", Regex.Matches(screen, "^\\w+(Troops|Owner): .*$", RegexOptions.Multiline).Select(m => m.Value.Replace(" (highlighted)", "").TrimEnd()));
+		return string.Join("\n", Regex.Matches(screen, "^(\\w+(Troops|Owner)|playerName|playerStatus): .*$", RegexOptions.Multiline).Select(m => m.Value.Replace(" (highlighted)", "").TrimEnd()));
 	}
 
-	/// <summary>Plays the turn of whichever person's turn it is, as a user would: all reinforcements on the strongest own nation, or one attack and the end of the turn.</summary>
+	private static string On(string button)
+	{
+		return "<" + button + ">" + Environment.NewLine;
+	}
+
+	/// <summary>The reinforcements left to place on a screen, if it shows them.</summary>
+	private static string Units(string screen)
+	{
+		return Regex.Matches(screen, "^AvailableUnits: (\\d+)", RegexOptions.Multiline).Select(m => m.Groups[1].Value).LastOrDefault();
+	}
+
+	/// <summary>
+	/// Plays a phase of whichever person's turn it is, as a user would: all reinforcements on the strongest own nation, a
+	/// continent's on a nation of it; one attack from the strongest nation, a conquered one taken as it is; on through
+	/// the move phase; a card received looked at.
+	/// </summary>
 	private void PlayTurn(HostProcess bob)
 	{
 		Game game = Game.Instance;
@@ -169,24 +184,33 @@ public class OnlineTests : GameTest
 			return;
 		}
 		Func<string[], string> act = player.playerId == annId ? (Func<string[], string>)(commands => Do(commands)) : commands => bob.Do(commands);
-		List<string> commands = new List<string>();
 		Nation strongest = player.NationsOwned.OrderByDescending(n => n.Troops).First();
-		if (player.PlayerPhase == PlayerPhase.REINFORCEMENTS)
+		if (player.PlayerPhase == PlayerPhase.REINFORCEMENTS || player.PlayerPhase == PlayerPhase.CONTINENT_REINFORCEMENTS)
 		{
-			commands.Add("tap " + strongest.name);
-			commands.AddRange(Enumerable.Repeat("press PlusButton", player.Reinforcements));
-			commands.Add("press StatusButton");
+			// A continent's troops go on a nation of the continent whose turn it is: the tap that selects one.
+			IEnumerable<Nation> nations = player.PlayerPhase == PlayerPhase.REINFORCEMENTS ? new[] { strongest } : player.GetOwnedContinents().Select(c => c.nations[0]);
+			string units = Units(nations.Select(n => act(new[] { "tap " + n.name })).FirstOrDefault(screen => !Regex.IsMatch(screen, "^AddToCountry: *$", RegexOptions.Multiline)) ?? "");
+			// The other game may not have begun the turn yet.
+			if (units == null)
+			{
+				return;
+			}
+			string screen = act(Enumerable.Repeat("press PlusButton", int.Parse(units)).ToArray());
+			act(new[] { screen.Contains(On("OkButton")) ? "press OkButton" : "press StatusButton" });
 		}
-		else
+		else if (player.PlayerPhase == PlayerPhase.ATTACK)
 		{
 			Nation enemy = strongest.connections.FirstOrDefault(n => n.Owner != player);
-			if (strongest.Troops > 1 && enemy != null)
+			if (strongest.Troops > 1 && enemy != null && act(new[] { "tap " + strongest.name, "tap " + enemy.name, "press attackButton", "wait 2.5" }).Contains(On("OkButton")))
 			{
-				commands.AddRange(new[] { "tap " + strongest.name, "tap " + enemy.name, "press attackButton", "wait 1.5" });
+				act(new[] { "press OkButton" });
 			}
-			commands.Add("press EndTurnButton");
+			act(new[] { "press StatusButton" });
 		}
-		act(commands.ToArray());
+		else if (player.PlayerPhase == PlayerPhase.FORTIFY || act(new string[0]).Contains(On("SingleCardOkButton")))
+		{
+			act(new[] { player.PlayerPhase == PlayerPhase.FORTIFY ? "press StatusButton" : "press SingleCardOkButton" });
+		}
 	}
 
 	[Fact]
@@ -255,12 +279,7 @@ public class OnlineTests : GameTest
 		HostProcess bob = MatchOfTwo(true);
 		Func<string, string> owners = screen => string.Join("\n", BoardOf(screen).Split('\n').Where(line => line.Contains("Owner")));
 		Assert.Equal(owners(Do()), owners(bob.Do()));
-		Stopwatch time = Stopwatch.StartNew();
-		while ((Game.Instance.RoundType != RoundType.NORMAL_ROUND || Game.Instance.GetActivePlayer().playerType == PlayerType.CPU_PLAYER_TYPE) && time.Elapsed.TotalSeconds < 90)
-		{
-			PlayTurn(bob);
-			Both(bob, 1);
-		}
+		PlayUntil(bob, () => Game.Instance.RoundType == RoundType.NORMAL_ROUND && Game.Instance.GetActivePlayer().playerType != PlayerType.CPU_PLAYER_TYPE);
 		// The other client applies the last actions a moment later.
 		string there = Both(bob, 2);
 		for (int tries = 0; tries < 8 && BoardOf(Do()) != BoardOf(there); tries++)
@@ -274,30 +293,63 @@ public class OnlineTests : GameTest
 		Assert.Matches("timerText: 0:\\d\\d", there);
 	}
 
-	[Fact]
-	public void AfterLostPingsTheGameReconnectsAndARunningMatchIsRejoined()
+	/// <summary>Plays turns until DONE holds, for two and a half minutes at most.</summary>
+	private void PlayUntil(HostProcess bob, Func<bool> done)
 	{
-		HostProcess bob = MatchOfTwo(false);
-		if (Game.Instance.GetActivePlayer().playerId == annId)
+		Stopwatch time = Stopwatch.StartNew();
+		while (!done() && time.Elapsed.TotalSeconds < 150)
 		{
 			PlayTurn(bob);
 			Both(bob, 1);
 		}
+	}
+
+	/// <summary>Turns played until Bob's turn of a normal round begins, once a card was given for a conquest; Bob's reinforcements then.</summary>
+	private int OnToBobsTurn(HostProcess bob)
+	{
+		Func<Player> active = () => Game.Instance.GetActivePlayer();
+		PlayUntil(bob, () => (log.ToString() + bob.All).Contains("GIVE_CARD_ACTION") && Game.Instance.RoundType == RoundType.NORMAL_ROUND && active().playerId == bobId
+			&& active().PlayerPhase == PlayerPhase.REINFORCEMENTS && active().ActionQueue.Count == 0);
+		string there = Both(bob, 1);
+		for (int tries = 0; tries < 5 && Units(there) == null; tries++)
+		{
+			there = Both(bob, 1);
+		}
+		return int.Parse(Units(there));
+	}
+
+	[Fact]
+	public void AfterLostPingsTheGameReconnectsAndARunningMatchIsRejoined()
+	{
+		HostProcess bob = MatchOfTwo(false);
+		Func<int> resynchs = () => Regex.Matches(log.ToString(), "^>>>>>> .*\"Command\":\"Resynch\"", RegexOptions.Multiline).Count;
+		OnToBobsTurn(bob);
 		Online.Instance.websocket.Close();
 		shell.Paced = false;
+		// Bob places his reinforcements while Ann is away.
 		PlayTurn(bob);
 		Assert.Contains("reconnectLabel: " + Text("Reconnecting") + " (1)", Do("wait 16"));
 		shell.Paced = true;
+		int seen = bob.All.Length;
 		string there = Both(bob, 2);
-		Assert.Contains("\"Command\":\"Resynch\"", log.ToString());
+		Assert.Equal(1, resynchs());
 		Assert.Equal(BoardOf(Do()), BoardOf(there));
+		Assert.Equal(0, Game.Instance.GetPlayerWithId(bobId).Reinforcements);
+		// Ann's game sends nothing until Ann acts: not in Bob's turn, nor at the start of hers.
+		PlayUntil(bob, () => Game.Instance.GetActivePlayer().playerId == annId);
+		Assert.Contains("playerStatus: " + Text("PlacingTitle"), Both(bob, 2));
+		Assert.DoesNotContain("\"FromUserId\":\"" + annId + "\"", bob.All.ToString(seen, bob.All.Length - seen));
+		Assert.Equal(1, resynchs());
 
+		int reinforcements = OnToBobsTurn(bob);
 		Online.Disconnect();
 		Start();
 		string screen = Do("press PlayButton", "press PlayOnlineButton", "wait 1.5");
 		Assert.Contains("RejoinMatchText: " + Text("RejoinMatchText"), screen);
 		Do("press RejoinMatchButton", "wait 1");
 		Assert.Equal(BoardOf(Both(bob, 1)), BoardOf(Do()));
+		Assert.Equal(reinforcements, Game.Instance.GetPlayerWithId(bobId).Reinforcements);
+		Assert.Equal(2, resynchs());
 	}
 
 	[Fact]
@@ -609,7 +661,7 @@ public class OnlineTests : GameTest
 		};
 		// 3 more troops on one of Ann's nations take the bot's first nation; the bot's others fall in a chain.
 		int from = nations(annId)[0];
-		act("GIVE_CARD_ACTION", new Hashtable { { "CardNationId", from } });
+		act("GIVE_CARD_ACTION", new Hashtable { { "CardNationId", from }, { "DeckIndex", 1 }, { "CardNationIds", Enumerable.Range(0, GameHost.Board.NationNames.Count()).ToArray() } });
 		int losses = 2;
 		foreach (int nation in nations("cpu1"))
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: a running match, its messages and the little of its play the server follows.
+// Stand-in for the game's server: a running match and its state, followed from the relayed actions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,23 +16,46 @@ namespace GameServer
 		public MatchPlayer Killer;
 		// When the player's socket closed, while it stays closed.
 		public DateTime? Away;
+		// The player's keys of Player.SaveState, from the opening state on; its nations, cards, loss and killer are kept apart.
+		public Dictionary<string, object> State;
+		public readonly List<int> Cards = new List<int>();
+
+		public int Int(string key)
+		{
+			return State.ContainsKey(key) ? Json.Int(State[key]) : 0;
+		}
+
+		public void Add(string key, int count)
+		{
+			State[key] = Int(key) + count;
+		}
 	}
 
 	/// <summary>
-	/// Follows troops, owners and turns from the relayed actions as the game's Game, AttackAction and
-	/// friends apply them, to know whose turn it is (a bot's needs HandleBot), who was knocked out and
-	/// when the match was won.
+	/// Follows the match's state from the relayed actions as the game's Game, Player and actions apply
+	/// them: to know whose turn it is (a bot's needs HandleBot), who was knocked out and when the match
+	/// was won, and to answer Resynch with the state in the keys Game.UpdateState reads.
 	/// </summary>
 	public class Match
 	{
+		private const int ReinforcementsPhase = 1;
+		private const int AttackPhase = 3;
+		private const int FortifyPhase = 4;
+		private const int LostKilled = 1;
+		public const int LostByDisconnect = 2;
+		private const int LostByObjective = 3;
+
 		public readonly string Id;
 		public readonly Dictionary<string, object> Opening;
 		public readonly List<MatchPlayer> Players = new List<MatchPlayer>();
-		public readonly List<string> Messages = new List<string>();
+		// The actions relayed so far; the next one must carry this id.
+		public int Actions;
 		public int Timer;
 		public bool Finished;
 		// The controller and bot last sent HandleBot, this turn.
 		public string HandedTo;
+		// The human whose client runs the bots.
+		public string Controller;
 
 		// ObjectiveManager.checkObjectiveAchieved's goals 1 to 9: nations to hold in each continent, 0 for all of it.
 		private static readonly string[] goals =
@@ -45,9 +68,15 @@ namespace GameServer
 		private readonly bool objectiveGame;
 		private readonly Dictionary<int, int> troops = new Dictionary<int, int>();
 		private readonly Dictionary<int, MatchPlayer> owners = new Dictionary<int, MatchPlayer>();
+		private readonly Dictionary<int, int> received = new Dictionary<int, int>();
+		// The deck in its order, each card in the keys of Card.SaveState.
+		private List<Dictionary<string, object>> deck;
+		private int currentCardIndex;
 		private int turn;
+		private int roundNumber;
 		private int roundStart;
 		private int roundType;
+		private MatchPlayer lastLost;
 
 		public Match(string id, Dictionary<string, object> opening, Board board)
 		{
@@ -63,6 +92,7 @@ namespace GameServer
 					Bot = Json.Int(playerHt["playerType"]) == 1,
 					Color = Json.Int(playerHt["colorId"]),
 					Objective = playerHt.ContainsKey("objectiveId") ? Json.Int(playerHt["objectiveId"]) : 0,
+					State = new Dictionary<string, object>(playerHt),
 				};
 				Players.Add(player);
 				foreach (object nationId in (List<object>)playerHt[OpeningState.NationsKey])
@@ -76,8 +106,12 @@ namespace GameServer
 			foreach (int nationId in owners.Keys.OrderBy(n => n))
 			{
 				troops[nationId] = Json.Int(((Dictionary<string, object>)nations[i++])["troops"]);
+				received[nationId] = 0;
 			}
+			deck = ((List<object>)opening["cards"]).Select(card => new Dictionary<string, object>((Dictionary<string, object>)card)).ToList();
+			currentCardIndex = Json.Int(opening["currentCardIndex"]);
 			turn = Json.Int(opening["playersTurnIndex"]);
+			roundNumber = Json.Int(opening["roundNumber"]);
 			roundStart = Json.Int(opening["roundStartPlayerIndex"]);
 			roundType = Json.Int(opening["roundType"]);
 		}
@@ -95,9 +129,45 @@ namespace GameServer
 			return Players.Find(p => p.Id == id);
 		}
 
+		/// <summary>The match as it stands, in the keys Game.SaveState, Player.SaveState, the map and the cards write.</summary>
+		public Dictionary<string, object> State()
+		{
+			Dictionary<string, object> state = new Dictionary<string, object>(Opening);
+			state["map"] = new Dictionary<string, object> { { "nations", troops.Keys.OrderBy(n => n).Select(n => (object)new Dictionary<string, object>
+				{
+					{ "troops", troops[n] },
+					{ "troopsReceivedThisRound", received[n] },
+				}).ToList() } };
+			state["cards"] = deck;
+			state["players"] = Players.Select(player =>
+			{
+				Dictionary<string, object> playerHt = new Dictionary<string, object>(player.State);
+				playerHt[OpeningState.NationsKey] = owners.Keys.Where(n => owners[n] == player).OrderBy(n => n).ToList();
+				playerHt["cards"] = player.Cards;
+				playerHt["lost"] = player.Lost;
+				if (player.Killer != null)
+				{
+					playerHt["killerColorId"] = player.Killer.Color;
+				}
+				return (object)playerHt;
+			}).ToList();
+			state["playersTurnIndex"] = turn;
+			state["roundNumber"] = roundNumber;
+			state["roundType"] = roundType;
+			state["roundStartPlayerIndex"] = roundStart;
+			state["currentCardIndex"] = currentCardIndex;
+			state["lastActionId"] = Actions;
+			if (lastLost != null)
+			{
+				state["lastPlayerThatLost"] = lastLost.Id;
+			}
+			return state;
+		}
+
 		/// <summary>Applies one relayed action; true when it ended a turn.</summary>
 		public bool Apply(Dictionary<string, object> action)
 		{
+			MatchPlayer player = Player(action["FromUserId"].ToString());
 			switch (action["ActionType"].ToString())
 			{
 				case "PLACE_TROOP_ACTION":
@@ -106,27 +176,58 @@ namespace GameServer
 					for (int i = 0; i < nationIds.Count; i++)
 					{
 						troops[Json.Int(nationIds[i])] += Json.Int(counts[i]);
+						player.Add("reinforcements", -Json.Int(counts[i]));
 					}
 					break;
 				case "MOVE_TROOPS_ACTION":
 					troops[Json.Int(action["ToNationId"])] += Json.Int(action["Troops"]);
 					troops[Json.Int(action["FromNationId"])] -= Json.Int(action["Troops"]);
+					if (player.Int("phase") == FortifyPhase)
+					{
+						received[Json.Int(action["ToNationId"])] += Json.Int(action["Troops"]);
+					}
 					break;
 				case "SINGLE_NATION_REINFORCEMENT_ACTION":
 					troops[Json.Int(action["CardNationId"])] += 3;
+					Card(action["CardNationId"])["alreadyUsed"] = true;
+					player.Add("points", 1);
 					break;
 				case "GIVE_CARD_ACTION":
+					// The game that draws the card marks it received this turn; the action carries the deck and its index.
+					int cardNation = Json.Int(action["CardNationId"]);
+					player.Cards.Add(cardNation);
+					player.State["pickedCard"] = true;
+					player.State["hasReceivedCardThisTurn"] = true;
+					Card(cardNation)["heldByPlayer"] = true;
+					deck = ((List<object>)action["CardNationIds"]).Select(Card).ToList();
+					currentCardIndex = Json.Int(action["DeckIndex"]);
 					// A card naming a nation its player holds is spent at once for 3 troops there.
-					if (owners[Json.Int(action["CardNationId"])] == Player(action["FromUserId"].ToString()))
+					if (owners[cardNation] == player)
 					{
-						troops[Json.Int(action["CardNationId"])] += 3;
+						troops[cardNation] += 3;
+						Card(cardNation)["alreadyUsed"] = true;
 					}
 					break;
+				case "REINFORCE_AND_DELETE_CARDS_ACTION":
+					player.Add("exchangesMade", 1);
+					player.Add("reinforcements", Json.Int(action["Troops"]));
+					foreach (object nationId in (List<object>)action["CardNationIds"])
+					{
+						Card(nationId)["heldByPlayer"] = false;
+						player.Cards.Remove(Json.Int(nationId));
+					}
+					player.Add("points", 1);
+					break;
+				case "SET_PLAYER_PHASE_ACTION":
+					player.State["phase"] = Json.Int(action["Phase"]);
+					break;
 				case "ATTACK_ACTION":
-					Attack(Player(action["FromUserId"].ToString()), Json.Int(action["AttackingNationId"]), Json.Int(action["DefendingNationId"]),
+					Attack(player, Json.Int(action["AttackingNationId"]), Json.Int(action["DefendingNationId"]),
 						Json.Int(action["AttackingLosses"]), Json.Int(action["DefendingLosses"]));
 					break;
 				case "END_TURN_ACTION":
+					player.State["conqueredNationsInTurn"] = 0;
+					player.State["phase"] = 0;
 					EndTurn();
 					return true;
 			}
@@ -136,7 +237,7 @@ namespace GameServer
 		/// <summary>A player who quit loses; as Player.SetPlayerLost does, the turn passes on when it was theirs. True when it did.</summary>
 		public bool Drop(MatchPlayer player)
 		{
-			Lose(player);
+			Lose(player, LostByDisconnect);
 			if (Finished || Active != player)
 			{
 				return false;
@@ -145,17 +246,36 @@ namespace GameServer
 			return true;
 		}
 
-		private void Lose(MatchPlayer player)
+		private Dictionary<string, object> Card(object nationId)
+		{
+			return deck.Find(card => Json.Int(card["nationId"]) == Json.Int(nationId));
+		}
+
+		/// <summary>Player.SetPlayerLost: the player's cards go back to the deck.</summary>
+		private void Lose(MatchPlayer player, int reason)
 		{
 			player.Lost = true;
+			player.State["lostReason"] = reason;
+			lastLost = player;
+			player.Cards.ForEach(nationId => Card(nationId)["heldByPlayer"] = false);
+			player.Cards.Clear();
 			if (Players.Count(p => !p.Lost) <= 1)
 			{
 				Finished = true;
 			}
 		}
 
+		/// <summary>AttackAction.ExecuteWithoutCompleting: the players' flags and counts, then the troops and the conquest.</summary>
 		private void Attack(MatchPlayer attacker, int from, int to, int attackerLosses, int defenderLosses)
 		{
+			MatchPlayer defender = owners[to];
+			owners[from].State["hasAttacked"] = true;
+			defender.State["hasBeenAttacked"] = true;
+			attacker.Add("troopsKilledInGame", defenderLosses);
+			attacker.Add("troopsLostInGame", attackerLosses);
+			attacker.State["lastAttackingNationId"] = from;
+			defender.Add("troopsKilledInGame", attackerLosses);
+			defender.Add("troopsLostInGame", defenderLosses);
 			int attacking = troops[from];
 			int defending = troops[to];
 			if (attacking <= attackerLosses || defending < defenderLosses)
@@ -164,19 +284,22 @@ namespace GameServer
 			}
 			if (defending == defenderLosses)
 			{
+				attacker.Add("conqueredNationsInGame", 1);
+				attacker.Add("conqueredNationsInTurn", 1);
+				attacker.State["lastConqueredNationId"] = to;
+				defender.Add("nationsLostInGame", 1);
 				troops[from] = attacking - attackerLosses - 1;
 				troops[to] = 1;
-				MatchPlayer defender = owners[to];
 				owners[to] = attacker;
 				if (!owners.ContainsValue(defender))
 				{
-					Lose(defender);
+					Lose(defender, LostKilled);
 					defender.Killer = attacker;
 				}
 				if (objectiveGame && !Finished && Achieved(attacker))
 				{
 					Finished = true;
-					Players.ForEach(p => p.Lost = p != attacker);
+					Players.Where(p => !p.Lost && p != attacker).ToList().ForEach(p => Lose(p, LostByObjective));
 				}
 			}
 			else
@@ -221,9 +344,15 @@ namespace GameServer
 				&& outside.Any(c => c != a && c != b && a.Neighbours.Contains(c.NationId) && b.Neighbours.Contains(c.NationId))));
 		}
 
-		/// <summary>Game.EndTurn's order of turns and rounds, skipping players who lost.</summary>
+		/// <summary>Game.EndTurn's order of turns and rounds, skipping players who lost, and the next player's Player.StartTurn.</summary>
 		private void EndTurn()
 		{
+			Active.State["phase"] = 0;
+			// Game.CheckNeutralPlayer clears the attack flags on the last turn of a round.
+			if ((turn + 1) % Players.Count == roundStart)
+			{
+				Players.ForEach(p => p.State["hasAttacked"] = p.State["hasBeenAttacked"] = false);
+			}
 			if (Finished)
 			{
 				return;
@@ -233,6 +362,7 @@ namespace GameServer
 				turn = (turn + 1) % Players.Count;
 				if (turn == roundStart)
 				{
+					roundNumber = roundType == 0 ? 0 : roundNumber + 1;
 					if (roundType < 3)
 					{
 						roundType++;
@@ -249,6 +379,20 @@ namespace GameServer
 				}
 			}
 			while (Active.Lost);
+
+			MatchPlayer player = Active;
+			player.State["hasReceivedCardThisTurn"] = player.State["pickedCard"] = false;
+			player.State["conqueredNationsInTurn"] = 0;
+			player.State.Remove("lastAttackingNationId");
+			player.State.Remove("lastConqueredNationId");
+			foreach (int nationId in owners.Keys.Where(n => owners[n] == player))
+			{
+				received[nationId] = 0;
+			}
+			int owned = owners.Values.Count(p => p == player);
+			player.State["reinforcements"] = roundType < 2 ? board.InitialReinforcementCount
+				: roundType == 2 ? 0 : Math.Max(board.MinRoundReinforcementCount, owned / Math.Max(1, Json.Int(Opening["nationsPerReinforcementRatio"])));
+			player.State["phase"] = roundType == 2 ? AttackPhase : ReinforcementsPhase;
 		}
 	}
 }

@@ -5,16 +5,17 @@ using System.Linq;
 
 namespace GameServer
 {
-	/// <summary>The board facts the server needs: each nation's id, card type, continent and neighbours, and the map's initial reinforcement count.</summary>
+	/// <summary>The board facts the server needs: each nation's id, card type, continent and neighbours, and the map's reinforcement counts.</summary>
 	public class Board
 	{
 		public List<BoardNation> Nations = new List<BoardNation>();
 		public int InitialReinforcementCount;
+		public int MinRoundReinforcementCount;
 
 		/// <summary>The host's board, the one its Map scene builds.</summary>
 		public static Board FromHost()
 		{
-			Board board = new Board { InitialReinforcementCount = GameHost.Board.InitialReinforcementCount };
+			Board board = new Board { InitialReinforcementCount = GameHost.Board.InitialReinforcementCount, MinRoundReinforcementCount = GameHost.Board.MinRoundReinforcementCount };
 			foreach (var nation in GameHost.Board.Facts)
 			{
 				board.Nations.Add(new BoardNation { NationId = nation.Id, CardType = (int)nation.Card, Continent = nation.Continent.ToString(), Neighbours = nation.Neighbours });

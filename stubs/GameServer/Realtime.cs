@@ -19,7 +19,6 @@ namespace GameServer
 		private const int ConfirmSeconds = 20;
 		// A player whose socket closed keeps the seat this long, so the game can reconnect and resynch.
 		private const int ReconnectSeconds = 60;
-		private const int LostByDisconnect = 2;
 
 		private readonly object sync = new object();
 		private readonly Dictionary<string, Connection> connections = new Dictionary<string, Connection>();
@@ -324,11 +323,11 @@ namespace GameServer
 		{
 			Match match = MatchOf(userId);
 			// An action out of the match's order (a client acting on a state it has not caught up with) is dropped.
-			if (match == null || match.Player(userId).Quit || Json.Int(((Dictionary<string, object>)message["ActionData"])["ActionId"]) != match.Messages.Count)
+			if (match == null || match.Player(userId).Quit || Json.Int(((Dictionary<string, object>)message["ActionData"])["ActionId"]) != match.Actions)
 			{
 				return;
 			}
-			match.Messages.Add(text);
+			match.Actions++;
 			SendToMatch(match, text, userId);
 			if (match.Apply((Dictionary<string, object>)message["ActionData"]))
 			{
@@ -336,7 +335,7 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>The opening state again, then every message of the match in order.</summary>
+		/// <summary>The match's current state alone, which the game applies in place of its own.</summary>
 		private void Resynch(string userId, string matchId)
 		{
 			Match match = MatchOf(userId);
@@ -344,13 +343,12 @@ namespace GameServer
 			{
 				return;
 			}
-			Send(userId, new Dictionary<string, object> { { "Command", "Resynch" }, { "MatchId", match.Id }, { "Game", match.Opening } });
-			foreach (string text in match.Messages)
+			Send(userId, new Dictionary<string, object> { { "Command", "Resynch" }, { "MatchId", match.Id }, { "Game", match.State() } });
+			// The resynched game has its bots off again: the controller is told once more.
+			if (match.Controller == userId)
 			{
-				Send(userId, text);
+				match.HandedTo = null;
 			}
-			// The resynched game has its bots off again.
-			match.HandedTo = null;
 			HandBots(match);
 		}
 
@@ -379,7 +377,7 @@ namespace GameServer
 						{ "Command", "GameOver" },
 						{ "Winner", winner.Id },
 						{ "Loser", player.Id },
-						{ "LostReason", LostByDisconnect },
+						{ "LostReason", Match.LostByDisconnect },
 						{ "GameOverPoints", new Dictionary<string, object> { { "PlayerPointsArray", match.Players.Select(p => (object)new Dictionary<string, object>
 							{
 								{ "playerId", p.Id },
@@ -404,9 +402,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// When a bot is to play, its controller (the first human in turn order still in the match and
-		/// connected) is told to run it, once per turn and controller. A client runs one bot at a time, so
-		/// this is said again at each bot's turn.
+		/// When a bot is to play, its controller (the human who ran the bots so far, while still in the match
+		/// and connected; else the first such human in turn order) is told to run it, once per turn and
+		/// controller. A client runs one bot at a time, so this is said again at each bot's turn. The
+		/// controller is kept, since a bot left on in a former controller's client would play too.
 		/// </summary>
 		private void HandBots(Match match)
 		{
@@ -414,9 +413,11 @@ namespace GameServer
 			{
 				return;
 			}
-			MatchPlayer controller = match.Players.FirstOrDefault(p => !p.Bot && !p.Quit && connections.ContainsKey(p.Id));
+			List<MatchPlayer> controllers = match.Players.Where(p => !p.Bot && !p.Quit && connections.ContainsKey(p.Id)).ToList();
+			MatchPlayer controller = controllers.Find(p => p.Id == match.Controller) ?? controllers.FirstOrDefault();
 			if (controller != null && match.HandedTo != controller.Id + " " + match.Active.Id)
 			{
+				match.Controller = controller.Id;
 				match.HandedTo = controller.Id + " " + match.Active.Id;
 				Send(controller.Id, new Dictionary<string, object> { { "Command", "HandleBot" }, { "ControllerId", controller.Id }, { "BotId", match.Active.Id } });
 			}
