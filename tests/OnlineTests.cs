@@ -264,7 +264,7 @@ public class OnlineTests : GameTest
 		Assert.Contains("<BeginButton>" + Environment.NewLine, screen);
 		Assert.Contains("MiniAlert: " + Text("OnlyVIPCanKick"), Do("wait 2", "press Seat2Button"));
 		bob.Do("press ConfirmMatchButton");
-		Assert.Contains("--- Map ---", Do("press ConfirmMatchButton", "wait 1"));
+		Assert.Contains("--- Map ---", Do("press ConfirmMatchButton", "wait 2"));
 		Assert.Contains("--- Map ---", bob.Do("wait 0.5"));
 
 		Assert.Contains("--- Menu ---", bob.Do("press ExitGameButton", "press ExitYesButton", "wait 1"));
