@@ -171,9 +171,9 @@ public class OnlineTests : GameTest
 	}
 
 	/// <summary>
-	/// Plays a phase of whichever person's turn it is, as a user would: all reinforcements on the strongest own nation, a
-	/// continent's on a nation of it; one attack from the strongest nation, a conquered one taken as it is; on through
-	/// the move phase; a card received looked at.
+	/// Plays a phase of whichever person's turn it is, as a user who wants to win: all reinforcements on the strongest own
+	/// nation that borders an enemy, a continent's on a nation of it; one attack from that nation on its weakest enemy
+	/// neighbour, a conquered one taken as it is; on through the move phase; a card received looked at.
 	/// </summary>
 	private void PlayTurn(HostProcess bob)
 	{
@@ -184,7 +184,7 @@ public class OnlineTests : GameTest
 			return;
 		}
 		Func<string[], string> act = player.playerId == annId ? (Func<string[], string>)(commands => Do(commands)) : commands => bob.Do(commands);
-		Nation strongest = player.NationsOwned.OrderByDescending(n => n.Troops).First();
+		Nation strongest = player.NationsOwned.Where(n => n.connections.Any(c => c.Owner != player)).OrderByDescending(n => n.Troops).First();
 		if (player.PlayerPhase == PlayerPhase.REINFORCEMENTS || player.PlayerPhase == PlayerPhase.CONTINENT_REINFORCEMENTS)
 		{
 			// A continent's troops go on a nation of the continent whose turn it is: the tap that selects one.
@@ -200,8 +200,8 @@ public class OnlineTests : GameTest
 		}
 		else if (player.PlayerPhase == PlayerPhase.ATTACK)
 		{
-			Nation enemy = strongest.connections.FirstOrDefault(n => n.Owner != player);
-			if (strongest.Troops > 1 && enemy != null && act(new[] { "tap " + strongest.name, "tap " + enemy.name, "press attackButton", "wait 2.5" }).Contains(On("OkButton")))
+			Nation enemy = strongest.connections.Where(n => n.Owner != player).OrderBy(n => n.Troops).First();
+			if (strongest.Troops > 1 && act(new[] { "tap " + strongest.name, "tap " + enemy.name, "press attackButton", "wait 2.5" }).Contains(On("OkButton")))
 			{
 				act(new[] { "press OkButton" });
 			}
