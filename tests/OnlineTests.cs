@@ -184,7 +184,7 @@ public class OnlineTests : GameTest
 			return;
 		}
 		Func<string[], string> act = player.playerId == annId ? (Func<string[], string>)(commands => Do(commands)) : commands => bob.Do(commands);
-		Nation strongest = player.NationsOwned.Where(n => n.connections.Any(c => c.Owner != player)).OrderByDescending(n => n.Troops).First();
+		Nation strongest = player.NationsOwned.Where(n => n.HasEnemyConnection()).OrderByDescending(n => n.Troops).First();
 		if (player.PlayerPhase == PlayerPhase.REINFORCEMENTS || player.PlayerPhase == PlayerPhase.CONTINENT_REINFORCEMENTS)
 		{
 			// A continent's troops go on a nation of the continent whose turn it is: the tap that selects one.
