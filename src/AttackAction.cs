@@ -249,7 +249,7 @@ public class AttackAction : PlayerAction {
 		if(AttackingLosses == 0 && GameViewController.Instance.IsPlayerLocal(attackingNation.Owner))
 			achievementManager.setAchievement(2, this.actionOrigin);
 		if(DefendingLosses == 0 && GameViewController.Instance.IsPlayerLocal(defendingNation.Owner))
-			achievementManager.setAchievement(3, this.actionOrigin);
+			achievementManager.setAchievement(3, defendingNation.Owner);
 		
 		if(DefendingLosses > AttackingLosses && defendingNation.continent != attackingNation.continent && GameViewController.Instance.IsPlayerLocal(attackingNation.Owner))
 			achievementManager.setAchievement(4, this.actionOrigin);

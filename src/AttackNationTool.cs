@@ -222,7 +222,7 @@ public class AttackNationTool : LocalPlayerTool
 			this.gameViewController.ToCountryTroops.text = this.nationToAttack.troops.ToString();
 			this.gameViewController.ToCountry.text = Localization.Instance.Localize(this.nationToAttack.localizationKey);
 			this.gameViewController.ToCountryRing.color = Color.white;
-			this.gameViewController.ToCountryColorImg.color = ColorManager.getColor(this.nationToAttack.Owner.colorId);
+			this.gameViewController.ToCountryColorImg.color = this.nationToAttack.ColorForPlayer(this.nationToAttack.Owner);
 			this.gameViewController.ToCountryGO.SetActive(true);
 			
 			this.gameViewController.attackButton.gameObject.SetActive(true);

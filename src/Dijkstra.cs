@@ -49,8 +49,13 @@ public class Dijkstra {
 		while (toExploreList.Count > 0) {
 			
 			DijkstraNode u = toExploreList[0];
+			foreach (DijkstraNode node in toExploreList) {
+				if (node.g < u.g) {
+					u = node;
+				}
+			}
 
-			// The search stops at the first owned node taken from the front of the explore list.
+			// The search stops at the first owned node taken as the cheapest of the explore list.
 			if (u.n.Owner == player) {
 				return ReconstructPath (u);
 			}

@@ -104,10 +104,18 @@ public class Game : MonoBehaviour {
 		SoundManager.Instance.StartGame ();
 	}
 
+	// The last turn of a round: the seats after this one, up to the next player still in the game,
+	// reach the player who started it.
+	private bool IsLastTurnOfRound () {
+		int next = (playersTurnIndex + 1) % players.Count;
+		while (next != roundStartPlayerIndex && players [next].Lost)
+			next = (next + 1) % players.Count;
+		return next == roundStartPlayerIndex;
+	}
+
 	public void CheckMostArmiesInCountryAchievement (Player player) {
-		// This is true only on the last turn of a round, because the next index wraps back to the
-		// player who started it.
-		if ((playersTurnIndex+1) % players.Count == roundStartPlayerIndex) {
+		// This is true only on the last turn of a round.
+		if (IsLastTurnOfRound ()) {
 			Nation nationWithMoreArmy = map.nations [0];
 			foreach (Nation n in map.nations) {
 				if (n.troops > nationWithMoreArmy.troops)
@@ -132,7 +140,7 @@ public class Game : MonoBehaviour {
 		// On the last turn of a round, local players who neither attacked nor were attacked in a
 		// normal round earn the achievement. The flags are then cleared for every player so the
 		// next round starts fresh.
-		if ((playersTurnIndex+1) % players.Count == roundStartPlayerIndex) {
+		if (IsLastTurnOfRound ()) {
 			foreach (Player p in Players) {
 				if(gvc.IsPlayerLocal(p) && !p.hasAttacked && !p.hasBeenAttacked && RoundType == global::RoundType.NORMAL_ROUND) {
 					AchievementManager.Instance.setAchievement (6, p);	
@@ -297,7 +305,7 @@ public class Game : MonoBehaviour {
 		while (nationsWithNoOwner.Count > 0) {
 			
 			Player player = players [playerIndex];
-			int nationIndex = UnityEngine.Random.Range (0, nationsWithNoOwner.Count - 1);
+			int nationIndex = UnityEngine.Random.Range (0, nationsWithNoOwner.Count);
 			Nation randomNationWithoutOwner = nationsWithNoOwner [nationIndex];
 			randomNationWithoutOwner.Owner = player;
 			player.NationsOwned.Add (randomNationWithoutOwner);

@@ -1603,7 +1603,7 @@ public class GameViewController : MonoBehaviour {
 		Debug.Log("PAUSE: FILE SAVED");
 		// Offline games save whenever the app is paused, since a paused app may be closed without
 		// OnApplicationQuit.
-		if(!this.online && pause)
+		if(!this.online && pause && !this.game.Finished)
 			this.SaveGame();
 	}
 

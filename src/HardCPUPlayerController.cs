@@ -70,7 +70,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 			if (player.LastAttackingNation.HasIntercontinentalConnection()) {
 				foreach(Continent c in ownedContinents) {
 					if (c.nations.Contains(player.LastAttackingNation)) {
-						deficit += UnityEngine.Random.Range(1, 2);
+						deficit += UnityEngine.Random.Range(1, 3);
 						break;
 					}
 				}

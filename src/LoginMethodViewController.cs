@@ -210,6 +210,7 @@ public class LoginMethodViewController : MonoBehaviour {
         }
 		if (user == null){
 			Debug.Log ("Error while fetching roles and expiration date: " + message);
+			mmvc.spinner.SetActive(false);
 			return;
 		}
 		

@@ -424,7 +424,7 @@ public class ObjectiveManager : MonoBehaviour
 				return 2;
 			break;
 		case 6:
-			if (cont.contName == contName.OCEANIA || cont.contName == contName.AFRICA || cont.contName == contName.AMESUR || cont.contName == contName.EUROPA || cont.contName == contName.AMENORTE)
+			if (cont.contName == contName.OCEANIA || cont.contName == contName.AFRICA || cont.contName == contName.AMESUR || cont.contName == contName.EUROPA || cont.contName == contName.AMENORTE || cont.contName == contName.ASIA)
 				return 2;
 			break;
 		case 7:

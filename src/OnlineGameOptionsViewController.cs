@@ -342,6 +342,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
         foreach (Hashtable room in htList)
         {
             string roomNumberString = room["RoomId"].ToString().Replace("matchLobby_", string.Empty);
+            if (roomNumberString == string.Empty) continue;
             int roomNumberInt = int.Parse(roomNumberString);
 
             LobbyRoom[] lobbyRooms = roomsContainer.GetComponentsInChildren<LobbyRoom>();
@@ -359,7 +360,6 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 
             if (!thisRoomExisted)
             {
-                if (roomNumberString == string.Empty) continue;
                 GameObject roomGO = Instantiate(lobbyRoomPrefab);
                 LobbyRoom lobbyRoom = roomGO.GetComponent<LobbyRoom>();
                 lobbyRoom.roomNumber = roomNumberInt;

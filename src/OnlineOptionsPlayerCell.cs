@@ -97,6 +97,7 @@ public class OnlineOptionsPlayerCell : MonoBehaviour
             if(position == 3 || position == 5)
             {
                 CreateRoomViewController.Instance.blockedUsers++;
+                blocked = true;
                 mainImg.sprite = closedPr;
                 playerName.text = "Cerrado";
             }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Places reinforcements on several nations at once and takes them from the player's reinforcement
-/// pool.
+/// pool, unless a local player's tool took them already.
 /// </summary>
 public class PlaceTroopAction : PlayerAction
 {
@@ -42,8 +42,9 @@ public class PlaceTroopAction : PlayerAction
 			{
 				nation.Troops += value;
 				// Each placed troop is subtracted, e.g. placing 2 and 3 takes 5 from
-				// Reinforcements.
-				this.actionOrigin.Reinforcements -= value;
+				// Reinforcements; a local player's tool already took them as they were staged.
+				if (!GameViewController.Instance.IsPlayerLocal(this.actionOrigin))
+					this.actionOrigin.Reinforcements -= value;
 				nation.gameObject.GetComponentInChildren<TextMesh>().text = nation.Troops+"";
 
                 if(this.showGlow == true)

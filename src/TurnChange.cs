@@ -13,6 +13,7 @@ public class TurnChange : MonoBehaviour {
 
 		if (showAndCloseCoroutine != null) {
 			Debug.Log ("ERROR!!!!");
+			StopCoroutine (showAndCloseCoroutine);
 		}
 		showAndCloseCoroutine = StartCoroutine (ShowAndClose (player));
 	}

@@ -124,7 +124,7 @@ public class ZENVOBEXManager : IJDSManager
 	public void GetUser(string username, System.Action<User> callback)
 	{
 		userService = (UserService)sp.BuildUserService();
-		userService.GetUser(PlayerPrefs.GetString("PlayerID"), new GetUserCallback(callback));
+		userService.GetUser(username, new GetUserCallback(callback));
 	}
 
 	public void RegisterMail(string email, string password)

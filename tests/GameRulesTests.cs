@@ -60,6 +60,7 @@ public class GameRulesTests : OfflineGameTest
 		Assert.False(ObjectiveManager.checkObjectiveAchieved(players[0], 3, TheGame));
 		Own(players[0], 2, "Argentina");
 		Assert.True(ObjectiveManager.checkObjectiveAchieved(players[0], 3, TheGame));
+		Assert.Equal(2, ObjectiveManager.getContinentToConquer(6, TheGame.map.getContinentByContName(contName.ASIA)));
 
 		int destroy = 10 + players[2].colorId;
 		Assert.False(ObjectiveManager.checkObjectiveAchieved(players[0], destroy, TheGame));

@@ -206,6 +206,7 @@ public class OfflineGameTests : OfflineGameTest
 		Do("press StatusButton");
 		Assert.Equal(12, Land("Brazil").Troops);
 		Assert.Equal(11, Land("Argentina").Troops);
+		Assert.Equal(0, ana.Reinforcements);
 		Assert.Equal(PlayerPhase.ATTACK, ana.PlayerPhase);
 
 		screen = Conquer("Brazil", "Mexico");

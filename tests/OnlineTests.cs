@@ -436,7 +436,7 @@ public class OnlineTests : GameTest
 		Assert.Contains("Room4Seat2: " + Text("BotName2"), screen);
 		Assert.Contains("Room7Seat1: carl", screen);
 		Assert.Contains("Room7Seat2FreeText", screen);
-		Receive("{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":3,\"List\":[" + Room(7, 2, Person("bob"), Person("carl"), Person("dan"), ClosedSeat, OpenSeat, ClosedSeat) + "]}");
+		Receive("{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":3,\"List\":[" + Room(9, 1, OpenSeat).Replace("_9", "_") + "," + Room(7, 2, Person("bob"), Person("carl"), Person("dan"), ClosedSeat, OpenSeat, ClosedSeat) + "]}");
 		screen = Do("wait 0.2");
 		Assert.DoesNotContain("Room4", screen);
 		Assert.Contains("Room7Seat2: dan", screen);
@@ -465,6 +465,7 @@ public class OnlineTests : GameTest
 		Assert.Equal(2, CreateRoomViewController.Instance.blockedUsers);
 		Do("press DominationTypeButton", "press Cell2Button", "press Cell2Button", "press Cell4Button", "press Cell4Button");
 		Assert.Contains("Cell4: Cerrado", Do("press Cell4Button"));
+		Assert.Contains("Cell3: Nuevo jugador", Do("press Cell3Button"));
 		Do("press CreateButton");
 		Hashtable create = Sent("CreateMatchLobby").Single();
 		Assert.Equal(2.0, create["GameType"]);
