@@ -58,14 +58,14 @@ public class HardCPUPlayerController : CPUPlayerController {
 			if (conqueredNationSharesAttackingEnemyConnections) {
 				// One troop always has to stay behind, so at most the attacking nation's troops
 				// minus one can move, capped at 3.
-				int numberOfReinforcements = player.LastAttackingNation.Troops- 1;
-				moveTroopAmountDesire += Mathf.Min (3, numberOfReinforcements);
+				int movableTroops = player.LastAttackingNation.Troops- 1;
+				moveTroopAmountDesire += Mathf.Min (3, movableTroops);
 			}
 		} else {
 		
-			int tsndToAttack = CalculateTroopsNeededToAttack (player.LastAttackingNation);
-			int tsndToDefend = CalculateTroopsNeededToDefend (player.LastAttackingNation);
-			float deficit = Mathf.Max (tsndToAttack, tsndToDefend);
+			int troopsNeededToAttack = CalculateTroopsNeededToAttack (player.LastAttackingNation);
+			int troopsNeededToDefend = CalculateTroopsNeededToDefend (player.LastAttackingNation);
+			float deficit = Mathf.Max (troopsNeededToAttack, troopsNeededToDefend);
 
 			if (player.LastAttackingNation.HasIntercontinentalConnection()) {
 				foreach(Continent c in ownedContinents) {
@@ -76,11 +76,11 @@ public class HardCPUPlayerController : CPUPlayerController {
 				}
 			}
 
-			float tsndForConqueredNation = Mathf.Max (CalculateTroopsNeededToAttack (player.LastConqueredNation), CalculateTroopsNeededToDefend (player.LastConqueredNation));
+			float troopsNeededForConqueredNation = Mathf.Max (CalculateTroopsNeededToAttack (player.LastConqueredNation), CalculateTroopsNeededToDefend (player.LastConqueredNation));
 			int troopCount = player.LastAttackingNation.Troops;
 			// Only the surplus above the deficit, minus the troop that stays, is considered. For
 			// example, 8 troops with a deficit of 4 give 3 movable.
-			if (troopCount > deficit && tsndForConqueredNation > 0f) {
+			if (troopCount > deficit && troopsNeededForConqueredNation > 0f) {
 				float extraTroopForAttackingNation = troopCount - deficit - 1f;
 				moveTroopAmountDesire += (int)Mathf.Min (3f, extraTroopForAttackingNation);			
 
@@ -183,9 +183,9 @@ public class HardCPUPlayerController : CPUPlayerController {
 						troopsToMove = troopsAvailable - troopsNeededToAttack;
 						foreach (Nation nationConnection in nation.connections) {
 							if (nationConnection.Owner == player) {
-								int troopsNeededToAttackOrDefendNationConnection = CalculateTroopsNeededToAttack (nationConnection);
-								if (troopsNeededToAttackOrDefendNationConnection > 0) {
-									MoveTroopAction moveAction = ActionFactory.Instance.CreateMoveTroopAction (player, nation, nationConnection, Mathf.Min(troopsNeededToAttackOrDefendNationConnection, troopsToMove));
+								int troopsNeededToAttackFromNationConnection = CalculateTroopsNeededToAttack (nationConnection);
+								if (troopsNeededToAttackFromNationConnection > 0) {
+									MoveTroopAction moveAction = ActionFactory.Instance.CreateMoveTroopAction (player, nation, nationConnection, Mathf.Min(troopsNeededToAttackFromNationConnection, troopsToMove));
 									player.AddActionToQueue (moveAction);
 									if (gameViewController.OnlineGame) {
 										gameViewController.SendAction (moveAction);
@@ -199,7 +199,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 					if (troopsAvailable > troopsNeededToAttack && troopsAvailable > troopsNeededToDefend) {
 						// seriosly this nation is surrounded with nations that belong to us, we need to stop moving to them so much
 						// choose between more or less extern
-						Nation nationWithMoreExtensiveConnnections = null;
+						Nation nationWithMoreExtensiveConnections = null;
 						// The seed compares the nation's enemy connection count with its
 						// neighbours' total connection counts.
 						int enemyConnectionsForNationWithMostConnection = nation.GetEnemyControlledNationConnectionsCount(player);
@@ -207,14 +207,14 @@ public class HardCPUPlayerController : CPUPlayerController {
 						foreach (Nation connection in nation.connections) {
 							if (connection.Owner == player) {
 								if (connection.connections.Count > enemyConnectionsForNationWithMostConnection) {
-									nationWithMoreExtensiveConnnections = connection;
+									nationWithMoreExtensiveConnections = connection;
 									enemyConnectionsForNationWithMostConnection = connection.connections.Count;
 								}
 							}
 						}
 						
-						if (nationWithMoreExtensiveConnnections != null) {
-							MoveTroopAction moveAction = ActionFactory.Instance.CreateMoveTroopAction (player, nation, nationWithMoreExtensiveConnnections, troopsToMove);
+						if (nationWithMoreExtensiveConnections != null) {
+							MoveTroopAction moveAction = ActionFactory.Instance.CreateMoveTroopAction (player, nation, nationWithMoreExtensiveConnections, troopsToMove);
 							player.AddActionToQueue (moveAction);
 							if (gameViewController.OnlineGame) {
 								gameViewController.SendAction (moveAction);
@@ -324,11 +324,11 @@ public class HardCPUPlayerController : CPUPlayerController {
 					
 				}
 			}
-			Dictionary<Nation, int> placements1 = new Dictionary<Nation, int> ();
+			Dictionary<Nation, int> vulnerableNationPlacements = new Dictionary<Nation, int> ();
 			// One troop per call. Returning true asks for another reinforcement pass.
-			placements1.Add (mostVulnerableNation, Mathf.Min (player.Reinforcements, 1));
+			vulnerableNationPlacements.Add (mostVulnerableNation, Mathf.Min (player.Reinforcements, 1));
 
-			PlaceTroopAction action = ActionFactory.Instance.CreatePlaceTroopAction (player, placements1);
+			PlaceTroopAction action = ActionFactory.Instance.CreatePlaceTroopAction (player, vulnerableNationPlacements);
 			player.AddActionToQueue (action);
 			if (gameViewController.OnlineGame) {
 				gameViewController.SendAction (action);
@@ -358,8 +358,8 @@ public class HardCPUPlayerController : CPUPlayerController {
 			
 		}
 		
-		int enemyNationConnections = 0;
-		int enemyInterNationConnections = 0;
+		int mostSameContinentEnemyTroops = 0;
+		int mostOtherContinentEnemyTroops = 0;
 		int troopsNeededToAttack = 0;
 		
 		
@@ -368,37 +368,37 @@ public class HardCPUPlayerController : CPUPlayerController {
 		foreach (Nation n in priorityContinent.nations) {
 			if (n.Owner == player) { // if the current player owns this priority continent/nation
 				// calculate defense/attack capacity
-				int attckOrDefense = CalculateTroopsNeededToAttack (n);
+				int troopsNeededToAttackFromNation = CalculateTroopsNeededToAttack (n);
 				
 				
 				// we need to choose a nation where there is a chance to attack, so we 
 				// don't really make the exercise to reinforce one because there is no viable nation
-				if (attckOrDefense > 0) {
+				if (troopsNeededToAttackFromNation > 0) {
 					// just reinforce one that has more enemy connections
-					int enemyNationConnectionCount = 0;
-					int interEnemyNationConnectionCount = 0;
+					int sameContinentEnemyTroops = 0;
+					int otherContinentEnemyTroops = 0;
 					
 					foreach (Nation nationConnection in n.connections) {
 						if (nationConnection.Owner != player) {
 							if (Nation.IsConnectionIntercontinental(n, nationConnection)) {
-								interEnemyNationConnectionCount+= nationConnection.Troops;
+								otherContinentEnemyTroops+= nationConnection.Troops;
 							} else {
-								enemyNationConnectionCount+=nationConnection.Troops;
+								sameContinentEnemyTroops+=nationConnection.Troops;
 							}
 						}
 					}
 					
 					// The nation with the most enemy troops on same-continent links wins. Ties go
 					// to the one with more enemy troops across continents.
-					if (enemyNationConnectionCount > enemyNationConnections) {
-						enemyNationConnections = enemyNationConnectionCount;
-						troopsNeededToAttack = attckOrDefense;
-						enemyInterNationConnections = interEnemyNationConnectionCount;
+					if (sameContinentEnemyTroops > mostSameContinentEnemyTroops) {
+						mostSameContinentEnemyTroops = sameContinentEnemyTroops;
+						troopsNeededToAttack = troopsNeededToAttackFromNation;
+						mostOtherContinentEnemyTroops = otherContinentEnemyTroops;
 						nationToReinforce = n;
-					} else if (enemyNationConnectionCount == enemyNationConnections && interEnemyNationConnectionCount > enemyInterNationConnections) {
+					} else if (sameContinentEnemyTroops == mostSameContinentEnemyTroops && otherContinentEnemyTroops > mostOtherContinentEnemyTroops) {
 						nationToReinforce = n;
-						troopsNeededToAttack = attckOrDefense;
-						enemyInterNationConnections = interEnemyNationConnectionCount;
+						troopsNeededToAttack = troopsNeededToAttackFromNation;
+						mostOtherContinentEnemyTroops = otherContinentEnemyTroops;
 					}
 				}
 			}
@@ -431,10 +431,10 @@ public class HardCPUPlayerController : CPUPlayerController {
 		Dictionary<Nation, int> placements = new Dictionary<Nation, int> ();
 		placements.Add (nationToReinforce, Mathf.Min (player.Reinforcements, troopsNeededToAttack));
 		
-		PlaceTroopAction action1 = ActionFactory.Instance.CreatePlaceTroopAction (player, placements);
-		player.AddActionToQueue (action1);
+		PlaceTroopAction placeAction = ActionFactory.Instance.CreatePlaceTroopAction (player, placements);
+		player.AddActionToQueue (placeAction);
 		if (gameViewController.OnlineGame) {
-			gameViewController.SendAction (action1);
+			gameViewController.SendAction (placeAction);
 		}
 		
 		return true;
@@ -465,7 +465,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 			
 			// The attack threshold grows with the square root of conquests this turn. For example,
 			// an aggressiveness of 2 after 4 conquests needs a capacity of 4.
-			double minimumOffensiveCapacity = player.NumberOfConqueredNationsInTurn == 0 ? (double)player.Agressiveness : (double) player.Agressiveness * (Mathf.Sqrt(player.NumberOfConqueredNationsInTurn));
+			double minimumOffensiveCapacity = player.NumberOfConqueredNationsInTurn == 0 ? player.Agressiveness : (double) player.Agressiveness * (Mathf.Sqrt(player.NumberOfConqueredNationsInTurn));
 			if (nop.offensiveCapacity >= minimumOffensiveCapacity) {
 				Nation nationToConquer = null;
 				float priority = 0;
