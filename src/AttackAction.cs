@@ -118,8 +118,8 @@ public class AttackAction : PlayerAction {
 		if (defendingNation != null && defendingNation.Owner != null) {
 			attackingDice = new List<int>(4);
 			defendingDice = new List<int>(4);
-			int attackingDices, defendingDices;
-			attackingDices = 0;
+			int attackingDiceCount, defendingDiceCount;
+			attackingDiceCount = 0;
 			// The attacker must keep one troop home, so with 3 troops it rolls 2 dice and with 1
 			// troop none.
 			for (int i = 0; i < 3; i++) {
@@ -127,11 +127,10 @@ public class AttackAction : PlayerAction {
 					break;
 				}
 			
-				var diceValue = GetDiceValue(actionOrigin);
-				attackingDice.Add(diceValue);
-				attackingDices++;
+				attackingDice.Add(GetDiceValue(actionOrigin));
+				attackingDiceCount++;
 			}
-			defendingDices = 0;
+			defendingDiceCount = 0;
 			for (int i = 0; i < maxDefendingDice; i++) {
 				// The defender rolls one die per troop up to the maximum, e.g. 2 troops give 2
 				// dice.
@@ -139,9 +138,8 @@ public class AttackAction : PlayerAction {
 					break;
 				}
 				
-				var diceValue = GetDiceValue(defendingNation.Owner);
-				defendingDice.Add(diceValue);
-				defendingDices++;
+				defendingDice.Add(GetDiceValue(defendingNation.Owner));
+				defendingDiceCount++;
 			}
 		
 			attackingDice.Sort(CompareDice);
@@ -149,7 +147,7 @@ public class AttackAction : PlayerAction {
 			
 			// Pairs as many dice as the smaller side has; ties go to the defender. Example: attack
 			// 6,3 against defence 5,3 costs the defender one troop and the attacker one.
-			for (int i = 0; i < Mathf.Min(Mathf.Min(attackingDices, attackingNation.Troops - 1), Mathf.Min(defendingDices, defendingNation.Troops)); i++) {
+			for (int i = 0; i < Mathf.Min(Mathf.Min(attackingDiceCount, attackingNation.Troops - 1), Mathf.Min(defendingDiceCount, defendingNation.Troops)); i++) {
 				if (attackingDice[i] > defendingDice[i]) {
 					defendingLosses++;
 				} else {
@@ -255,9 +253,9 @@ public class AttackAction : PlayerAction {
 			achievementManager.setAchievement(4, this.actionOrigin);
 		
 		// Records the attacker at most once per turn in the defender's list.
-		List<Player> playersAttackedInTurn = defendingNation.Owner.attackedByInTurn;
-		if (!playersAttackedInTurn.Contains(attackingNation.Owner)) {
-			playersAttackedInTurn.Add(attackingNation.Owner);
+		List<Player> attackersInTurn = defendingNation.Owner.attackedByInTurn;
+		if (!attackersInTurn.Contains(attackingNation.Owner)) {
+			attackersInTurn.Add(attackingNation.Owner);
 		}
 		
 		attackingNation.Owner.hasAttacked = true;

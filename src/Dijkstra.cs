@@ -43,8 +43,7 @@ public class Dijkstra {
 		toExploreList.Clear ();
 		shortestPathTree.Clear ();
 
-		DijkstraNode dn = new DijkstraNode (destination);
-		toExploreList.Add (dn);
+		toExploreList.Add (new DijkstraNode (destination));
 
 		while (toExploreList.Count > 0) {
 			

@@ -46,7 +46,7 @@ public class GiveCardAction : PlayerAction
 		// like SingleNationReinforcement.
 		if (card.Nation.Owner == actionOrigin) {
 			Glow.CreateGlowFor(card.Nation, true);
-			card.Nation.troops += 3;
+			card.Nation.troops += SingleNationReinforcement.TROOPS;
 			card.Nation.gameObject.GetComponentInChildren<TextMesh> ().text = card.Nation.troops+"";
 			card.AlreadyUsed = true;
 			if(GameViewController.Instance.IsPlayerLocal(actionOrigin))

@@ -56,7 +56,7 @@ public class ObjectiveManager : MonoBehaviour
 	public int PickObjective (Player player)
 	{
 		// A player is never dealt the goal of destroying its own colour.
-		int rdm, playerObjective = 10 + player.colorId;
+		int rdm, ownColorDestroyObjective = 10 + player.colorId;
 		// Select a new Objective, when selected, it's added to the objectiveList
 		// to avoid repetition
 		do
@@ -64,7 +64,7 @@ public class ObjectiveManager : MonoBehaviour
 			// The upper bound is exclusive, so ids range from 1 to 15. Once every other id is
 			// taken the loop never ends, so a game needs at least one free id per player.
 			rdm = UnityEngine.Random.Range (1, 16);
-		} while(ObjectiveList.Contains (rdm) || rdm == playerObjective);
+		} while(ObjectiveList.Contains (rdm) || rdm == ownColorDestroyObjective);
 
 		// Recording the pick keeps any two players from getting the same objective.
 		ObjectiveList.Add (rdm);

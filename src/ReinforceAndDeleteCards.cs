@@ -83,9 +83,9 @@ public class ReinforceAndDeleteCards : PlayerAction
         actionOrigin.points++;
         base.Execute();
 
-		// Player type 0 is checked against the active player, not actionOrigin, before refreshing
-		// the local UI.
-		if((int)Game.Instance.GetActivePlayer().playerType==0)
+		// The human player type is checked against the active player, not actionOrigin, before
+		// refreshing the local UI.
+		if(Game.Instance.GetActivePlayer().playerType == PlayerType.HUMAN_PLAYER_TYPE)
 		{
 			LocalPlayerTool pTool = GameViewController.Instance.playerTool;
 			if(pTool != null)
