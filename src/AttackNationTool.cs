@@ -25,11 +25,11 @@ public class AttackNationTool : LocalPlayerTool
 			this.selectedNation = value;
 			if(this.selectedNation != oldSelected)
 			{
-				DeleteSelectedNationGlow();
+				DeleteTargetNationsGlows();
 			}
 			if(this.selectedNation != null)
 			{
-				CreateSelectedNationGlow();
+				CreateTargetNationsGlows();
 			}
 			this.UpdateUserInterface();
 		}
@@ -75,14 +75,14 @@ public class AttackNationTool : LocalPlayerTool
 	public override void OnDisable()
 	{
 		base.OnDisable ();
-		DeleteSelectedNationGlow();
+		DeleteTargetNationsGlows();
 		if(targetGlow != null)
 		{
 			Destroy(targetGlow);
 		}
 	}
 	
-	private void CreateSelectedNationGlow()
+	private void CreateTargetNationsGlows()
 	{
 		// Only neighbours with a different owner get a glow; these are the legal targets.
 		foreach(Nation n in selectedNation.connections)
@@ -94,7 +94,7 @@ public class AttackNationTool : LocalPlayerTool
 		}
 	}
 	
-	private void DeleteSelectedNationGlow()
+	private void DeleteTargetNationsGlows()
 	{
 		foreach(GameObject g in targetNationsGlows )
 		{
@@ -231,7 +231,7 @@ public class AttackNationTool : LocalPlayerTool
 			// stays.
 			if(targetNationsGlows.Count != 0)
 			{
-				DeleteSelectedNationGlow();
+				DeleteTargetNationsGlows();
 			}
 		}
 		else if(this.targetGlow != null)

@@ -53,7 +53,7 @@ public class CardsViewController : MonoBehaviour
 		} else {
 			//Generate cardlist
 			foreach (Card card in player.Cards) {
-				var go = Instantiate (cardPrefab) as GameObject;
+				var go = Instantiate (cardPrefab);
 				go.GetComponent<UI_Card> ().Init (card);
 				go.transform.SetParent (cardsContainer.transform);
 				go.transform.localScale = new Vector3 (1f, 1f, 1f);

@@ -46,7 +46,7 @@ public class DiceDeckViewController : MonoBehaviour
 		int index = 0;
 		// Each die starts fully transparent; ShowOutcomeGlow later makes only the winners visible.
 		foreach (int i in action.AttackingDice) {
-			var go = Instantiate (getGO (i)) as GameObject;
+			var go = Instantiate (getDicePrefab (i));
 			go.transform.SetParent (attackingDiceContainer.transform);
 			go.transform.localScale = new Vector3 (1f, 1f, 1f);
 
@@ -57,7 +57,7 @@ public class DiceDeckViewController : MonoBehaviour
 		}
 		index = 0;
 		foreach (int i in action.DefendingDice) {
-			var go = Instantiate (getGO (i)) as GameObject;
+			var go = Instantiate (getDicePrefab (i));
 			go.transform.SetParent (defendingDiceContainer.transform);
 			go.transform.localScale = new Vector3 (1f, 1f, 1f);
 			go.GetComponent<Image> ().color = new Color (0, 0, 0, 0);
@@ -92,7 +92,7 @@ public class DiceDeckViewController : MonoBehaviour
 		}
 	}
 
-	private GameObject getGO (int i)
+	private GameObject getDicePrefab (int i)
 	{
 		switch (i) {
 		case 1:

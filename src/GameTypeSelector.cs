@@ -68,8 +68,7 @@ public class GameTypeSelector : MonoBehaviour
             vc.minPlayerQty = this.minPlayers;
         else
         {
-            CreateRoomViewController vcc = CreateRoomViewController.Instance;
-            vcc.gameType = gameType;
+            CreateRoomViewController.Instance.gameType = gameType;
         }
         this.topText.color = new Color(0.96f, 0.87f, 0.75f);
         this.Bottomtext.color = new Color(0.81f, 0.6f, 0.31f);

@@ -11,8 +11,7 @@ public class MessageTool : LocalPlayerTool
 	/// </summary>
 	private void Close()
 	{
-		List<string> messages = this.gameViewController.Messages[this.localPlayer.playerId];
-		messages.RemoveAt(0);
+		this.gameViewController.Messages[this.localPlayer.playerId].RemoveAt(0);
 		this.UpdateUserInterface();
 	}
 	

@@ -111,7 +111,7 @@ public class OnlineOptionsPlayerCell : MonoBehaviour
             human = false;
             cpu = true;
             mainImg.sprite = PcPr;
-            playerName.text = getText();
+            playerName.text = getBotName();
         }
         else if (cpu)
         {
@@ -153,7 +153,7 @@ public class OnlineOptionsPlayerCell : MonoBehaviour
         }
     }
 
-    private string getText()
+    private string getBotName()
     {
         // Bot names exist for positions 0 to 5; any other position gives null.
         switch(position)

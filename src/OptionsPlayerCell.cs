@@ -150,7 +150,7 @@ public class OptionsPlayerCell : MonoBehaviour
             mainImg.sprite = PcPr;
             human = false;
             cpu = true;
-            playerName.text = this.getText();
+            playerName.text = this.getBotName();
             // Empty to cpu adds a player and cpu to human keeps that count, so playerAmount
             // changes only when a seat enters or leaves empty.
             OfflineGameOptionsViewController.Instance.playerAmount++;
@@ -174,7 +174,7 @@ public class OptionsPlayerCell : MonoBehaviour
         this.playerName.text = keyboard.text;
     }
 
-    private string getText()
+    private string getBotName()
     {
         switch(position)
         {

@@ -46,7 +46,7 @@ public class PlaceTroopTool : LocalPlayerTool {
 			UpdateUserInterface();
 			
 		} else {		
-			SoundManager.Instance.Play(2, false);
+			SoundManager.Instance.Play(SoundClips.Error, false);
 		}
 	}
 	
@@ -80,7 +80,7 @@ public class PlaceTroopTool : LocalPlayerTool {
 
 		placedTroops [selectedNation]--;
 		++localPlayer.Reinforcements;
-		SoundManager.Instance.Play(3, false);
+		SoundManager.Instance.Play(SoundClips.Add, false);
 		// The label shows the committed count plus the staged count. For example, 3 troops with 2
 		// staged displays 5.
 		selectedNation.gameObject.GetComponentInChildren<TextMesh>().text = ((selectedNation.Troops + placedTroops[selectedNation]).ToString());
@@ -95,7 +95,7 @@ public class PlaceTroopTool : LocalPlayerTool {
 		
 		placedTroops[selectedNation]++;
 		--localPlayer.Reinforcements;
-		SoundManager.Instance.Play(3, false);
+		SoundManager.Instance.Play(SoundClips.Add, false);
 		selectedNation.gameObject.GetComponentInChildren<TextMesh>().text = ((selectedNation.Troops + placedTroops[selectedNation]).ToString());
 		UpdateUserInterface();
 	}

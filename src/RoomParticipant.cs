@@ -240,7 +240,7 @@ public class RoomParticipant : MonoBehaviour
         this.bg.gameObject.SetActive(false);
         this.icon.gameObject.SetActive(false);
         this.mainImg.sprite = crvc.Pc;
-        this.playerName.text = getText();
+        this.playerName.text = getBotName();
         this.available.SetActive(false);
         this.open.SetActive(false);
     }
@@ -266,7 +266,7 @@ public class RoomParticipant : MonoBehaviour
     /// <summary>
     /// Gives null for positions outside 0 to 5.
     /// </summary>
-    private string getText()
+    private string getBotName()
     {
         switch (position)
         {
