@@ -6,8 +6,8 @@ using System.IO;
 using System;
 using com.shephertz.app42.paas.sdk.csharp.storage;
 
-// This script has to be attached as a component to the Game game that has the View as his child.
-// This is the main module of the tegView module of the program. a GamegameViewController is the controller of the GamegameView.
+// This script has to be attached as a component to the Game object that has the View as his child.
+// This is the main module of the tegView module of the program. A GameViewController is the controller of the GameView.
 
 public class GameViewController : MonoBehaviour {
 
@@ -310,33 +310,33 @@ public class GameViewController : MonoBehaviour {
 				playerController.Player = player;
 				playerController.game = this.game;
 				playerController.gameViewController = this;
-				float a = 1.0f;
+				float aggressiveness = 1.0f;
 				// Aggressiveness depends on the seat slot, not on the shuffled turn order. For
 				// example, a CPU in slot 4 gets 1.2 and one in slot 5 gets 0.8. Slots above 5 keep
 				// 1.0.
 				switch(i){
 				case 0:
-					a = 1.0f;
+					aggressiveness = 1.0f;
 					break;
 				case 1:
-					a = 0.85f;
+					aggressiveness = 0.85f;
 					break;
 				case 2:
-					a = 1.1f;
+					aggressiveness = 1.1f;
 					break;
 				case 3:
-					a = 0.9f;
+					aggressiveness = 0.9f;
 					break;
 				case 4:
-					a = 1.2f;
+					aggressiveness = 1.2f;
 					break;
 				case 5:
-					a = 0.8f;
+					aggressiveness = 0.8f;
 					break;
 				default:
 					break;
 				}
-				player.Agressiveness = a;
+				player.Agressiveness = aggressiveness;
 				break;
 
 				case PlayerType.HUMAN_PLAYER_TYPE:
@@ -365,7 +365,7 @@ public class GameViewController : MonoBehaviour {
 		this.game.GameType = (GameType) ((int) gameSettings["GameType"]);
 		this.game.InitialTroopCountPerNation = 1;
 
-		List<Player> ps = new List<Player>();
+		List<Player> shuffledPlayers = new List<Player>();
 
 		while(players.Count>0){
 			// Draws a random remaining player each pass, so the resulting list order becomes the
@@ -374,13 +374,13 @@ public class GameViewController : MonoBehaviour {
 			int r = Mathf.Abs(Arc4RandomNumberGenerator.CryptographicallyRandomNumber())%players.Count;
 			
 			Player p = players[r];
-			ps.Add(p);
+			shuffledPlayers.Add(p);
 			players.Remove(p);
 		}
 			
 		// Players must be assigned before objectives, nations and cards are dealt, because those
 		// steps use the final order and count.
-		this.game.Players = ps;
+		this.game.Players = shuffledPlayers;
 
 		if(this.game.GameType == GameType.OBJECTIVE_GAME_TYPE){
 			ObjectiveManager.Instance.Init(this.game.Players.Count);
@@ -460,7 +460,7 @@ public class GameViewController : MonoBehaviour {
 				// values above 1.
 				int time = (int) Mathf.Round(onlineTurnTimer);
 				this.timerText.text = String.Format("{0}:{1:00}", time/60, time%60);
-				timerImg.fillAmount = (float) time/60.0f;
+				timerImg.fillAmount = time/60.0f;
 			}
 
 			// While reconnecting and the socket is still closed, a new attempt is made every 5
@@ -493,23 +493,23 @@ public class GameViewController : MonoBehaviour {
 	public void ShowObjective(){
 		if(this.game.GameType == GameType.OBJECTIVE_GAME_TYPE){
 
-			Player objectPlayer = null;
+			Player objectiveOwner = null;
 			// Online, or offline with one human, the objective is always the local player's. In
 			// hot-seat play it is the active player's, so each player sees only their own. A
 			// player must be found here, or the next line fails on null.
 			if(this.online || !this.online && this.game.humanPlayersOnGame == 1){
 				foreach(Player player in this.game.Players){
 					if(this.IsPlayerLocal(player)){
-						objectPlayer = player;
+						objectiveOwner = player;
 					}
 				}
 			}else{
-				objectPlayer = this.game.GetActivePlayer();
+				objectiveOwner = this.game.GetActivePlayer();
 			}
 
-			this.objectiveDescription.text = ObjectiveManager.getDescription(objectPlayer.objectiveId);
+			this.objectiveDescription.text = ObjectiveManager.getDescription(objectiveOwner.objectiveId);
 
-			CardType cardType = ObjectiveManager.getType(objectPlayer.objectiveId);
+			CardType cardType = ObjectiveManager.getType(objectiveOwner.objectiveId);
 			switch(cardType){
 				case CardType.BALOON : this.objectiveIcon.sprite = baloon; break;
 				case CardType.CANNON : this.objectiveIcon.sprite = cannon; break;
@@ -744,8 +744,8 @@ public class GameViewController : MonoBehaviour {
 
 		if(online){
 			bool firstPlayerCreator = false;
-			int numPlayers = 0;
-			int numPlayersAlive = 0;
+			int numHumanPlayers = 0;
+			int numHumanPlayersAlive = 0;
 			int numBots = 0;
 			string botNames = string.Empty;
 			int localPlayerScore = 0;
@@ -757,9 +757,9 @@ public class GameViewController : MonoBehaviour {
 				firstPlayerCreator = true;
 			foreach(Player player in this.Game.Players){
 				if(player.playerType == PlayerType.HUMAN_PLAYER_TYPE){
-					numPlayers++;
+					numHumanPlayers++;
 					if(!player.Lost)
-						numPlayersAlive++;
+						numHumanPlayersAlive++;
 					if(this.IsPlayerLocal(player))
 						localPlayerScore = player.points;
 				}else{
@@ -772,7 +772,7 @@ public class GameViewController : MonoBehaviour {
 				victory = true;
 
 			usernameApp = "APP_USERNAME";
-			zenvobex.SetGameResult(firstPlayerCreator, numPlayers, PlayerPrefs.GetString("PlayerID"), numBots, localPlayerScore, matchTeg, victory, usernameApp, numPlayersAlive, this.SetGameResutCallback);
+			zenvobex.SetGameResult(firstPlayerCreator, numHumanPlayers, PlayerPrefs.GetString("PlayerID"), numBots, localPlayerScore, matchTeg, victory, usernameApp, numHumanPlayersAlive, this.SetGameResultCallback);
 		}
 		
 		// Points are given only offline, and to every player whose name matches the stored player
@@ -787,7 +787,7 @@ public class GameViewController : MonoBehaviour {
 		
 	}
 
-	private void SetGameResutCallback(IList<Storage.JSONDocument> data, string message){
+	private void SetGameResultCallback(IList<Storage.JSONDocument> data, string message){
 		Debug.Log(message);
 	}
 
@@ -915,11 +915,11 @@ public class GameViewController : MonoBehaviour {
 			// Only the controlling client acknowledges the assignment, so the server gets one
 			// reply.
 			if(Online.userId == controllerId){
-				Hashtable ht2 = new Hashtable();
+				Hashtable handleBotOk = new Hashtable();
 
-				ht2.Add ("Command","HandleBotOk");
+				handleBotOk.Add ("Command","HandleBotOk");
 
-				Online.Send(ht2);
+				Online.Send(handleBotOk);
 			}
 		}
 	}
@@ -1132,11 +1132,10 @@ public class GameViewController : MonoBehaviour {
 		if(!this.IsPlayerLocal(player) || player.playerType != PlayerType.HUMAN_PLAYER_TYPE)
 			return;
 
-		int pCardCount = player.Cards.Count;
 		// The exchange button needs a valid set. With 3 cards, the hand itself is checked. With 4
 		// cards, every 3-card subset is tried by leaving out one card. With 5 cards, the button is
 		// always shown.
-		switch (pCardCount){
+		switch (player.Cards.Count){
 			case 0:
 			case 1:
 			case 2: break;
@@ -1487,7 +1486,7 @@ public class GameViewController : MonoBehaviour {
 		this.UpdateStatusLabel(player);
 	}
 	
-	// This method will transform the enum to the corresponding instance of an instance
+	// This method will transform the enum to the corresponding tool instance
 	public LocalPlayerTool GetPlayerTool(PlayerTools toolType)
 	{
 		// Returns null for a tool type that is not listed or not present in the scene.
@@ -1505,7 +1504,7 @@ public class GameViewController : MonoBehaviour {
 		return playerTool;
 	}
 		
-	// Inactivate the current tool and activate the newPlayerTool
+	// Inactivate the current tool and activate the given tool
 	public void ActivatePlayerTool(LocalPlayerTool tool)
 	{
 		// Only one tool is enabled at a time. The previous tool is disabled before the new one
@@ -1616,9 +1615,7 @@ public class GameViewController : MonoBehaviour {
 		System.Collections.Hashtable gameSavedInfo = new System.Collections.Hashtable();
 		this.Game.SaveState(gameSavedInfo);
 
-		string gameSaved = gameSavedInfo.toJson();
-
-		SaveContents(gameSaved);
+		SaveContents(gameSavedInfo.toJson());
 	}
 
 	private void SaveContents (string text) {

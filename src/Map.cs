@@ -154,7 +154,7 @@ public class Map : MonoBehaviour
 	// Debería no ser necesario al final del desarrollo de la aplicación.
 	private void CheckConnections()
 	{
-		bool check = true;
+		bool allConnectionsValid = true;
 		// Reports every one-way link, where a lists b but b does not list a.
 		foreach (Nation a in nations)
 		{
@@ -163,11 +163,11 @@ public class Map : MonoBehaviour
 				if (!b.connections.Contains(a))
 				{
 					Debug.Log(b.name+" is not linked to "+a.name);
-					check = false;
+					allConnectionsValid = false;
 				}
 			}
 		}
-		if (check)
+		if (allConnectionsValid)
 			Debug.Log(this.gameObject.name+": connections are valid");
 		else
 			Debug.Log(this.gameObject.name+": connections INVALID");

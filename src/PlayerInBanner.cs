@@ -37,9 +37,9 @@ public class PlayerInBanner : MonoBehaviour
     /// <summary>
     /// The divider shows only on the row of the last player in the round.
     /// </summary>
-    public void setLast(bool set)
+    public void setLast(bool isLast)
     {
-        divider.SetActive(set);
+        divider.SetActive(isLast);
     }
 
 }

@@ -49,10 +49,10 @@ public class PlayersBanner : MonoBehaviour
         {
             GameObject playerBanner = Instantiate(playerInBannerPrefab);
             playerBanner.transform.SetParent( PlayersContainer.transform );
-            PlayerInBanner piv = playerBanner.GetComponent<PlayerInBanner>();
-            this.playersList.Add(piv);
+            PlayerInBanner pib = playerBanner.GetComponent<PlayerInBanner>();
+            this.playersList.Add(pib);
             // Rows are numbered in list order, starting at 0.
-            piv.Init(p, c++);
+            pib.Init(p, c++);
             playerBanner.transform.localScale = new Vector3(1f, 1f, 1f);
             
         }
