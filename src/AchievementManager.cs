@@ -22,8 +22,7 @@ public class AchievementManager : MonoBehaviour {
         if (PlayerPrefs.HasKey("PlayerID"))
         {
             Debug.Log("GIVE ACHIEVEMENT id=" + id + " name=" + getAchievementName(id));
-            ZENVOBEXManager zenvoBexManager = new ZENVOBEXManager();
-            zenvoBexManager.GiveAchievement(id, player);
+            new ZENVOBEXManager().GiveAchievement(id, player);
         }
     }
 

@@ -14,22 +14,22 @@ public class LobbyRoom : MonoBehaviour {
 
 	public void UpdateMatchState(Hashtable data) {
 
-		GameTypeDescription.text = int.Parse(data["GameType"].ToString()) == 1 ? "Objetivos secretos" : "Dominacion mundial";
+		GameTypeDescription.text = int.Parse(data["GameType"].ToString()) == (int)GameType.OBJECTIVE_GAME_TYPE ? "Objetivos secretos" : "Dominacion mundial";
 		RoomNumberText.text = data["RoomId"].ToString().Replace("matchLobby_", string.Empty);
 		ArrayList slots = data ["Slots"] as ArrayList;
 
 		int i = 0;
 		int occupiedSlot = 0;
-		foreach (Hashtable Player in slots) {
-			int slotState = int.Parse(Player["SlotState"].ToString());
+		foreach (Hashtable slot in slots) {
+			int slotState = int.Parse(slot["SlotState"].ToString());
 			switch (slotState){
-				case 0://EMPTY
+				case (int)SlotState.OPEN://EMPTY
 				participants[i].unsetPlayerLocal();
 				participants[i].setOpen();
 				break;
 				
-				case 1://HUMAN
-				string username = Player["Username"].ToString();
+				case (int)SlotState.HUMAN://HUMAN
+				string username = slot["Username"].ToString();
 				if (username == PlayerPrefs.GetString("PlayerName")){
 					participants[i].setPlayerLocal();
 				}else{
@@ -39,13 +39,13 @@ public class LobbyRoom : MonoBehaviour {
 				participants[i].setHuman(username);
 				break;
 				
-				case 2://BOT
+				case (int)SlotState.CPU://BOT
 				participants[i].setCPU();
 				participants[i].unsetPlayerLocal();
 				occupiedSlot++;
 				break;
 				
-				case 3://CLOSED
+				case (int)SlotState.CLOSED://CLOSED
 				participants[i].unsetPlayerLocal();
 				participants[i].setClosed();
 				break;
@@ -60,7 +60,7 @@ public class LobbyRoom : MonoBehaviour {
 			i++;
 		}
 		
-		int minRequired = int.Parse(data["GameType"].ToString()) == 1 ? 4 : 2;
+		int minRequired = int.Parse(data["GameType"].ToString()) == (int)GameType.OBJECTIVE_GAME_TYPE ? 4 : 2;
 		if (occupiedSlot >= minRequired){
 			CreateRoomViewController.Instance.beginButton.interactable = true;
 		}else{

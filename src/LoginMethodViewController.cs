@@ -272,10 +272,10 @@ public class LoginMethodViewController : MonoBehaviour {
 		}
 	}
 
-	private void FocusInputfield(InputField imp){
-		imp.ActivateInputField();
-		EventSystem.current.SetSelectedGameObject(imp.gameObject, null);
-		imp.OnPointerClick(new PointerEventData(EventSystem.current));
+	private void FocusInputfield(InputField inputField){
+		inputField.ActivateInputField();
+		EventSystem.current.SetSelectedGameObject(inputField.gameObject, null);
+		inputField.OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 	
 	bool IsValidEmail(string strIn){

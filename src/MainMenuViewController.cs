@@ -264,13 +264,13 @@ public class MainMenuViewController : MonoBehaviour, IFocusable
     {
       return string.Empty;
     }
-    string resp;
+    string contents;
     using (TextReader tr = new StreamReader(Application.persistentDataPath + "/tegsavegame.teg"))
     {
-      resp = tr.ReadToEnd();
+      contents = tr.ReadToEnd();
       tr.Close();
     }
-    return resp;
+    return contents;
   }
     
   public void PlayOnline()

@@ -49,8 +49,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
     {
         RoomsList = new List<LobbyRoom>();
 
-        ZENVOBEXManager zenvobex = new ZENVOBEXManager();
-        zenvobex.getUserRank(userRank, true);
+        new ZENVOBEXManager().getUserRank(userRank, true);
         userName.text = PlayerPrefs.GetString("PlayerName");
 
         StartCoroutine(PollMatchLobbyList());    
@@ -345,10 +344,10 @@ public class OnlineGameOptionsViewController : MonoBehaviour
             if (roomNumberString == string.Empty) continue;
             int roomNumberInt = int.Parse(roomNumberString);
 
-            LobbyRoom[] lobbyRooms = roomsContainer.GetComponentsInChildren<LobbyRoom>();
+            LobbyRoom[] existingRooms = roomsContainer.GetComponentsInChildren<LobbyRoom>();
 
             bool thisRoomExisted = false;
-            foreach (LobbyRoom lobbyRoom in lobbyRooms)
+            foreach (LobbyRoom lobbyRoom in existingRooms)
             {
                 if (!lobbyRoom.alreadyChecked && lobbyRoom.roomNumber == roomNumberInt && !thisRoomExisted)
                 {

@@ -28,8 +28,7 @@ public class UnityCallBackStorage : App42CallBack
 	
 	public void OnException(Exception e) 
 	{
-		App42Exception storageEx  = (App42Exception)e;
-		_delegate( null, storageEx );
+		_delegate( null, (App42Exception)e );
 	}
 	
 }

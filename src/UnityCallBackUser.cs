@@ -25,8 +25,7 @@ public class UnityCallBackUser : App42CallBack
 	
 	public void OnException(Exception e) 
 	{
-		App42Exception userEx  = (App42Exception)e;
-		_delegate( null, userEx );
+		_delegate( null, (App42Exception)e );
 	}
 	
 }

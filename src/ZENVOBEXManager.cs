@@ -46,7 +46,7 @@ public class ZENVOBEXManager : IJDSManager
 	public void getUserRank(Text rank, bool marker)
 	{
 		ScoreBoardService scoreService = null;
-		scoreService = (ScoreBoardService)sp.BuildScoreBoardService();
+		scoreService = sp.BuildScoreBoardService();
 		scoreService.GetUserRanking(gameName, PlayerPrefs.GetString("PlayerID"),
 			new RankCallBack(rank, marker));
 	}
@@ -54,7 +54,7 @@ public class ZENVOBEXManager : IJDSManager
 	public void GiveAchievement(int achievementId, Player player)
 	{
 		AchievementService achievementService = null;
-		achievementService = (AchievementService)sp.BuildAchievementService();
+		achievementService = sp.BuildAchievementService();
 		achievementService.EarnAchievement(PlayerPrefs.GetString("PlayerID"),
 			AchievementManager.Instance.getAchievementTag(achievementId), "TEG",
 			AchievementManager.Instance.getAchievementDescription(achievementId), new AchievementResponse(achievementId, player));
@@ -64,7 +64,7 @@ public class ZENVOBEXManager : IJDSManager
 	public void resetPassword(string email)
 	{
 		MainMenuViewController.Instance.spinner.SetActive(true);
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		try
 		{
 			userService.GetUserByEmailId(email, new GetUserCallback(tryToResetPassword));
@@ -83,7 +83,7 @@ public class ZENVOBEXManager : IJDSManager
 
 	public void tryToResetPassword(User user)
 	{
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		Dictionary<string, string> otherMetaHeaders = new Dictionary<string, string>();
 		otherMetaHeaders.Add("emailVerification", "true");
 		userService.SetOtherMetaHeaders(otherMetaHeaders);
@@ -93,27 +93,27 @@ public class ZENVOBEXManager : IJDSManager
 	public void getUserPoints()
 	{
 		ScoreBoardService scoreService = null;
-		scoreService = (ScoreBoardService)sp.BuildScoreBoardService();
+		scoreService = sp.BuildScoreBoardService();
 		scoreService.GetScoresByUser(gameName, PlayerPrefs.GetString("PlayerID"), new UserPointsCallback());
 	}
 
 	public void giveUserPoints(int points)
 	{
 		ScoreBoardService scoreService = null;
-		scoreService = (ScoreBoardService)sp.BuildScoreBoardService();
+		scoreService = sp.BuildScoreBoardService();
 		scoreService.GetHighestScoreByUser(gameName, PlayerPrefs.GetString("PlayerID"), new HighestScoreCallback(points, this));
 	}
 
 	public void getAchievemens()
 	{
 		AchievementService achievementService = null;
-		achievementService = (AchievementService)sp.BuildAchievementService();
+		achievementService = sp.BuildAchievementService();
 		achievementService.GetAllAchievementsForUser(PlayerPrefs.GetString("PlayerID"), new AchievementsCallback());
 	}
 
 	public void Login(string email, string password)
 	{
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		Dictionary<string, string> otherMetaHeaders = new Dictionary<string, string>();
 		otherMetaHeaders.Add("emailAuth", "true");
 		otherMetaHeaders.Add("userProfile", "true");
@@ -123,7 +123,7 @@ public class ZENVOBEXManager : IJDSManager
 
 	public void GetUser(string username, System.Action<User> callback)
 	{
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		userService.GetUser(username, new GetUserCallback(callback));
 	}
 
@@ -137,8 +137,8 @@ public class ZENVOBEXManager : IJDSManager
 			string name = "mail_" + DateTime.UtcNow.Ticks;
 			string unlockCode = Path.GetRandomFileName().Replace(".", String.Empty);
 			string url = "http://games.example/images/usr-default.png";
-			userService = (UserService)sp.BuildUserService();
-			storageService = (StorageService)sp.BuildStorageService();
+			userService = sp.BuildUserService();
+			storageService = sp.BuildStorageService();
 			userService.CreateUser(name, password, email, roleList, new RegisterEmailCallback(email, name, url, unlockCode, this));
 		}
 		catch (App42Exception)
@@ -153,7 +153,7 @@ public class ZENVOBEXManager : IJDSManager
 
 	public void LoginFacebook(string name, string email, string id)
 	{
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		Dictionary<string, string> otherMetaHeaders = new Dictionary<string, string>();
 		otherMetaHeaders.Add("emailAuth", "true");
 		otherMetaHeaders.Add("userProfile", "true");
@@ -163,7 +163,7 @@ public class ZENVOBEXManager : IJDSManager
 
 	public void RegisterFacebook(string userId, string userName, string email)
 	{
-		userService = (UserService)sp.BuildUserService();
+		userService = sp.BuildUserService();
 		IList<string> roleList = new List<string>();
 		roleList.Add("R");
 		userService.CreateUser("FB_"+userId, 
@@ -473,7 +473,7 @@ public class ZENVOBEXManager : IJDSManager
 	#region GET_DATA
 	public void getUrlImage(string email)
 	{
-		storageService = (StorageService)sp.BuildStorageService();
+		storageService = sp.BuildStorageService();
 		storageService.FindDocumentByKeyValue(dbName, collectionName, "email", email, new StorageCallback());
 	}
 	#endregion
@@ -494,8 +494,7 @@ public class ZENVOBEXManager : IJDSManager
 		request.Method = method;
 		// Create POST data and convert it to a byte array.
 
-		string postData = data;
-		byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+		byte[] byteArray = Encoding.UTF8.GetBytes(data);
 		// Set the ContentType property of the WebRequest.
 		request.ContentType = "application/x-www-form-urlencoded";
 		// Set the ContentLength property of the WebRequest.
@@ -529,8 +528,7 @@ public class ZENVOBEXManager : IJDSManager
 		dataStream.Close();
 		response.Close();
 
-		JObject answer = JSON.Parse(responseFromServer);
-		return answer;
+		return JSON.Parse(responseFromServer);
 	}
 
 	private static string FixJsonString(string str)
@@ -707,13 +705,13 @@ public class ZENVOBEXManager : IJDSManager
 			for (int i = 0; i < game.GetScoreList().Count; i++)
 			{
 				ScoreBoardService scoreService = null;
-				scoreService = (ScoreBoardService)jm.sp.BuildScoreBoardService();
+				scoreService = jm.sp.BuildScoreBoardService();
 				scoreService.EditScoreValueById(game.GetScoreList()[i].GetScoreId(), game.GetScoreList()[i].GetValue() + points, new EmptyCallback());
 			}
 			if (game.GetScoreList().Count == 0)
 			{
 				ScoreBoardService scoreService = null;
-				scoreService = (ScoreBoardService)jm.sp.BuildScoreBoardService();
+				scoreService = jm.sp.BuildScoreBoardService();
 				scoreService.SaveUserScore(jm.gameName, PlayerPrefs.GetString("PlayerID"), points, new EmptyCallback());
 			}
 		}
@@ -721,7 +719,7 @@ public class ZENVOBEXManager : IJDSManager
 		public void OnException(Exception e)
 		{
 			ScoreBoardService scoreService = null;
-			scoreService = (ScoreBoardService)jm.sp.BuildScoreBoardService();
+			scoreService = jm.sp.BuildScoreBoardService();
 			scoreService.SaveUserScore(jm.gameName, PlayerPrefs.GetString("PlayerID"), points, new EmptyCallback());
 			Debug.Log("Exception : " + e);
 		}
@@ -737,8 +735,8 @@ public class ZENVOBEXManager : IJDSManager
 			IList<Achievement> list = (IList<Achievement>)response;
 			for (int i = 0; i < list.Count; i++)
 			{
-				AchievementIcon[] achievement = ProfileViewController.Instance.grid.GetComponentsInChildren<AchievementIcon>();
-				foreach (AchievementIcon item in achievement)
+				AchievementIcon[] icons = ProfileViewController.Instance.grid.GetComponentsInChildren<AchievementIcon>();
+				foreach (AchievementIcon item in icons)
 				{
 					if (item.achievementTag == list[i].GetName())
 					{
@@ -767,8 +765,7 @@ public class ZENVOBEXManager : IJDSManager
 		{
 			if (user is User)
 			{
-				User lcUser = (User)user;
-				LoginMethodViewController.Instance.LoginCallback(lcUser);
+				LoginMethodViewController.Instance.LoginCallback((User)user);
 			}
 			else
 			{
@@ -814,8 +811,7 @@ public class ZENVOBEXManager : IJDSManager
 			{
 				if (user is User)
 				{
-					User gcUser = (User)user;
-					callback(gcUser);
+					callback((User)user);
 				}
 				else
 				{
@@ -1113,8 +1109,8 @@ public class ZENVOBEXManager : IJDSManager
 			result = obj.ToString();
 			if (obj is Storage)
 			{
-				Storage list = (Storage)obj;
-				JObject jsonData = JSON.Parse(list.GetJsonDocList()[0].GetJsonDoc());
+				Storage storage = (Storage)obj;
+				JObject jsonData = JSON.Parse(storage.GetJsonDocList()[0].GetJsonDoc());
 				ProfileViewController.Instance.getUrlImageCallback(FixJsonString(jsonData["profileimageurl"].ToString()));
 			}
 		}
